@@ -350,6 +350,7 @@ namespace TelneMex
             int survivor=Array.IndexOf(args,"--survivor-selftest");
             int ecology=Array.IndexOf(args,"--ecology-selftest");
             int explorer=Array.IndexOf(args,"--explorer-selftest");
+            int endpoint=Array.IndexOf(args,"--analysis-endpoint");if(endpoint>=0&&endpoint+1<args.Length)analysisEndpoint=args[endpoint+1];
             // Only the first matching switch in this order runs. Each needs a following folder
             // argument, and the day-four and saved-run replays need two. Without that, the title
             // backdrop starts.
