@@ -55,6 +55,73 @@ namespace TelneMex
             {
                 return !p.dead;
             }
+
+            internal static readonly gz ava = new gz();
+
+            internal int bgr(Person p)
+            {
+                return p.values.weights.Count;
+            }
+
+            internal int bgs(Person p)
+            {
+                return p.values.weights.Count;
+            }
+
+            internal bool bgt(Person p)
+            {
+                return !p.values.initialized;
+            }
+
+            internal bool bgu(LocationData l)
+            {
+                return l.code == "LHR";
+            }
+
+            internal bool bgv(LocationData l)
+            {
+                return l.code == "JFK";
+            }
+
+            internal bool bgw(Person p)
+            {
+                return p.relationships.Count > 0;
+            }
+
+            internal double bgx(Person p)
+            {
+                return p.wood + p.torchFuelKg;
+            }
+
+            internal double bgy(StructureRecord s)
+            {
+                return s.woodKg;
+            }
+
+            internal bool bgz(Person p)
+            {
+                return p.thoughts.Count == 0;
+            }
+
+            internal bool bha(Person p)
+            {
+                return p.notes.Count > 0;
+            }
+
+            internal bool bhb(Person p)
+            {
+                return p.age < 18;
+            }
+
+            internal bool bhc(PersonalBelief b)
+            {
+                return b.key == "rescue";
+            }
+
+            internal bool bhd(PersonalGoal g)
+            {
+                return g.key == "escape" && g.status == "Deferred";
+            }
         }
 
         private IEnumerator ControlsTest(string folder)

@@ -285,7 +285,7 @@ namespace TelneMex
             Screen.SetResolution(2560,1440,FullScreenMode.Windowed);for(int i=0;i<15;i++)yield return null;
             Screen.SetResolution(1600,900,FullScreenMode.Windowed);for(int i=0;i<15;i++)yield return null;
             var holder=survivors.state.people[0];
-            var camp=survivors.state.structures.First(s=>s.kind=="Campfire"&&s.lit);holder.position=camp.position+Vector3.right*20;holder.position=new Vector3(holder.position.x,world.generator.Height(holder.position.x,holder.position.z),holder.position.z);holder.siteId=camp.cellId;holder.wood=BaseSimulationSpeed;for(int i=0;i<20&&survivors.NearbyFire(holder,6f)==null;i++)survivors.LightCampfire(holder);camp=survivors.NearbyFire(holder,6f);RequireInteraction(camp!=null,"scene fire setup");ecology.state.cells[holder.siteId].litterKg=BaseSimulationSpeed;holder.hasTorch=false;RequireInteraction(survivors.CraftTorch(holder)&&survivors.LightTorch(holder),"scene torch setup");survivors.CraftTorch(holder,true);var standing=survivors.state.structures.Last(s=>s.kind=="Standing torch");survivors.LightTorch(holder,standing);holder.visualUntilSeconds=0;holder.visualAction="";holder.activeActionKey="watch";holder.activeMovement=false;holder.route.Clear();
+            var camp=survivors.state.structures.First(s=>s.kind=="Campfire"&&s.lit);holder.position=camp.position+Vector3.right*20;holder.position=new Vector3(holder.position.x,world.generator.Height(holder.position.x,holder.position.z),holder.position.z);holder.siteId=camp.cellId;holder.wood=BaseSimulationSpeed;for(int i=0;i<20&&survivors.NearbyFire(holder,6f)==null;i++)survivors.LightCampfire(holder);camp=survivors.NearbyFire(holder,6f);RequireInteraction(camp!=null,"scene fire setup");ecology.state.cells[holder.siteId].litterKg=BaseSimulationSpeed;holder.hasTorch=false;RequireInteraction(survivors.CraftTorch(holder,false)&&survivors.LightTorch(holder),"scene torch setup");survivors.CraftTorch(holder,true);var standing=survivors.state.structures.Last(s=>s.kind=="Standing torch");survivors.LightTorch(holder,standing);holder.visualUntilSeconds=0;holder.visualAction="";holder.activeActionKey="watch";holder.activeMovement=false;holder.route.Clear();
             survivorView.Refresh();world.cameraView.transform.position=camp.position+new Vector3(4,2,-5);world.cameraView.transform.LookAt(holder.position+Vector3.up);AnglesFromCamera();
             for(int i=0;i<10;i++)yield return null;
             RequireInteraction(FindObjectsByType<TorchVisual>(FindObjectsSortMode.None).Any(t=>t.person==holder.id),"carried torch not visible");
@@ -355,7 +355,7 @@ namespace TelneMex
             // argument, and the day-four and saved-run replays need two. Without that, the title
             // backdrop starts.
             if(fp>=0&&fp+1<args.Length){selfTesting=true;StartCoroutine(FirePitReuseSelfTest(args[fp+1]));}
-            else if(controls>=0&&controls+1<args.Length){selfTesting=true;StartCoroutine(ControlsSelfTest(args[controls+1]));}
+            else if(controls>=0&&controls+1<args.Length){selfTesting=true;StartCoroutine(ControlsTest(args[controls+1]));}
             else if(sharing>=0&&sharing+1<args.Length){selfTesting=true;StartCoroutine(SharingSelfTest(args[sharing+1]));}
             else if(wildfireVisual>=0&&wildfireVisual+1<args.Length){selfTesting=true;StartCoroutine(WildfireVisualSelfTest(args[wildfireVisual+1]));}
             else if(paradise>=0&&paradise+1<args.Length){selfTesting=true;StartCoroutine(ParadiseSelfTest(args[paradise+1]));}
@@ -374,7 +374,7 @@ namespace TelneMex
             else if(feedback>=0&&feedback+1<args.Length){selfTesting=true;StartCoroutine(FeedbackSelfTest(args[feedback+1]));}
             else if(animation>=0&&animation+1<args.Length){selfTesting=true;StartCoroutine(AnimationSelfTest(args[animation+1]));}
             else if(hud>=0&&hud+1<args.Length){selfTesting=true;StartCoroutine(HudReview(args[hud+1]));}
-            else if(survivor>=0&&survivor+1<args.Length){selfTesting=true;StartCoroutine(SurvivorSelfTest(args[survivor+1]));}
+            else if(survivor>=0&&survivor+1<args.Length){selfTesting=true;StartCoroutine(SurvivorRuntimeTest(args[survivor+1]));}
             else if(ecology>=0&&ecology+1<args.Length){selfTesting=true;StartCoroutine(EcologySelfTest(args[ecology+1]));}
             else if(explorer>=0&&explorer+1<args.Length){selfTesting=true;StartCoroutine(SelfTest(args[explorer+1]));}
             else StartCoroutine(TitleBackdrop());

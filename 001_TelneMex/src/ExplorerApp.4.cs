@@ -50,12 +50,12 @@ namespace TelneMex
             // Saves from versions below 0.8.0 are forced to island size 10 and resource baseline
             // 40 when continued, so older worlds rebuild with the values they were made with. A
             // version string that does not parse skips this step.
-            if (continuing && Version.TryParse(settings.version, out parsed) && parsed < new Version(0, 8, 0)) {
+            if (continuing && System.Version.TryParse(settings.version, out parsed) && parsed < new Version(0, 8, 0)) {
                 settings.islandSize = 10; settings.resourceBaseline = 40;
             }
             // Saves from versions below 0.6.0 keep the first terrain version so the same seed
             // rebuilds the same ground. New worlds (continuing false) are never changed here.
-            if (continuing && settings.version != null && Version.TryParse(settings.version, out parsed) && parsed < new Version(0, 6, 0)) settings.terrainVersion = 1;
+            if (continuing && settings.version != null && System.Version.TryParse(settings.version, out parsed) && parsed < new Version(0, 6, 0)) settings.terrainVersion = 1;
             // loading is set before the first yield, so NewGame, ContinueWorld and a second
             // GenerateWorld return early until generation finishes.
             loading = true; screen = "Generating"; paused = false;

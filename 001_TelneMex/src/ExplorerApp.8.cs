@@ -241,7 +241,7 @@ CaptureWorld(Path.Combine(folder,"island-size-"+size+".png"));
 if(survivors.Living!=0)throw new Exception("Size introduced population");
 // Cell areas must add up to size × 1,000,000 square metres, within 1 per size unit. Example: size
 // 5 needs 5,000,000 ± 5.
-if(Math.Abs(ecology.state.cells.Sum(c=>c.area)-size*1000000)>size*1.0)throw new Exception("Runtime resource area mismatch");
+if(Math.Abs(ecology.state.cells.Sum(c=>c.areaM2)-size*1000000)>size*1.0)throw new Exception("Runtime resource area mismatch");
 SaveWorld();WorldSettings loaded=JsonUtility.FromJson<WorldSettings>(File.ReadAllText(savePath));
 // Reloading the saved settings checks that the size and resource baseline survive a continue.
 yield return GenerateWorld(loaded,true);
