@@ -1,0 +1,100 @@
+// Stand-in for the Unity engine: GuiHost, the host's side of input and GUI: queued clicks, typing and keys, the OnGUI passes, and screen captures.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    internal static class GuiHost
+    {
+        static readonly Queue<string> clicks = new Queue<string>();
+        static readonly Queue<string> typing = new Queue<string>();
+        static readonly Queue<KeyCode> keys = new Queue<KeyCode>();
+        static readonly List<string> captures = new List<string>();
+        static readonly List<string> controls = new List<string>();
+
+        // The key that is down in this frame, or None.
+        internal static KeyCode FrameKey { get; private set; }
+
+        // True while a queued click or typing has not yet been taken by a control.
+        internal static bool Pending { get { return clicks.Count > 0 || typing.Count > 0; } }
+
+        // The next Button, Toggle or SelectionGrid item drawn whose text begins with text is clicked.
+        internal static void Click(string text) { clicks.Enqueue(text); }
+
+        // The focused text field, or the next one drawn, gets text as its value.
+        internal static void Type(string text) { typing.Enqueue(text); }
+
+        // The key is down for exactly one frame, the next one to start.
+        internal static void Key(KeyCode key) { keys.Enqueue(key); }
+
+        internal static void Capture(string path) { captures.Add(path); }
+
+        internal static void StartFrame()
+        {
+            FrameKey = keys.Count > 0 ? keys.Dequeue() : KeyCode.None;
+            controls.Clear();
+        }
+
+        // A queued key is delivered first (a mouse key as a MouseDown of its button), then the
+        // Repaint; the controls recorded are those of the last pass.
+        internal static void RunOnGUI(Action callAll)
+        {
+            var events = new List<Event>();
+            var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            if (FrameKey >= KeyCode.Mouse0 && FrameKey <= KeyCode.Mouse3)
+                events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = 1, mousePosition = mouse });
+            else if (FrameKey != KeyCode.None)
+                events.Add(new Event { type = EventType.KeyDown, keyCode = FrameKey, mousePosition = mouse });
+            events.Add(new Event { type = EventType.Repaint, mousePosition = mouse });
+            foreach (var e in events)
+            {
+                controls.Clear();
+                Event.current = e;
+                GUI.BeginPass();
+                try { callAll(); }
+                finally { GUI.EndPass(); }
+            }
+            Event.current = null;
+        }
+
+        internal static void EndFrame()
+        {
+            FrameKey = KeyCode.None;
+            foreach (var path in captures)
+            {
+                string folder = Path.GetDirectoryName(Path.GetFullPath(path));
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(path, ImageConversion.BlankPng(Screen.width, Screen.height));
+                var text = new StringBuilder();
+                foreach (var line in controls) text.Append(line).Append('\n');
+                File.WriteAllText(path + ".txt", text.ToString());
+            }
+            captures.Clear();
+        }
+
+        internal static bool TakeClick(string text)
+        {
+            if (clicks.Count == 0 || !(text ?? "").StartsWith(clicks.Peek(), StringComparison.Ordinal)) return false;
+            clicks.Dequeue();
+            return true;
+        }
+
+        internal static bool TakeType(out string text)
+        {
+            text = typing.Count > 0 ? typing.Dequeue() : null;
+            return text != null;
+        }
+
+        // One line a control: kind, x,y,width,height on the screen, and its text with line breaks
+        // written as \n, separated by tabs.
+        internal static void Record(string kind, Rect r, string text)
+        {
+            string rect = string.Join(",", new[] { r.x, r.y, r.width, r.height }.Select(v => v.ToString("0.#", CultureInfo.InvariantCulture)));
+            controls.Add(kind + "\t" + rect + "\t" + (text ?? "").Replace("\r", "").Replace("\n", "\\n"));
+        }
+    }
+}
