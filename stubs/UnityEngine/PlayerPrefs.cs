@@ -1,0 +1,53 @@
+// Stand-in for the Unity engine: PlayerPrefs, kept in the file "prefs" (JSON) under Application.persistentDataPath.
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, JToken> values;
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "prefs"); } }
+
+        static Dictionary<string, JToken> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = new Dictionary<string, JToken>();
+                try
+                {
+                    if (File.Exists(FilePath))
+                        foreach (var pair in JObject.Parse(File.ReadAllText(FilePath))) values[pair.Key] = pair.Value;
+                }
+                catch (JsonException) { }
+                return values;
+            }
+        }
+
+        public static int GetInt(string key, int defaultValue)
+        {
+            return Values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
+        }
+
+        public static void SetInt(string key, int value) { Values[key] = new JValue(value); }
+
+        public static string GetString(string key, string defaultValue)
+        {
+            return Values.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v : defaultValue;
+        }
+
+        public static void SetString(string key, string value) { Values[key] = new JValue(value ?? ""); }
+
+        public static void Save()
+        {
+            if (values == null) return;
+            var all = new JObject();
+            foreach (var pair in values) all[pair.Key] = pair.Value;
+            File.WriteAllText(FilePath, all.ToString(Formatting.Indented));
+        }
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for the Unity engine: Resources, the assets in the Resources folder beside the game assembly, and TextAsset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        static string Folder { get { return Path.Combine(Host.GameDirectory ?? AppContext.BaseDirectory, "Resources"); } }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            string full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
+            string dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return null;
+            string stem = Path.GetFileName(full);
+            foreach (var file in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
+                if (Path.GetFileNameWithoutExtension(file) == stem && Asset(file) is T found) return found;
+            return null;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
+            var found = new List<T>();
+            if (Directory.Exists(full))
+            {
+                foreach (var file in Directory.GetFiles(full, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                    if (Asset(file) is T t) found.Add(t);
+            }
+            else
+            {
+                var one = Load<T>(path);
+                if (one != null) found.Add(one);
+            }
+            return found.ToArray();
+        }
+
+        // What a file holds by its kind; a placeholder prefab is an empty GameObject named after it.
+        static Object Asset(string file)
+        {
+            if (loaded.TryGetValue(file, out var cached) && cached != null) return cached;
+            string name = Path.GetFileNameWithoutExtension(file);
+            Object asset;
+            switch (Path.GetExtension(file).ToLowerInvariant())
+            {
+                case ".json":
+                case ".txt":
+                case ".bytes":
+                case ".csv":
+                case ".xml": asset = new TextAsset(File.ReadAllText(file)); break;
+                case ".prefab": asset = new GameObject(name, true); break;
+                case ".mat": asset = new Material(Shader.Find("Standard")); break;
+                case ".shader": asset = Shader.Find(name); break;
+                case ".anim": asset = new AnimationClip(); break;
+                case ".controller": asset = new RuntimeAnimatorController(); break;
+                default: return null;
+            }
+            asset.name = name;
+            loaded[file] = asset;
+            return asset;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly string content;
+
+        internal TextAsset(string text) { content = text; }
+
+        public string text { get { return content; } }
+    }
+}
