@@ -1,0 +1,132 @@
+// Stand-in for the Unity player: loads the game assembly, runs its bootstraps and the scene, then the frame loop with an optional input script.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+    static class Program
+    {
+        // A click or typing that no control takes in this many frames is given up, so that a run cannot hang on it.
+        const int PendingLimit = 600;
+
+        static int frameLimit = -1;
+        static int framesRun;
+
+        // dotnet UnityPlayer.dll [--game PATH] [--scene TYPE] [--frames N] [--input FILE] ...the game's own arguments
+        static int Main(string[] args)
+        {
+            string game = null, scene = null, input = null;
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--game") game = args[++i];
+                else if (args[i] == "--scene") scene = args[++i];
+                else if (args[i] == "--input") input = args[++i];
+                else if (args[i] == "--frames" && int.TryParse(args[i + 1], out var n)) { frameLimit = n; i++; }
+            }
+            game = Path.GetFullPath(game ?? Path.Combine(AppContext.BaseDirectory, "TelneMex.dll"));
+            if (!File.Exists(game)) { Console.Error.WriteLine("UnityPlayer: no game assembly at " + game); return 1; }
+            var assembly = Assembly.LoadFrom(game);
+            Host.GameDirectory = Path.GetDirectoryName(game);
+            Host.ProductName = assembly.GetName().Name;
+
+            var bootstraps = Bootstraps(assembly);
+            Run(bootstraps, RuntimeInitializeLoadType.BeforeSceneLoad);
+            if (scene != null)
+            {
+                var type = assembly.GetType(scene) ?? assembly.GetTypes().FirstOrDefault(t => t.Name == scene);
+                if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type)) { Console.Error.WriteLine("UnityPlayer: no MonoBehaviour " + scene + " in " + game); return 1; }
+                new GameObject(type.Name).AddComponent(type);
+            }
+            Run(bootstraps, RuntimeInitializeLoadType.AfterSceneLoad);
+
+            var steps = input == null ? new string[0] : File.ReadAllLines(input);
+            int next = 0;
+            while (Going())
+            {
+                if (next < steps.Length) Play(steps[next++]);
+                else Frame();
+            }
+            Host.Shutdown();
+            return Host.QuitRequested ? 0 : 2;
+        }
+
+        static bool Going() { return !Host.QuitRequested && (frameLimit < 0 || framesRun < frameLimit); }
+
+        static void Frame()
+        {
+            if (!Going()) return;
+            Host.RunFrame();
+            framesRun++;
+        }
+
+        static List<(MethodInfo method, RuntimeInitializeLoadType when)> Bootstraps(Assembly assembly)
+        {
+            var found = new List<(MethodInfo, RuntimeInitializeLoadType)>();
+            foreach (var type in assembly.GetTypes())
+                foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var a = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                    if (a != null && method.GetParameters().Length == 0) found.Add((method, a.loadType));
+                }
+            return found;
+        }
+
+        static void Run(List<(MethodInfo method, RuntimeInitializeLoadType when)> bootstraps, RuntimeInitializeLoadType when)
+        {
+            foreach (var b in bootstraps.Where(b => b.when == when))
+            {
+                try { b.method.Invoke(null, null); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
+
+        // One line of the input script: click TEXT, type TEXT, key KEYCODE, wait N, shot PATH.
+        static void Play(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            int space = line.IndexOf(' ');
+            string verb = space < 0 ? line : line.Substring(0, space);
+            string rest = space < 0 ? "" : line.Substring(space + 1);
+            switch (verb)
+            {
+                case "click":
+                    GuiHost.Click(rest);
+                    UntilTaken(line, () => GuiHost.TakeClick(rest));
+                    break;
+                case "type":
+                    GuiHost.Type(rest);
+                    UntilTaken(line, () => GuiHost.TakeType(out _));
+                    break;
+                case "key":
+                    if (Enum.TryParse<KeyCode>(rest, true, out var key)) { GuiHost.Key(key); Frame(); }
+                    else Console.Error.WriteLine("UnityPlayer: no key " + rest);
+                    break;
+                case "wait":
+                    int n;
+                    if (!int.TryParse(rest, out n)) { Console.Error.WriteLine("UnityPlayer: wait needs a number of frames: " + line); break; }
+                    for (int i = 0; i < n && Going(); i++) Frame();
+                    break;
+                case "shot":
+                    GuiHost.Capture(rest);
+                    Frame();
+                    break;
+                default:
+                    Console.Error.WriteLine("UnityPlayer: unknown input step: " + line);
+                    break;
+            }
+        }
+
+        static void UntilTaken(string step, Func<bool> drop)
+        {
+            for (int i = 0; i < PendingLimit && GuiHost.Pending && Going(); i++) Frame();
+            if (!GuiHost.Pending || !Going()) return;
+            drop();
+            Console.Out.WriteLine("UnityPlayer: no control took \"" + step + "\" in " + PendingLimit + " frames; going on");
+        }
+    }
+}
