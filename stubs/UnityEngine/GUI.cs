@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public enum ScaleMode { ScaleToFit = 2 }
 
-    public class GUI
+    public static class GUI
     {
         public delegate void WindowFunction(int id);
 
@@ -173,7 +173,7 @@ namespace UnityEngine
         }
     }
 
-    public class GUIUtility
+    public static class GUIUtility
     {
         public static int keyboardControl { get; set; }
 

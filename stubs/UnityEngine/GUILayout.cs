@@ -14,7 +14,7 @@ namespace UnityEngine
         internal GUILayoutOption(Kind kind, float value) { this.kind = kind; this.value = value; }
     }
 
-    public class GUILayout
+    public static class GUILayout
     {
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(GUILayoutOption.Kind.Width, width); }
 
@@ -138,7 +138,7 @@ namespace UnityEngine
         }
     }
 
-    public class GUILayoutUtility
+    public static class GUILayoutUtility
     {
         internal const float Spacing = 4f;
 

@@ -30,7 +30,7 @@ namespace UnityEngine
 
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
 
-        public static GUIContent none { get { return new GUIContent(""); } }
+        public static GUIContent none { get; } = new GUIContent("");
     }
 
     public class GUIStyle
@@ -98,7 +98,7 @@ namespace UnityEngine
 
         int WrappedLines(string text, float width)
         {
-            int perLine = Math.Max(1, (int)(width / CharacterWidth));
+            int perLine = Math.Max(1, (int)(width / CharacterWidth + 0.01f));
             int lines = 0;
             foreach (var paragraph in text.Split('\n'))
             {

@@ -29,10 +29,19 @@ namespace UnityEngine
             return Png(w, h, alpha, raw);
         }
 
+        static byte[] blank;
+        static int blankWidth, blankHeight;
+
         // A blank opaque black RGB image, as a capture of a screen nothing draws on.
         internal static byte[] BlankPng(int width, int height)
         {
-            return Png(width, height, false, new byte[(width * 3 + 1) * height]);
+            if (blank == null || blankWidth != width || blankHeight != height)
+            {
+                blank = Png(width, height, false, new byte[(width * 3 + 1) * height]);
+                blankWidth = width;
+                blankHeight = height;
+            }
+            return blank;
         }
 
         static byte[] Png(int width, int height, bool alpha, byte[] raw)

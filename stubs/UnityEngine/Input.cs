@@ -24,7 +24,7 @@ namespace UnityEngine
         Mouse3 = 326,
     }
 
-    public class Input
+    public static class Input
     {
         // The mouse rests at the bottom-left corner of the screen and never moves or scrolls.
         public static Vector3 mousePosition { get { return Vector3.zero; } }

@@ -9,7 +9,7 @@ namespace UnityEngine
         public int height { get; set; }
     }
 
-    public class Screen
+    public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;

@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         internal int w, h;
 
+        internal Texture() { }
+
         public int width { get { return w; } }
         public int height { get { return h; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
