@@ -25,8 +25,10 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect) { BeginArea(screenRect, null); }
 
         // An area is a group of its own: what is laid out inside has coordinates relative to it.
+        // With a style it is drawn as a box.
         public static void BeginArea(Rect screenRect, GUIStyle style)
         {
+            if (style != null) GuiHost.Record("Box", GUI.ToScreen(screenRect), "");
             GUI.PushOrigin(screenRect.position);
             var padding = style != null ? style.padding : new RectOffset();
             GUILayoutUtility.BeginRoot(new Rect(padding.left, padding.top, screenRect.width - padding.horizontal, screenRect.height - padding.vertical));
