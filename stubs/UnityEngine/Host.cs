@@ -31,6 +31,7 @@ namespace UnityEngine
         {
             b.sequence = sequence++;
             behaviours.Add(b);
+            ordered = null;
         }
 
         internal static void Awake(MonoBehaviour b)
@@ -68,15 +69,22 @@ namespace UnityEngine
 
         static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
 
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static List<MonoBehaviour> ordered;
+
         static int Order(MonoBehaviour b)
         {
-            var a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder));
-            return a == null ? 0 : a.order;
+            var type = b.GetType();
+            if (orders.TryGetValue(type, out var order)) return order;
+            var a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(type, typeof(DefaultExecutionOrder));
+            return orders[type] = a == null ? 0 : a.order;
         }
 
+        // The live behaviours by execution order, then in the order they were added; a copy, so that scripts may add and destroy while it is walked.
         static List<MonoBehaviour> Ordered()
         {
-            return behaviours.Where(b => !b.destroyed).OrderBy(Order).ThenBy(b => b.sequence).ToList();
+            if (ordered == null) ordered = behaviours.OrderBy(Order).ThenBy(b => b.sequence).ToList();
+            return ordered.Where(b => !b.destroyed).ToList();
         }
 
         static void Each(string name)
@@ -156,6 +164,7 @@ namespace UnityEngine
             {
                 if (b.awoken) Send(b, "OnDestroy");
                 behaviours.Remove(b);
+                ordered = null;
             }
             c.gameObject.components.Remove(c);
             c.destroyed = true;

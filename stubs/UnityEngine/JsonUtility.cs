@@ -45,14 +45,22 @@ namespace UnityEngine
             return (T)target;
         }
 
+        static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+
         // Public instance fields (not readonly, not [NonSerialized]) of types Unity serialises, base class fields first.
-        static IEnumerable<FieldInfo> Fields(Type type)
+        static FieldInfo[] Fields(Type type)
         {
-            var chain = new List<Type>();
-            for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) chain.Insert(0, t);
-            foreach (var t in chain)
-                foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).OrderBy(f => f.MetadataToken))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && Serialised(f.FieldType, false)) yield return f;
+            lock (fields)
+            {
+                if (fields.TryGetValue(type, out var known)) return known;
+                var chain = new List<Type>();
+                for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) chain.Insert(0, t);
+                var found = new List<FieldInfo>();
+                foreach (var t in chain)
+                    foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).OrderBy(f => f.MetadataToken))
+                        if (!f.IsInitOnly && !f.IsNotSerialized && Serialised(f.FieldType, false)) found.Add(f);
+                return fields[type] = found.ToArray();
+            }
         }
 
         static bool IsValue(Type t) { return t.IsPrimitive || t == typeof(string) || t.IsEnum; }
