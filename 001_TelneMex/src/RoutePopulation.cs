@@ -309,7 +309,8 @@ namespace TelneMex
                     Person.Set(p.skills, "Navigation", r.Next(45, 86));
                 }
                 // The education must appear in ProfileCatalog.Educations, because its index
-                // selects the finishing age.
+                // selects the finishing age; one not finished by the redrawn age becomes Secondary.
+                if (p.age < ProfileCatalog.EducationAges[Array.IndexOf(ProfileCatalog.Educations, p.education)]) p.education = "Secondary";
                 int eduAge = ProfileCatalog.EducationAges[Array.IndexOf(ProfileCatalog.Educations, p.education)];
                 // Experience is capped at age minus the later of education end and career minimum.
                 // For example, age 30, education age 22 and minimum 18 allow at most 8 years.
