@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Debug, the log on standard output (exceptions on standard error).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -13,7 +14,9 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            Console.Error.WriteLine(exception.GetType().FullName + ": " + exception.Message + Environment.NewLine + exception.StackTrace);
+            // The script's frames; the reflection that called the script is the host's, not the script's.
+            var frames = (exception.StackTrace ?? "").Split('\n').Where(line => !line.TrimStart().StartsWith("at System.Reflection."));
+            Console.Error.WriteLine(exception.GetType().FullName + ": " + exception.Message + Environment.NewLine + string.Join("\n", frames));
             Console.Error.Flush();
         }
 

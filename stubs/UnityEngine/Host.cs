@@ -4,6 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Diagnostics;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -22,6 +24,7 @@ namespace UnityEngine
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static int sequence;
+        static readonly Stopwatch frameClock = new Stopwatch();
 
         internal static void Register(GameObject g) { objects.Add(g); }
 
@@ -94,6 +97,7 @@ namespace UnityEngine
 
         internal static void RunFrame()
         {
+            frameClock.Restart();
             FrameCount++;
             GuiHost.StartFrame();
             for (int round = 0; round < 100; round++)
@@ -108,17 +112,26 @@ namespace UnityEngine
                 }
             }
             Each("Update");
-            foreach (var c in coroutines.ToArray())
+            // A coroutine waiting on another resumes in the same frame as that one ends.
+            for (bool progressed = true; progressed;)
             {
-                if (c.done) continue;
-                if (c.OwnerGone) { c.done = true; continue; }
-                if (c.lastFrame < FrameCount && c.Ready) c.Step();
+                progressed = false;
+                foreach (var c in coroutines.ToArray())
+                {
+                    if (c.done) continue;
+                    if (c.OwnerGone) { c.done = true; continue; }
+                    if (c.lastFrame < FrameCount && c.Ready) { c.Step(); progressed = true; }
+                }
             }
             coroutines.RemoveAll(c => c.done);
             Each("LateUpdate");
             GuiHost.RunOnGUI(() => Each("OnGUI"));
             GuiHost.EndFrame();
             DestroyPending();
+            // While a web request is in flight, frames run no faster than real time, so that its time-outs and the scripts' clocks agree.
+            var inFlight = coroutines.Select(c => c.InFlight).Where(t => t != null).ToArray();
+            var left = TimeSpan.FromSeconds(1 / 60.0) - frameClock.Elapsed;
+            if (inFlight.Length > 0 && left > TimeSpan.Zero) Task.WaitAny(inFlight, left);
             Now += 1f / 60f;
         }
 

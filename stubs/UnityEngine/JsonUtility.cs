@@ -45,20 +45,30 @@ namespace UnityEngine
             return (T)target;
         }
 
-        static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, KeyValuePair<string, FieldInfo>[]> fields = new Dictionary<Type, KeyValuePair<string, FieldInfo>[]>();
 
-        // Public instance fields (not readonly, not [NonSerialized]) of types Unity serialises, base class fields first.
-        static FieldInfo[] Fields(Type type)
+        // Public instance fields (not readonly, not [NonSerialized]) of types Unity serialises, base class fields first, by their JSON names.
+        // The engine's own values (Vector3, Color, Quaternion, Rect...) are written as all their fields: x, y, z / r, g, b, a / x, y, width, height.
+        static KeyValuePair<string, FieldInfo>[] Fields(Type type)
         {
             lock (fields)
             {
                 if (fields.TryGetValue(type, out var known)) return known;
+                var found = new List<KeyValuePair<string, FieldInfo>>();
+                if (type.IsValueType && type.Assembly == typeof(Object).Assembly)
+                {
+                    foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderBy(f => f.MetadataToken))
+                    {
+                        string name = f.Name.StartsWith("m_") ? char.ToLowerInvariant(f.Name[2]) + f.Name.Substring(3) : f.Name;
+                        found.Add(new KeyValuePair<string, FieldInfo>(name == "xMin" ? "x" : name == "yMin" ? "y" : name, f));
+                    }
+                    return fields[type] = found.ToArray();
+                }
                 var chain = new List<Type>();
                 for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) chain.Insert(0, t);
-                var found = new List<FieldInfo>();
                 foreach (var t in chain)
                     foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).OrderBy(f => f.MetadataToken))
-                        if (!f.IsInitOnly && !f.IsNotSerialized && Serialised(f.FieldType, false)) found.Add(f);
+                        if (!f.IsInitOnly && !f.IsNotSerialized && Serialised(f.FieldType, false)) found.Add(new KeyValuePair<string, FieldInfo>(f.Name, f));
                 return fields[type] = found.ToArray();
             }
         }
@@ -91,10 +101,10 @@ namespace UnityEngine
             if (value == null && depth < MaxDepth) value = Create(type);
             writer.WriteStartObject();
             if (value != null)
-                foreach (var f in Fields(type))
+                foreach (var pair in Fields(type))
                 {
-                    writer.WritePropertyName(f.Name);
-                    Write(writer, f.GetValue(value), f.FieldType, depth + 1);
+                    writer.WritePropertyName(pair.Key);
+                    Write(writer, pair.Value.GetValue(value), pair.Value.FieldType, depth + 1);
                 }
             writer.WriteEndObject();
         }
@@ -115,10 +125,11 @@ namespace UnityEngine
 
         static void Populate(JObject json, object target, int depth)
         {
-            foreach (var f in Fields(target.GetType()))
+            foreach (var pair in Fields(target.GetType()))
             {
+                var f = pair.Value;
                 var current = f.GetValue(target);
-                if (json.TryGetValue(f.Name, out var token)) f.SetValue(target, Read(token, f.FieldType, current, depth + 1));
+                if (json.TryGetValue(pair.Key, out var token)) f.SetValue(target, Read(token, f.FieldType, current, depth + 1));
                 else if (current == null && !f.FieldType.IsValueType && f.FieldType != typeof(string) && depth < MaxDepth) f.SetValue(target, Empty(f.FieldType, depth + 1));
             }
         }

@@ -53,6 +53,11 @@ namespace UnityEngine
             }
         }
 
+        internal System.Threading.Tasks.Task InFlight
+        {
+            get { return !done && waiting is Networking.UnityWebRequestAsyncOperation operation && !operation.isDone ? operation.task : null; }
+        }
+
         internal void Step()
         {
             lastFrame = Host.FrameCount;
