@@ -14,7 +14,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 const string BasePath = "/api/telnemex/saves";
-const int ChunkSize = 262144;
+const int ChunkSize = 32768;
 if (args.Length < 2 || !int.TryParse(args[0], out int port)) { Console.Error.WriteLine("usage: AnalysisServer PORT FOLDER"); return 2; }
 string folder = Path.GetFullPath(args[1]);
 Directory.CreateDirectory(folder);
