@@ -5,19 +5,13 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        float fixedAspect = -1;
-
         public float fieldOfView { get; set; } = 60;
 
         public float nearClipPlane { get; set; } = .3f;
 
         public float farClipPlane { get; set; } = 1000;
 
-        public float aspect
-        {
-            get { return fixedAspect > 0 ? fixedAspect : (float)Screen.width / Screen.height; }
-            set { fixedAspect = value; }
-        }
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         public Color backgroundColor { get; set; }
 

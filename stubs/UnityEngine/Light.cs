@@ -1,13 +1,13 @@
 // Stand-in for the Unity engine: Light keeps its settings and lights nothing.
 namespace UnityEngine
 {
-    public enum LightType { Directional = 1, Point = 2 }
+    public enum LightType { Directional = 1 }
 
     public enum LightShadows { None = 0, Soft = 2 }
 
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
+        public LightType type { get; set; }
 
         public Color color { get; set; } = Color.white;
 

@@ -8,11 +8,9 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
         internal byte[] bytes = new byte[0];
-
-        public void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -20,13 +18,11 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { bytes = data ?? new byte[0]; }
     }
 
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] bytes = new byte[0];
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
-
-        public void Dispose() { }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler

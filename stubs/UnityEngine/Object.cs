@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public class Object
     {
@@ -97,7 +97,6 @@ namespace UnityEngine
                 if (g is T direct) found.Add(direct);
                 foreach (var c in g.components) if (c is T t && !c.destroyed) found.Add(t);
             }
-            if (sortMode == FindObjectsSortMode.InstanceID) found.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
             return found.ToArray();
         }
 

@@ -136,8 +136,6 @@ namespace UnityEngine
         {
             t = float.PositiveInfinity;
             if (sharedMesh == null) return false;
-            var b = sharedMesh.bounds;
-            if (!BoxHit(b.min, b.min + b.size, origin, step, out _)) return false;
             var v = sharedMesh.VerticesShared;
             var tri = sharedMesh.TrianglesShared;
             bool any = false;

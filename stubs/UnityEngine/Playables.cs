@@ -3,7 +3,7 @@ using UnityEngine.Playables;
 
 namespace UnityEngine.Playables
 {
-    public enum DirectorUpdateMode { GameTime = 1, Manual = 3 }
+    public enum DirectorUpdateMode { Manual = 3 }
 
     public interface IPlayable { }
 

@@ -44,7 +44,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum AmbientMode { Skybox = 0, Trilight = 1 }
+    public enum AmbientMode { Trilight = 1 }
 
-    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+    public enum IndexFormat { UInt32 = 1 }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View = 0, TransformZ = 1 }
+    public enum LineAlignment { TransformZ = 1 }
 
     public class Renderer : Component
     {
