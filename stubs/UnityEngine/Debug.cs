@@ -15,7 +15,7 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             // The script's frames; the reflection that called the script is the host's, not the script's.
-            var frames = (exception.StackTrace ?? "").Split('\n').Where(line => !line.TrimStart().StartsWith("at System.Reflection."));
+            var frames = (exception.StackTrace ?? "").Split('\n').Where(line => !line.TrimStart().StartsWith("at System.Reflection.") && !line.TrimStart().StartsWith("at InvokeStub_"));
             Console.Error.WriteLine(exception.GetType().FullName + ": " + exception.Message + Environment.NewLine + string.Join("\n", frames));
             Console.Error.Flush();
         }
