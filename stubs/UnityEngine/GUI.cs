@@ -76,10 +76,12 @@ namespace UnityEngine
         }
 
         // A text control takes queued typing when it has keyboard focus, or when no text control
-        // had focus in the last pass; it then keeps the focus.
+        // had focus in the last pass; it then keeps the focus. A click whose text begins its
+        // contents focuses it, as a click on the field would.
         internal static string TextControl(string kind, Rect position, string text)
         {
             int id = NextControl(true);
+            if (enabled && !string.IsNullOrEmpty(text) && GuiHost.TakeClick(text)) { GUIUtility.keyboardControl = id; textFocused = true; }
             if ((id == GUIUtility.keyboardControl || !textFocused || GUIUtility.keyboardControl == 0) && enabled && GuiHost.TakeType(out var typed))
             {
                 text = typed;
