@@ -40,7 +40,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // What a file holds by its kind; a placeholder prefab is an empty GameObject named after it.
+        // What a file holds by its kind: a TextAsset from .json or .txt, and from a placeholder .prefab an empty GameObject named after it.
         static Object Asset(string file)
         {
             if (loaded.TryGetValue(file, out var cached) && cached != null) return cached;
@@ -49,15 +49,8 @@ namespace UnityEngine
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".json":
-                case ".txt":
-                case ".bytes":
-                case ".csv":
-                case ".xml": asset = new TextAsset(File.ReadAllText(file)); break;
+                case ".txt": asset = new TextAsset(File.ReadAllText(file)); break;
                 case ".prefab": asset = new GameObject(name, true); break;
-                case ".mat": asset = new Material(Shader.Find("Standard")); break;
-                case ".shader": asset = Shader.Find(name); break;
-                case ".anim": asset = new AnimationClip(); break;
-                case ".controller": asset = new RuntimeAnimatorController(); break;
                 default: return null;
             }
             asset.name = name;
