@@ -19,14 +19,17 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
 
         public Island()
         {
-            // Paradise on and off again leaves the size at 1 with the ordinary rules; the first text
-            // field on the arrival screen after the route search is the transport capacity.
+            // Paradise on and off again leaves the size at 1 with the ordinary rules. A click on a
+            // text field's contents focuses it: the capacity (180), aboard (100), then the first
+            // field beginning with 1 is the minimum, and 4 the maximum.
             Run = Player.Run(Home, 3000, Lines(
-                "wait 20", "click New Game", "type Test cove", "click  Paradise", "click  Paradise", "click Tropical",
+                "wait 20", "click New Game", "click First shore", "type Test cove", "click  Paradise", "click  Paradise", "click Tropical",
                 "click Generate World", "click Add stranding", "click Deliberate castaways",
-                "click Departure", "type Porto", "click Porto", "click Destination", "type Denver", "click Denver",
-                "type abc", "click Generate group preview", "shot " + Path.Combine(Home, "refused.png"),
-                "type 180", "click Generate group preview", "click Land this group",
+                "click Departure", "click London", "type Porto", "click Porto ·",
+                "click Destination", "click New York", "type Denver", "click Denver ·",
+                "click 180", "type abc", "click Generate group preview", "shot " + Path.Combine(Home, "refused.png"),
+                "click abc", "type 50", "click 100", "type 20", "click 1", "type 3", "click 4", "type 3",
+                "click Generate group preview", "click Land this group",
                 "key Space", "click 360", "wait 300", "click Save", "wait 1", "click Menu", "click Exit"),
                 "--scene", "TelneMex.ExplorerApp");
             string path = SavePath(Home);
@@ -67,7 +70,7 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
         Assert.Equal("OPO", incident.GetProperty("origin").GetProperty("code").GetString());
         Assert.Equal("DEN", incident.GetProperty("destination").GetProperty("code").GetString());
         var people = save.GetProperty("survivors").GetProperty("people").EnumerateArray().ToList();
-        Assert.InRange(people.Count, 1, 4);
+        Assert.Equal(3, people.Count);
         Assert.All(people, p => Assert.NotEmpty(p.GetProperty("notes").EnumerateArray()));
         Assert.All(people, p => Assert.NotEmpty(p.GetProperty("decisions").EnumerateArray()));
         // The island starts at 14:00; five hours at 360× have passed.
