@@ -123,7 +123,8 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text, GUIStyle style) { return ClickControl("Button", position, text, text); }
 
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return ClickControl("Button", position, content.text, content.text); }
+        // An icon button, which has no text, is known by its tooltip, in a capture and to a click.
+        public static bool Button(Rect position, GUIContent content, GUIStyle style) { string name = string.IsNullOrEmpty(content.text) ? content.tooltip : content.text; return ClickControl("Button", position, name, name); }
 
         public static void DrawTexture(Rect position, Texture image) { }
 
