@@ -40,7 +40,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // What a file holds by its kind: a TextAsset from .json or .txt, and from a placeholder .prefab an empty GameObject named after it.
+        // What a file holds by its kind: a TextAsset from .json or .txt, and from a placeholder .prefab a GameObject named after it with the components its lines name (none when empty).
         static Object Asset(string file)
         {
             if (loaded.TryGetValue(file, out var cached) && cached != null) return cached;
@@ -50,7 +50,10 @@ namespace UnityEngine
             {
                 case ".json":
                 case ".txt": asset = new TextAsset(File.ReadAllText(file)); break;
-                case ".prefab": asset = new GameObject(name, true); break;
+                case ".prefab":
+                    var prefab = new GameObject(name, true);
+                    foreach (var line in File.ReadAllLines(file)) prefab.AddComponentUnawake(typeof(Component).Assembly.GetType("UnityEngine." + line.Trim(), true));
+                    asset = prefab; break;
                 default: return null;
             }
             asset.name = name;
