@@ -15,7 +15,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!gameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
             var coroutine = new Coroutine(this, routine);
