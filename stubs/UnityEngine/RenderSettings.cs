@@ -23,17 +23,16 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 5;
-
         public static string[] names { get { return new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" }; } }
 
         public static float shadowDistance { get; set; } = 150;
 
         public static int vSyncCount { get; set; } = 1;
 
-        public static int GetQualityLevel() { return level; }
+        // The player keeps the chosen level among its own preferences, so it is back after a restart.
+        public static int GetQualityLevel() { return PlayerPrefs.GetInt("UnityGraphicsQuality", 5); }
 
-        public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); }
+        public static void SetQualityLevel(int index) { PlayerPrefs.SetInt("UnityGraphicsQuality", Mathf.Clamp(index, 0, names.Length - 1)); }
     }
 
     public static class StaticBatchingUtility
