@@ -1,0 +1,66 @@
+using Xunit;
+
+namespace TelneMex.Tests;
+
+/// <summary>
+/// ExplorerApp's self-test switches (the second half of them): each drives the real game on a world
+/// of its own, writes its files into the folder given and prints its _OK line before it quits.
+/// </summary>
+public class SelfTestsB : IDisposable
+{
+    readonly string root = Directory.CreateTempSubdirectory("selftests-b").FullName;
+
+    public void Dispose() => Directory.Delete(root, true);
+
+    string Out => Path.Combine(root, "out");
+
+    Player.Result SelfTest(params string[] args) =>
+        Player.Run(Path.Combine(root, "home"), 20000, null, ["--scene", "TelneMex.ExplorerApp", .. args, "--light-ui"]);
+
+    static void EndsIn(Player.Result run, string ok) => Assert.True(run.ExitCode == 0 && run.Output.Contains(ok), run.Output);
+
+    [Theory]
+    [InlineData("--notification-selftest", "NOTIFICATIONS_DISABLED_TEST_OK", "notification-test-save.json")]
+    [InlineData("--overlay-selftest", "OVERLAY_CAMERA_TEST_OK", "journal-map-2560.png")]
+    [InlineData("--wildfire-visual-selftest", "WILDFIRE_VISUAL_TEST_OK", "vegetation-fire-night.png")]
+    [InlineData("--controls-selftest", "CONTROLS_TEST_OK", "settings-sharing.png")]
+    [InlineData("--feedback-selftest", "ANIMATION_FEEDBACK_TEST_OK", "Animation feedback/notes.json")]
+    [InlineData("--size-selftest", "ISLAND_SIZE_RUNTIME_TEST_OK", "island-size-10.png")]
+    public void TheSelfTestEndsInItsOkLine(string name, string ok, string file)
+    {
+        EndsIn(SelfTest(name, Out), ok);
+        Assert.True(File.Exists(Path.Combine(Out, file)), file);
+    }
+
+    [Fact]
+    public void TheHudReviewPublishesItsStateUntilFinishAppears()
+    {
+        string state = Path.Combine(Out, "ui-state.json");
+        var finish = Task.Run(async () =>
+        {
+            for (int i = 0; i < 900 && !File.Exists(state); i++) await Task.Delay(200);
+            File.WriteAllText(Path.Combine(Out, "finish"), "");
+        });
+        var run = SelfTest("--hud-review", Out);
+        Assert.True(run.ExitCode == 0 && finish.IsCompleted, run.Output);
+        Assert.Contains("\"ready\": true", File.ReadAllText(state));
+    }
+
+    [Fact]
+    public void TheDayFourReplayFollowsItsPeopleThroughAnHourOfASavedIsland()
+    {
+        // A plane crash of four aboard that all reach a size-1 island: people 1 to 4, of whom the
+        // replay follows person 1. Landing saves the island.
+        string home = Path.Combine(root, "home");
+        var landed = Player.Run(home, 3000, string.Join("\n",
+            "wait 20", "click New Game", "click  Paradise", "click  Paradise", "click Tropical", "click Generate World",
+            "click Add stranding", "type 90", "click 100", "type 4", "click 6", "type 0", "click 1", "type 4",
+            "click Generate group preview", "click Land this group", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
+        Assert.True(landed.ExitCode == 0 && !landed.Output.Contains("no control took"), landed.Output);
+        string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
+        EndsIn(SelfTest("--day-four-replay", Out, save), "DAY_FOUR_REPLAY_OK");
+        var tracked = File.ReadAllLines(Path.Combine(Out, "tracked-survivors.txt"));
+        Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" before "));
+        Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" after "));
+    }
+}
