@@ -95,7 +95,7 @@ namespace TelneMex
             var alliance = AllianceOf(p.id); ExpansionAssert(alliance == null, "physical grouping must not create an alliance");
             // Torches: craftable carried light and standing light with finite fuel.
             p.position = shelter.position; p.siteId = shelter.cellId; p.wood = 20; unknown.litterKg = 20; world.state.rainMmHour = 0; world.state.windMS = 1;
-            var camp_fire = CreateCampfire(p);
+            var camp_fire = CreateCampfire(p); camp_fire.position = p.position + Vector3.right * 2;
             ExpansionAssert(CraftTorch(p, false) && LightTorch(p, null), "a carried torch must be craftable and lightable from fire");
             float carried = p.torchFuelKg; AdvanceTorches(60); ExpansionAssert(p.torchFuelKg < carried, "a carried torch must burn finite fuel");
             ExpansionAssert(CraftTorch(p, true), "standing torch creation");
