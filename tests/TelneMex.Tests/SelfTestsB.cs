@@ -6,7 +6,8 @@ namespace TelneMex.Tests;
 /// ExplorerApp's self-test switches (the second half of them): each drives the real game on a world
 /// of its own, writes its files into the folder given and prints its _OK line before it quits.
 /// --contact-review completes too but is left out for its 100 s; --animation-selftest stops at its
-/// humanoid-rig check and --saved-run-replay at its water-search check, which the stand-in cannot meet.
+/// humanoid-rig check (no rig under the stand-in) and --saved-run-replay at its water-search check (in
+/// every save made here each survivor has already seen fresh water).
 /// </summary>
 public class SelfTestsB : IDisposable
 {
