@@ -55,10 +55,10 @@ public static class Player
         using var p = Process.Start(start);
         var output = p.StandardOutput.ReadToEndAsync();
         var error = p.StandardError.ReadToEndAsync();
-        if (!p.WaitForExit(TimeSpan.FromMinutes(3)))
+        if (!p.WaitForExit(TimeSpan.FromMinutes(6)))
         {
             p.Kill(true);
-            throw new TimeoutException("the player ran over 3 minutes: " + string.Join(" ", args));
+            throw new TimeoutException("the player ran over 6 minutes: " + string.Join(" ", args));
         }
         return new Result(p.ExitCode, output.Result + error.Result);
     }

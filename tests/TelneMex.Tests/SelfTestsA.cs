@@ -5,7 +5,6 @@ namespace TelneMex.Tests;
 /// <summary>
 /// ExplorerApp's self-test switches (the first half of them), each run through the player on the
 /// worlds its coroutine builds: it must quit after its _OK line, having written the file named.
-/// --paradise-selftest passes too but is left out: its 72 simulated hours take some 150 s alone.
 /// </summary>
 public class SelfTestsA : IDisposable
 {
@@ -24,6 +23,7 @@ public class SelfTestsA : IDisposable
     [InlineData("--incident-selftest", "INCIDENT_RUNTIME_TEST_OK", "incident-validation.json", "\"tenStrandingProfiles\":true")]
     [InlineData("--region-selftest", "REGION_099_TEST_OK", "region-test-save.json", "\"seed\":\"Region-099\"")]
     [InlineData("--interaction-selftest", "INTERACTION_RUNTIME_TEST_OK", "interaction-save.json", "\"seed\":\"Interaction-review\"")]
+    [InlineData("--paradise-selftest", "PARADISE_TEST_OK", "paradise-validation.json", "\"simulatedHours\":72")]
     public void TheSwitchQuitsAfterItsOkLine(string name, string ok, string file, string content)
     {
         string folder = Path.Combine(root, "out");

@@ -5,7 +5,7 @@ namespace TelneMex.Tests;
 /// <summary>
 /// ExplorerApp's self-test switches (the second half of them): each drives the real game on a world
 /// of its own, writes its files into the folder given and prints its _OK line before it quits.
-/// --contact-review completes too but is left out for its 100 s; --animation-selftest stops at its
+/// --contact-review ends in its completion line; --animation-selftest stops at its
 /// humanoid-rig check (no rig under the stand-in) and --saved-run-replay at its water-search check (in
 /// every save made here each survivor has already seen fresh water).
 /// </summary>
@@ -18,7 +18,7 @@ public class SelfTestsB : IDisposable
     string Out => Path.Combine(root, "out");
 
     Player.Result SelfTest(params string[] args) =>
-        Player.Run(Path.Combine(root, "home"), 20000, null, ["--scene", "TelneMex.ExplorerApp", .. args, "--light-ui"]);
+        Player.Run(Path.Combine(root, "home"), 60000, null, ["--scene", "TelneMex.ExplorerApp", .. args, "--light-ui"]);
 
     static void EndsIn(Player.Result run, string ok) => Assert.True(run.ExitCode == 0 && run.Output.Contains(ok), run.Output);
 
@@ -29,6 +29,7 @@ public class SelfTestsB : IDisposable
     [InlineData("--controls-selftest", "CONTROLS_TEST_OK", "settings-sharing.png")]
     [InlineData("--feedback-selftest", "ANIMATION_FEEDBACK_TEST_OK", "Animation feedback/notes.json")]
     [InlineData("--size-selftest", "ISLAND_SIZE_RUNTIME_TEST_OK", "island-size-10.png")]
+    [InlineData("--contact-review", "CONTACT_REVIEW_COMPLETE", "contact-review.json")]
     public void TheSelfTestEndsInItsOkLine(string name, string ok, string file)
     {
         EndsIn(SelfTest(name, Out), ok);
