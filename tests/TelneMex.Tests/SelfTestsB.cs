@@ -6,8 +6,7 @@ namespace TelneMex.Tests;
 /// ExplorerApp's self-test switches (the second half of them): each drives the real game on a world
 /// of its own, writes its files into the folder given and prints its _OK line before it quits.
 /// --contact-review ends in its completion line; --animation-selftest stops at its
-/// humanoid-rig check (no rig under the stand-in) and --saved-run-replay at its water-search check (in
-/// every save made here each survivor has already seen fresh water).
+/// humanoid-rig check (no rig under the stand-in).
 /// </summary>
 public class SelfTestsB : IDisposable
 {
@@ -66,5 +65,25 @@ public class SelfTestsB : IDisposable
         var tracked = File.ReadAllLines(Path.Combine(Out, "tracked-survivors.txt"));
         Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" before "));
         Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" after "));
+    }
+
+    [Fact]
+    public void TheSavedRunReplayFindsAnUrgentChangeOfPlanAndAWaterSearch()
+    {
+        // Twelve from a plane crash on the size-10 island of seed Scan-5, saved 16 simulated hours
+        // after landing (960 frames at 360×): some of them have still seen no fresh water, and in the
+        // two hours replayed one of them reconsiders a plan under pressure.
+        string home = Path.Combine(root, "home");
+        var played = Player.Run(home, 3000, string.Join("\n",
+            "wait 20", "click New Game", "click First shore", "type Scan-5", "click Tropical", "click Generate World",
+            "click Add stranding", "click 180", "type 80", "click 100", "type 30", "click 1", "type 12", "click 4", "type 12",
+            "click Generate group preview", "click Land this group", "key Space", "click 360", "wait 961",
+            "click Save", "wait 1", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
+        Assert.True(played.ExitCode == 0 && !played.Output.Contains("no control took"), played.Output);
+        string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
+        string before = File.ReadAllText(save);
+        EndsIn(SelfTest("--saved-run-replay", Out, save), "SAVED_RUN_REPLAY_OK");
+        Assert.Contains("\"unknownWaterSearches\":", File.ReadAllText(Path.Combine(Out, "saved-run-replay.json")));
+        Assert.Equal(before, File.ReadAllText(save));
     }
 }
