@@ -7,7 +7,7 @@ namespace TelneMex {
 /// fall back to the NA pool. A full name is the given name followed by the family name.
 /// </summary>
 public static class SurvivorNames {
- static readonly Dictionary<string,string[]> Surnames=new(){["EU"]=new[]{"Rossi","Müller","García","Novak","Dubois","Jansen","Kowalski","Andersen"},["AS"]=new[]{"Sharma","Wang","Kim","Tanaka","Nguyen","Santoso","Chen","Patel"},["AF"]=new[]{"Mensah","Okafor","Diallo","Mwangi","Haddad","Abebe","Nkosi","Traoré"},["NA"]=new[]{"Smith","Johnson","Hernández","Brown","Williams","Martin","Lopez","Davis"},["SA"]=new[]{"Silva","Rodríguez","Gómez","Pereira","Fernández","Costa","Rojas","Torres"},["OC"]=new[]{"Wilson","Taylor","Ngata","Thompson","Anderson","Walker","Tuilagi","Campbell"}};
+ static readonly Dictionary<string,string[]> Surnames=new(){["EU"]=new[]{"Smith","Martin","Garcia","Rossi","Müller","Novak","Dubois","Kowalski"},["AS"]=new[]{"Sharma","Wang","Kim","Tanaka","Nguyen","Santoso","Chen","Patel"},["AF"]=new[]{"Mensah","Okafor","Diallo","Mwangi","Haddad","Abebe","Nkosi","Traoré"},["NA"]=new[]{"Smith","Johnson","Garcia","Brown","Williams","Martin","Lopez","Davis"},["SA"]=new[]{"Silva","Rodríguez","Gómez","Pereira","Fernández","Costa","Rojas","Torres"},["OC"]=new[]{"Wilson","Taylor","Ngata","Thompson","Anderson","Walker","Tuilagi","Campbell"}};
  public static string Surname(Person p,System.Random r){var pool=Surnames.ContainsKey(p.homeRegion)?Surnames[p.homeRegion]:Surnames["NA"];return pool[r.Next(pool.Length)];}
  public static string Full(Person p)=>string.IsNullOrEmpty(p.familyName)?p.givenName:p.givenName+" "+p.familyName;
  /// <summary>
