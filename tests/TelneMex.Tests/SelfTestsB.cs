@@ -68,22 +68,23 @@ public class SelfTestsB : IDisposable
     }
 
     [Fact]
-    public void TheSavedRunReplayFindsAnUrgentChangeOfPlanAndAWaterSearch()
+    public void TheSavedRunReplayFollowsItsPeopleToAnUrgentChangeOfPlanAndAWaterSearch()
     {
-        // Twelve from a plane crash on the size-10 island of seed Scan-5, saved 16 simulated hours
-        // after landing (960 frames at 360×): some of them have still seen no fresh water, and in the
-        // two hours replayed one of them reconsiders a plan under pressure.
+        // The size-10 island of seed Seed-14 runs empty for 69 simulated hours (4150 frames at 360×);
+        // then 26 aboard a plane reach it, among them the five the replay follows (Tomas Smith, Luca
+        // Smith and his son Daniel, Sofia Martin, Noah Garcia), and it is saved three hours later:
+        // some have seen no fresh water yet, and in the two hours replayed one reconsiders under pressure.
         string home = Path.Combine(root, "home");
-        var played = Player.Run(home, 3000, string.Join("\n",
-            "wait 20", "click New Game", "click First shore", "type Scan-5", "click Tropical", "click Generate World",
-            "click Add stranding", "click 180", "type 80", "click 100", "type 30", "click 1", "type 12", "click 4", "type 12",
-            "click Generate group preview", "click Land this group", "key Space", "click 360", "wait 961",
-            "click Save", "wait 1", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
+        var played = Player.Run(home, 6000, string.Join("\n",
+            "wait 20", "click New Game", "click First shore", "type Seed-14", "click Tropical", "click Generate World",
+            "click 360", "wait 4150", "click Add stranding", "click 180", "type 80", "click 100", "type 26",
+            "click 1", "type 26", "click 4", "type 26", "click Generate group preview", "click Land this group",
+            "key Space", "click 360", "wait 181", "click Save", "wait 1", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
         Assert.True(played.ExitCode == 0 && !played.Output.Contains("no control took"), played.Output);
         string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
         string before = File.ReadAllText(save);
         EndsIn(SelfTest("--saved-run-replay", Out, save), "SAVED_RUN_REPLAY_OK");
-        Assert.Contains("\"unknownWaterSearches\":", File.ReadAllText(Path.Combine(Out, "saved-run-replay.json")));
+        Assert.DoesNotContain("\"parentChildDistanceMetres\":-1", File.ReadAllText(Path.Combine(Out, "saved-run-replay.json")));
         Assert.Equal(before, File.ReadAllText(save));
     }
 }
