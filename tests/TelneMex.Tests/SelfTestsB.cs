@@ -52,19 +52,19 @@ public class SelfTestsB : IDisposable
     [Fact]
     public void TheDayFourReplayFollowsItsPeopleThroughAnHourOfASavedIsland()
     {
-        // A plane crash of four aboard that all reach a size-1 island: people 1 to 4, of whom the
-        // replay follows person 1. Landing saves the island.
+        // A plane crash of 80 aboard that all reach a size-1 island: people 1 to 80, among them the
+        // eleven the replay follows. Landing saves the island.
         string home = Path.Combine(root, "home");
         var landed = Player.Run(home, 3000, string.Join("\n",
             "wait 20", "click New Game", "click  Paradise", "click  Paradise", "click Tropical", "click Generate World",
-            "click Add stranding", "type 90", "click 100", "type 4", "click 6", "type 0", "click 1", "type 4",
+            "click Add stranding", "click 180", "type 80", "click 100", "type 80", "click 1", "type 80", "click 4", "type 80",
             "click Generate group preview", "click Land this group", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
         Assert.True(landed.ExitCode == 0 && !landed.Output.Contains("no control took"), landed.Output);
         string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
         EndsIn(SelfTest("--day-four-replay", Out, save), "DAY_FOUR_REPLAY_OK");
         var tracked = File.ReadAllLines(Path.Combine(Out, "tracked-survivors.txt"));
-        Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" before "));
-        Assert.Single(tracked, l => l.StartsWith("1 ") && l.Contains(" after "));
+        Assert.Equal(11, tracked.Count(l => l.Contains(" before ")));
+        Assert.Equal(11, tracked.Count(l => l.Contains(" after ")));
     }
 
     [Fact]
