@@ -58,16 +58,6 @@ namespace TelneMex
 
             internal static readonly gz ava = new gz();
 
-            internal int bgr(Person p)
-            {
-                return p.values.weights.Count;
-            }
-
-            internal int bgs(Person p)
-            {
-                return p.values.weights.Count;
-            }
-
             internal bool bgt(Person p)
             {
                 return !p.values.initialized;
@@ -255,11 +245,11 @@ namespace TelneMex
             {
                 WorldSettings legacy = JsonUtility.FromJson<WorldSettings>(File.ReadAllText(legacyPath));
                 int legacyPeople = legacy.survivors.people.Count;
-                int legacyTotal = legacy.survivors.people.Sum(new Func<Person, int>(gz.ava.bgr));
+                int legacyTotal = legacy.survivors.people.Sum(new Func<Person, int>(gz.ava.SavedValueCount));
                 int legacyHour = legacy.ecology.hour;
                 yield return GenerateWorld(legacy, true);
                 if (survivors.state.people.Count != legacyPeople || ecology.state.hour != legacyHour ||
-                    survivors.state.people.Sum(new Func<Person, int>(gz.ava.bgs)) != legacyTotal ||
+                    survivors.state.people.Sum(new Func<Person, int>(gz.ava.CurrentValueCount)) != legacyTotal ||
                     survivors.state.people.Any(new Func<Person, bool>(gz.ava.bgt)))
                     throw new Exception("Old save values migration failed");
                 SaveWorld();

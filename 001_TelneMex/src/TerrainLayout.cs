@@ -61,7 +61,6 @@ namespace TelneMex
             for (int i = 1; i <= 512; i++) { Vector2 p = Boundary(i * Mathf.PI * 2 / 512); measured += previous.x * p.y - p.x * previous.y; previous = p; }
             scale *= Mathf.Sqrt(1e7f / (float) (System.Math.Abs(measured) * .5));
         }
-        float Fraction(float x, float z) => new Vector2(x, z).magnitude / Mathf.Max(1, Boundary(Mathf.Atan2(z, x)).magnitude);
         /// <summary>
         /// Places the landform's peaks, then the streams, a lake with its outlet and a pond, and files
         /// the stream segments by map cell.
@@ -81,7 +80,7 @@ namespace TelneMex
                 var peak = peaks[i % peaks.Count]; float angle = rotation + i * Mathf.PI * 2 / streams + Range(-.4f, .4f);
                 Vector2 dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)), source = peak.at + dir * Range(150, 250);
                 // Sources past 0.6 of the way to the shore are pulled inland.
-                float f = Fraction(source.x, source.y); if (f > .6f) source *= .6f / f;
+                float f = g.CanonicalFraction(source.x, source.y); if (f > .6f) source *= .6f / f;
                 AddStream(source, dir, float.MaxValue);
             }
             lake = lake && AddLake("Lake", .15f, .35f, Range(90, 150), form == 2);
@@ -132,7 +131,7 @@ namespace TelneMex
                 float h = Ground(p.x, p.y), was = surface; surface = Mathf.Max(0, Mathf.Min(surface - .02f, h - .8f)); flat = surface < was - .03f ? 0 : flat + 1;
                 float other = 0; bool joins = step > 0 && Nearest(p.x, p.y, 10, out _, out other) != null; if (joins) surface = Mathf.Min(surface, other);
                 stream.path.Add(new Vector3(p.x, surface, p.y));
-                if (joins || Fraction(p.x, p.y) > 1.02f) break;
+                if (joins || g.CanonicalFraction(p.x, p.y) > 1.02f) break;
                 Vector2 slope = new Vector2(Land(p.x + 10, p.y) - Land(p.x - 10, p.y), Land(p.x, p.y + 10) - Land(p.x, p.y - 10));
                 Vector2 down = slope.magnitude > .01f ? slope.normalized * -1 : Vector2.zero;
                 dir = (down + dir * 2.5f + p.normalized * (.35f + flat * .05f)).normalized; p += dir * 20;
@@ -144,7 +143,7 @@ namespace TelneMex
         // plus the landform's peaks.
         float Land(float x, float z, bool town = true)
         {
-            float c = Fraction(x, z);
+            float c = g.CanonicalFraction(x, z);
             // Past the shoreline the seabed sinks 12 m for each unit of fraction beyond 1.
             if (c > 1) return -12 * (c - 1) - 1;
             float wideMass = Mathf.PerlinNoise(x * .0008f + g.offset, z * .0008f + g.offset + 25), hills = Mathf.PerlinNoise(x * .003f + g.offset + 7, z * .003f + g.offset + 38), high = 0;
