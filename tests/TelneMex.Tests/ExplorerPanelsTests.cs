@@ -20,10 +20,10 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
 
         public Island()
         {
-            Run = Player.Run(Home, 2000, Lines("click New Game", "click  Paradise", "click  Paradise", "click Generate World",
+            Run = Player.Run(Home, 2000, Player.Lines("click New Game", "click  Paradise", "click  Paradise", "click Generate World",
                 "click Add stranding", "click Generate group preview", "click Land this group",
                 "click Play", "click 360×", "wait 60", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
-            Save = JsonDocument.Parse(File.ReadAllText(SavePath(Home))).RootElement;
+            Save = JsonDocument.Parse(File.ReadAllText(Player.SavePath(Home))).RootElement;
         }
 
         public void Dispose() => Directory.Delete(Home, true);
@@ -35,7 +35,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     public ExplorerPanelsTests(Island island)
     {
         this.island = island;
-        Played(island.Run);
+        Player.Played(island.Run);
         foreach (var file in Directory.GetFiles(island.Home, "*", SearchOption.AllDirectories).Where(f => f.Contains("unity3d")))
         {
             string copy = Path.Combine(home, Path.GetRelativePath(island.Home, file));
@@ -46,19 +46,9 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
 
     public void Dispose() => Directory.Delete(home, true);
 
-    static string Lines(params string[] steps) => string.Join("\n", steps) + "\n";
-
-    static string SavePath(string home) => Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
-
-    static void Played(Player.Result r)
-    {
-        Assert.True(r.ExitCode == 0, r.Output);
-        Assert.DoesNotContain("no control took", r.Output);
-    }
-
     // Continues the copied island, plays the steps and quits through Menu and Exit.
     Player.Result Continue(int frames, params string[] steps) =>
-        Player.Run(home, frames, Lines(steps.Prepend("click Continue").Append("click Menu").Append("click Exit").ToArray()), "--scene", "TelneMex.ExplorerApp");
+        Player.Run(home, frames, Player.Lines(steps.Prepend("click Continue").Append("click Menu").Append("click Exit").ToArray()), "--scene", "TelneMex.ExplorerApp");
 
     // A capture taken by the step "shot NAME": one control a line, kind, rect and text.
     string[][] Shot(string name) => File.ReadAllLines(Path.Combine(home, name + ".txt")).Select(l => l.Split('\t')).ToArray();
@@ -71,7 +61,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     [Fact]
     public void RosterViewListsTheLandedPeople()
     {
-        Played(Continue(600, "click Survivors", "click View:", "click Arrival groups", "wait 1", "shot " + Path.Combine(home, "view")));
+        Player.Played(Continue(600, "click Survivors", "click View:", "click Arrival groups", "wait 1", "shot " + Path.Combine(home, "view")));
         var view = Shot("view");
         Assert.Contains(view, c => c[0] == "Button" && c[2] == "▾ Plane crash · group 1 (" + People.Count + ")");
         Assert.All(People, p => Assert.Contains(view, c => c[0] == "Button" && c[2].StartsWith(p.GetProperty("name").GetString() + " · ")));
@@ -81,7 +71,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     public void CharacterJournalHoldsTheirEntries()
     {
         var person = People[0];
-        Played(Continue(600, "click Survivors", "click " + person.GetProperty("name").GetString(), "click Personal journal", "wait 1", "shot " + Path.Combine(home, "journal")));
+        Player.Played(Continue(600, "click Survivors", "click " + person.GetProperty("name").GetString(), "click Personal journal", "wait 1", "shot " + Path.Combine(home, "journal")));
         string journal = Joined(Shot("journal"));
         Assert.Contains("Personal journal", journal);
         var notes = person.GetProperty("notes").EnumerateArray().ToList();
@@ -96,7 +86,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
         var actions = island.Save.GetProperty("survivors").GetProperty("history").EnumerateArray()
             .Where(e => e.GetProperty("name").GetString() == name && e.GetProperty("kind").GetString() == "Action started").Select(e => e.GetProperty("text").GetString()).ToList();
         Assert.NotEmpty(actions);
-        Played(Continue(600, "click Island log", "type " + name, "click Actions", "wait 1", "shot " + Path.Combine(home, "log"), "click Close"));
+        Player.Played(Continue(600, "click Island log", "type " + name, "click Actions", "wait 1", "shot " + Path.Combine(home, "log"), "click Close"));
         var log = Shot("log");
         Assert.Contains(log, c => c[0] == "Label" && actions.Contains(c[2]));
         Assert.Contains(log, c => c[0] == "Button" && c[2] == name);
@@ -107,7 +97,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     public void AuditReportsItsThreeYears()
     {
         // Three runs of 1095 days, three days a frame.
-        Played(Continue(2000, "click World", "click World systems", "click Audit", "click Run 3-year comparative audit", "wait 1110", "shot " + Path.Combine(home, "audit")));
+        Player.Played(Continue(2000, "click World", "click World systems", "click Audit", "click Run 3-year comparative audit", "wait 1110", "shot " + Path.Combine(home, "audit")));
         var audit = Shot("audit").Select(c => c[2]).ToList();
         Assert.Contains("Comparative audit complete. No inhabitants added.", audit);
         Assert.Equal(new[] { "Distributed managed budget (not survivor AI)", "One local harvesting area", "Strip harvesting" },
@@ -118,8 +108,8 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     [Fact]
     public void ExportFileHoldsTheExperiments()
     {
-        Played(Continue(600, "click World", "click Routines and experiments", "click Export experiment log", "wait 1", "click Close"));
-        string save = SavePath(home);
+        Player.Played(Continue(600, "click World", "click Routines and experiments", "click Export experiment log", "wait 1", "click Close"));
+        string save = Player.SavePath(home);
         var export = JsonDocument.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(save), "Experiment exports"), "experiments-*.json").Single())).RootElement;
         Assert.Equal(island.Save.GetProperty("seed").GetString(), export.GetProperty("world").GetString());
         var saved = JsonDocument.Parse(File.ReadAllText(save)).RootElement.GetProperty("survivors").GetProperty("people").EnumerateArray()
@@ -134,8 +124,8 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     public void ReboundKeySurvivesARestart()
     {
         // D is Move right's key, so Move forward takes it and Move right gets W.
-        Played(Continue(600, "click World", "click Settings and controls", "click W", "key D", "click Switch to full screen", "click Low", "click Back"));
-        Played(Player.Run(home, 600, Lines("click Settings", "wait 1", "shot " + Path.Combine(home, "settings"), "click Back", "click Exit"), "--scene", "TelneMex.ExplorerApp"));
+        Player.Played(Continue(600, "click World", "click Settings and controls", "click W", "key D", "click Switch to full screen", "click Low", "click Back"));
+        Player.Played(Player.Run(home, 600, Player.Lines("click Settings", "wait 1", "shot " + Path.Combine(home, "settings"), "click Back", "click Exit"), "--scene", "TelneMex.ExplorerApp"));
         var settings = Shot("settings").Select(c => c[2]).ToList();
         Assert.Equal("D", settings[settings.IndexOf("Move forward") + 1]);
         Assert.Equal("W", settings[settings.IndexOf("Move right") + 1]);
@@ -153,7 +143,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
         Assert.Equal(0, r.ExitCode);
         Assert.Single(r.Output.Split('\n'), l => l.StartsWith("UnityPlayer: no control took"));
         Assert.Contains("no control took \"click Submit note\"", r.Output);
-        string folder = Path.Combine(Path.GetDirectoryName(SavePath(home)), "Animation feedback");
+        string folder = Path.Combine(Path.GetDirectoryName(Player.SavePath(home)), "Animation feedback");
         var note = Assert.Single(JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "notes.json"))).RootElement.GetProperty("notes").EnumerateArray());
         Assert.Equal("Hands slip off the spade.", note.GetProperty("comment").GetString());
         Assert.Equal("Dig", note.GetProperty("motion").GetString());

@@ -22,7 +22,7 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
             // Paradise on and off again leaves the size at 1 with the ordinary rules. A click on a
             // text field's contents focuses it: the capacity (180), aboard (100), then the first
             // field beginning with 1 is the minimum, and 4 the maximum.
-            Run = Player.Run(Home, 3000, Lines(
+            Run = Player.Run(Home, 3000, Player.Lines(
                 "wait 20", "click New Game", "click First shore", "type Test cove", "click  Paradise", "click  Paradise", "click Tropical",
                 "click Generate World", "click Add stranding", "click Deliberate castaways",
                 "click Departure", "click London", "type Porto", "click Porto ·",
@@ -32,7 +32,7 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
                 "click Generate group preview", "click Land this group",
                 "key Space", "click 360", "wait 300", "click Save", "wait 1", "click Menu", "click Exit"),
                 "--scene", "TelneMex.ExplorerApp");
-            string path = SavePath(Home);
+            string path = Player.SavePath(Home);
             Save = File.ReadAllText(path);
             Backup = File.Exists(path + ".bak");
             Refused = File.ReadAllText(Path.Combine(Home, "refused.png.txt"));
@@ -45,20 +45,10 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
 
     public ExplorerStartTests(Island island) => this.island = island;
 
-    static string Lines(params string[] steps) => string.Join("\n", steps) + "\n";
-
-    static string SavePath(string home) => Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
-
-    static void Played(Player.Result r)
-    {
-        Assert.True(r.ExitCode == 0, r.Output);
-        Assert.DoesNotContain("no control took", r.Output);
-    }
-
     [Fact]
     public void NewIslandWithAStrandedGroupIsSaved()
     {
-        Played(island.Run);
+        Player.Played(island.Run);
         Assert.Contains("Transport capacity: Enter a whole number.", island.Refused);
         Assert.True(island.Backup);
         var save = JsonDocument.Parse(island.Save).RootElement;
@@ -82,16 +72,16 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
     {
         var saved = JsonDocument.Parse(island.Save).RootElement;
         string shot = Path.Combine(island.Home, "continued.png");
-        var r = Player.Run(island.Home, 1500, Lines("wait 20", "click Continue", "click Survivors", "wait 2", "shot " + shot, "click Menu", "click Exit"),
+        var r = Player.Run(island.Home, 1500, Player.Lines("wait 20", "click Continue", "click Survivors", "wait 2", "shot " + shot, "click Menu", "click Exit"),
             "--scene", "TelneMex.ExplorerApp");
-        Played(r);
+        Player.Played(r);
         string screen = File.ReadAllText(shot + ".txt");
         var people = saved.GetProperty("survivors").GetProperty("people").EnumerateArray().Select(p => p.GetProperty("name").GetString()).ToList();
         Assert.Contains("Survivors · " + people.Count, screen);
         Assert.All(people, name => Assert.Contains("\t" + name + " · ", screen));
         int hour = saved.GetProperty("ecology").GetProperty("hour").GetInt32();
         Assert.Contains($"Day {hour / 24 + 1} · {hour % 24:00}:", screen);
-        var again = JsonDocument.Parse(File.ReadAllText(SavePath(island.Home))).RootElement;
+        var again = JsonDocument.Parse(File.ReadAllText(Player.SavePath(island.Home))).RootElement;
         Assert.Equal(saved.GetProperty("worldRunId").GetString(), again.GetProperty("worldRunId").GetString());
         Assert.Equal(saved.GetProperty("cameraPosition").ToString(), again.GetProperty("cameraPosition").ToString());
     }

@@ -18,7 +18,7 @@ public class IslandAppTests : IDisposable
 
     public void Dispose() => Directory.Delete(home, true);
 
-    string Run(int frames, params string[] script) => Player.Run(home, frames, string.Join("\n", script)).Output;
+    string Run(int frames, params string[] script) => Player.Run(home, frames, Player.Lines(script)).Output;
 
     [Fact]
     public void PlayingAt30TimesTicksHoursAndSavesEverySixth()

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Xunit;
 
 namespace TelneMex.Tests;
 
@@ -62,4 +63,20 @@ public static class Player
         }
         return new Result(p.ExitCode, output.Result + error.Result);
     }
+
+    // An input script: the steps a line.
+    public static string Lines(params string[] steps) => string.Join("\n", steps) + "\n";
+
+    // ExplorerApp's save under a home.
+    public static string SavePath(string home) => Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
+
+    // The run quit by itself and every step was taken.
+    public static void Played(Result r)
+    {
+        Assert.True(r.ExitCode == 0, r.Output);
+        Assert.DoesNotContain("no control took", r.Output);
+    }
+
+    // The run quit by itself after printing its OK line.
+    public static void EndsIn(Result run, string ok) => Assert.True(run.ExitCode == 0 && run.Output.Contains(ok), run.Output);
 }

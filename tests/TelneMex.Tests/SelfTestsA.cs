@@ -28,7 +28,7 @@ public class SelfTestsA : IDisposable
     {
         string folder = Path.Combine(root, "out");
         var run = Player.Run(Path.Combine(root, "home"), 3000, null, "--scene", "TelneMex.ExplorerApp", name, folder, "--light-ui");
-        Assert.True(run.ExitCode == 0 && run.Output.Contains(ok), run.Output);
+        Player.EndsIn(run, ok);
         Assert.Contains(content, File.ReadAllText(Path.Combine(folder, file)));
     }
 }

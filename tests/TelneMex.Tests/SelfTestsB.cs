@@ -19,8 +19,6 @@ public class SelfTestsB : IDisposable
     Player.Result SelfTest(params string[] args) =>
         Player.Run(Path.Combine(root, "home"), 60000, null, ["--scene", "TelneMex.ExplorerApp", .. args, "--light-ui"]);
 
-    static void EndsIn(Player.Result run, string ok) => Assert.True(run.ExitCode == 0 && run.Output.Contains(ok), run.Output);
-
     [Theory]
     [InlineData("--notification-selftest", "NOTIFICATIONS_DISABLED_TEST_OK", "notification-test-save.json")]
     [InlineData("--overlay-selftest", "OVERLAY_CAMERA_TEST_OK", "journal-map-2560.png")]
@@ -31,7 +29,7 @@ public class SelfTestsB : IDisposable
     [InlineData("--contact-review", "CONTACT_REVIEW_COMPLETE", "contact-review.json")]
     public void TheSelfTestEndsInItsOkLine(string name, string ok, string file)
     {
-        EndsIn(SelfTest(name, Out), ok);
+        Player.EndsIn(SelfTest(name, Out), ok);
         Assert.True(File.Exists(Path.Combine(Out, file)), file);
     }
 
@@ -45,7 +43,7 @@ public class SelfTestsB : IDisposable
             File.WriteAllText(Path.Combine(Out, "finish"), "");
         });
         var run = SelfTest("--hud-review", Out);
-        Assert.True(run.ExitCode == 0 && finish.IsCompleted, run.Output);
+        Assert.True(run.ExitCode == 0 && finish.IsCompletedSuccessfully, run.Output);
         Assert.Contains("\"ready\": true", File.ReadAllText(state));
     }
 
@@ -55,13 +53,13 @@ public class SelfTestsB : IDisposable
         // A plane crash of 80 aboard that all reach a size-1 island: people 1 to 80, among them the
         // eleven the replay follows. Landing saves the island.
         string home = Path.Combine(root, "home");
-        var landed = Player.Run(home, 3000, string.Join("\n",
+        var landed = Player.Run(home, 3000, Player.Lines(
             "wait 20", "click New Game", "click  Paradise", "click  Paradise", "click Tropical", "click Generate World",
             "click Add stranding", "click 180", "type 80", "click 100", "type 80", "click 1", "type 80", "click 4", "type 80",
-            "click Generate group preview", "click Land this group", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
+            "click Generate group preview", "click Land this group", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
         Assert.True(landed.ExitCode == 0 && !landed.Output.Contains("no control took"), landed.Output);
-        string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
-        EndsIn(SelfTest("--day-four-replay", Out, save), "DAY_FOUR_REPLAY_OK");
+        string save = Player.SavePath(home);
+        Player.EndsIn(SelfTest("--day-four-replay", Out, save), "DAY_FOUR_REPLAY_OK");
         var tracked = File.ReadAllLines(Path.Combine(Out, "tracked-survivors.txt"));
         Assert.Equal(11, tracked.Count(l => l.Contains(" before ")));
         Assert.Equal(11, tracked.Count(l => l.Contains(" after ")));
@@ -75,15 +73,15 @@ public class SelfTestsB : IDisposable
         // Smith and his son Daniel, Sofia Martin, Noah Garcia), and it is saved three hours later:
         // some have seen no fresh water yet, and in the two hours replayed one reconsiders under pressure.
         string home = Path.Combine(root, "home");
-        var played = Player.Run(home, 6000, string.Join("\n",
+        var played = Player.Run(home, 6000, Player.Lines(
             "wait 20", "click New Game", "click First shore", "type Seed-14", "click Tropical", "click Generate World",
             "click 360", "wait 4150", "click Add stranding", "click 180", "type 80", "click 100", "type 26",
             "click 1", "type 26", "click 4", "type 26", "click Generate group preview", "click Land this group",
-            "key Space", "click 360", "wait 181", "click Save", "wait 1", "click Menu", "click Exit") + "\n", "--scene", "TelneMex.ExplorerApp");
+            "key Space", "click 360", "wait 181", "click Save", "wait 1", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
         Assert.True(played.ExitCode == 0 && !played.Output.Contains("no control took"), played.Output);
-        string save = Directory.GetFiles(home, "world-explorer-v1.json", SearchOption.AllDirectories).Single();
+        string save = Player.SavePath(home);
         string before = File.ReadAllText(save);
-        EndsIn(SelfTest("--saved-run-replay", Out, save), "SAVED_RUN_REPLAY_OK");
+        Player.EndsIn(SelfTest("--saved-run-replay", Out, save), "SAVED_RUN_REPLAY_OK");
         Assert.DoesNotContain("\"parentChildDistanceMetres\":-1", File.ReadAllText(Path.Combine(Out, "saved-run-replay.json")));
         Assert.Equal(before, File.ReadAllText(save));
     }

@@ -61,7 +61,7 @@ public class SharingTests : IDisposable
         try
         {
             var run = SelfTest(port, 20000);
-            Assert.True(run.ExitCode == 0 && run.Output.Contains("SAVE_SHARING_TEST_OK"), run.Output);
+            Player.EndsIn(run, "SAVE_SHARING_TEST_OK");
             string held = Path.Combine(Received, Field(Path.Combine(Out, "sharing-receipt.json"), "id"));
             string sha256 = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(Path.Combine(held, "save.analysis.json.gz"))));
             Assert.Equal(Field(Path.Combine(held, "submission.json"), "sha256"), sha256);
