@@ -105,8 +105,7 @@ namespace UnityEngine
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
         {
-            var style = GUI.skin.horizontalSlider;
-            Rect r = GUILayoutUtility.Place(100f, style.fixedHeight, true, null, options);
+            Rect r = GUILayoutUtility.Place(100f, 12f, true, null, options);
             GUI.NextControl(false);
             GuiHost.Record("Slider", GUI.ToScreen(r), value.ToString("0.###", CultureInfo.InvariantCulture));
             return value;
@@ -181,8 +180,7 @@ namespace UnityEngine
         {
             var g = current;
             float fixedWidth, fixedHeight;
-            bool? expand;
-            Options(options, out fixedWidth, out fixedHeight, out expand);
+            Options(options, out fixedWidth, out fixedHeight, out _);
             float x = g.rect.x, y = g.rect.y, width, height;
             float gap = g.count > 0 ? Spacing : 0f;
             if (g.horizontal)
@@ -212,7 +210,7 @@ namespace UnityEngine
         internal static void EndGroup()
         {
             var g = current;
-            if (g.root || g.parent == null) return;
+            if (g.root) return;
             float usedWidth = g.horizontal ? g.cursor : g.extent, usedHeight = g.horizontal ? g.extent : g.cursor;
             var used = new Rect(g.rect.x - g.padding.left, g.rect.y - g.padding.top,
                 float.IsNaN(g.fixedWidth) ? usedWidth + g.padding.horizontal : g.fixedWidth,
@@ -284,22 +282,18 @@ namespace UnityEngine
             return r;
         }
 
-        internal static Rect Place(GUIContent content, GUIStyle style, bool stretch, GUILayoutOption[] options)
+        internal static Rect Place(GUIContent content, GUIStyle style, bool stretch, GUILayoutOption[] options, float minWidth = 0f)
         {
             Vector2 size = style.CalcSize(content);
             Func<float, float> heightFor = null;
             if (style.wordWrap && style.fixedHeight <= 0f) heightFor = w => style.CalcHeight(content, w);
-            return Place(size.x, size.y, stretch, heightFor, options);
+            return Place(Math.Max(size.x, minWidth), size.y, stretch, heightFor, options);
         }
 
         // A text field is at least wide enough for a short entry.
         internal static Rect PlaceText(string text, GUIStyle style, GUILayoutOption[] options)
         {
-            var content = new GUIContent(text);
-            Vector2 size = style.CalcSize(content);
-            Func<float, float> heightFor = null;
-            if (style.wordWrap && style.fixedHeight <= 0f) heightFor = w => style.CalcHeight(content, w);
-            return Place(Math.Max(size.x, 160f), size.y, true, heightFor, options);
+            return Place(new GUIContent(text), style, true, options, 160f);
         }
 
         public static Rect GetRect(float width, float height) { return Place(width, height, false, null, null); }

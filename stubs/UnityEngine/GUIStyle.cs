@@ -24,8 +24,6 @@ namespace UnityEngine
         internal string text = "";
         internal string tooltip = "";
 
-        internal GUIContent() { }
-
         public GUIContent(string text) { this.text = text; }
 
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
@@ -126,10 +124,6 @@ namespace UnityEngine
         public GUIStyle box { get; set; }
         public GUIStyle textField { get; set; }
         public GUIStyle textArea { get; set; }
-        internal GUIStyle toggle { get; set; }
-        internal GUIStyle window { get; set; }
-        internal GUIStyle horizontalSlider { get; set; }
-        internal GUIStyle scrollView { get; set; }
 
         // The built-in skin: light text on dark controls, with Unity's usual paddings.
         internal static GUISkin Builtin()
@@ -142,16 +136,12 @@ namespace UnityEngine
                 box = Style(new RectOffset(4, 4, 4, 4), (TextAnchor)1, true, light),
                 textField = Style(new RectOffset(3, 3, 3, 3), TextAnchor.UpperLeft, false, light),
                 textArea = Style(new RectOffset(3, 3, 3, 3), TextAnchor.UpperLeft, true, light),
-                toggle = Style(new RectOffset(15, 0, 3, 0), TextAnchor.UpperLeft, false, light),
-                window = Style(new RectOffset(8, 8, 18, 8), (TextAnchor)1, false, light),
-                horizontalSlider = Style(new RectOffset(0, 0, 0, 0), TextAnchor.UpperLeft, false, light, 12f),
-                scrollView = Style(new RectOffset(0, 0, 0, 0), TextAnchor.UpperLeft, false, light),
             };
         }
 
-        static GUIStyle Style(RectOffset padding, TextAnchor alignment, bool wordWrap, Color text, float fixedHeight = 0f)
+        static GUIStyle Style(RectOffset padding, TextAnchor alignment, bool wordWrap, Color text)
         {
-            var style = new GUIStyle { padding = padding, alignment = alignment, wordWrap = wordWrap, fixedHeight = fixedHeight };
+            var style = new GUIStyle { padding = padding, alignment = alignment, wordWrap = wordWrap };
             style.normal.textColor = text;
             return style;
         }

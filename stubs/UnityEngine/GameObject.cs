@@ -69,7 +69,7 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
-            foreach (var c in components) if (c is T t && !c.destroyed) return t;
+            foreach (var c in components) if (c is T t) return t;
             return default(T);
         }
 
@@ -93,14 +93,9 @@ namespace UnityEngine
 
         static void Collect<T>(GameObject g, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !g.ActiveIgnoringScene()) return;
-            foreach (var c in g.components) if (c is T t && !c.destroyed) found.Add(t);
+            if (!includeInactive && !g.activeInHierarchy) return;
+            foreach (var c in g.components) if (c is T t) found.Add(t);
             foreach (var child in g.transform.children.ToArray()) Collect(child.gameObject, includeInactive, found);
-        }
-
-        bool ActiveIgnoringScene()
-        {
-            return activeSelf && (ownTransform.parent == null || ownTransform.parent.gameObject.ActiveIgnoringScene());
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -125,7 +120,6 @@ namespace UnityEngine
             var copy = CloneTree(parent, map);
             foreach (var pair in map) if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
             copy.name = name + "(Clone)";
-            if (!copy.InScene) return copy;
             if (copy.activeInHierarchy) Host.AwakeHierarchy(copy);
             return copy;
         }
@@ -139,7 +133,7 @@ namespace UnityEngine
             if (parent != null) copy.transform.SetParent(parent, false);
             foreach (var c in components)
             {
-                if (c is Transform || c.destroyed) continue;
+                if (c is Transform) continue;
                 Component made;
                 if (c is MonoBehaviour)
                 {

@@ -36,7 +36,6 @@ namespace UnityEngine
         internal static void StartFrame()
         {
             FrameKey = keys.Count > 0 ? keys.Dequeue() : KeyCode.None;
-            controls.Clear();
         }
 
         // A queued key is delivered first (a mouse key as a MouseDown of its button), then the

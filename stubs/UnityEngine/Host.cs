@@ -28,7 +28,7 @@ namespace UnityEngine
 
         internal static void Register(GameObject g) { objects.Add(g); }
 
-        internal static IEnumerable<GameObject> LiveObjects() { return objects.Where(g => !g.destroyed).ToArray(); }
+        internal static IEnumerable<GameObject> LiveObjects() { return objects.ToArray(); }
 
         internal static void RegisterBehaviour(MonoBehaviour b)
         {

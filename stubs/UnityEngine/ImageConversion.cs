@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: ImageConversion, a real PNG encoder for Texture2D (zlib from System.IO.Compression).
+using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -49,8 +51,8 @@ namespace UnityEngine
             var output = new MemoryStream();
             output.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
             var header = new byte[13];
-            BigEndian(header, 0, (uint)width);
-            BigEndian(header, 4, (uint)height);
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(0), (uint)width);
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(4), (uint)height);
             header[8] = 8;
             header[9] = (byte)(alpha ? 6 : 2);
             Chunk(output, "IHDR", header);
@@ -64,23 +66,15 @@ namespace UnityEngine
         static void Chunk(Stream output, string type, byte[] data)
         {
             var length = new byte[4];
-            BigEndian(length, 0, (uint)data.Length);
+            BinaryPrimitives.WriteUInt32BigEndian(length, (uint)data.Length);
             output.Write(length, 0, 4);
             var typeAndData = new byte[4 + data.Length];
             Encoding.ASCII.GetBytes(type, 0, 4, typeAndData, 0);
             data.CopyTo(typeAndData, 4);
             output.Write(typeAndData, 0, typeAndData.Length);
             var crc = new byte[4];
-            BigEndian(crc, 0, Crc32(typeAndData));
+            BinaryPrimitives.WriteUInt32BigEndian(crc, Crc32(typeAndData));
             output.Write(crc, 0, 4);
-        }
-
-        static void BigEndian(byte[] buffer, int offset, uint value)
-        {
-            buffer[offset] = (byte)(value >> 24);
-            buffer[offset + 1] = (byte)(value >> 16);
-            buffer[offset + 2] = (byte)(value >> 8);
-            buffer[offset + 3] = (byte)value;
         }
 
         static uint[] crcTable;

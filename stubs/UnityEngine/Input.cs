@@ -35,11 +35,11 @@ namespace UnityEngine
 
         public static float GetAxisRaw(string axisName) { return 0f; }
 
-        public static bool GetKey(KeyCode key) { return key != KeyCode.None && key == GuiHost.FrameKey; }
+        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == GuiHost.FrameKey; }
 
-        public static bool GetMouseButton(int button) { return GuiHost.FrameKey == KeyCode.Mouse0 + button; }
+        public static bool GetMouseButton(int button) { return GetMouseButtonDown(button); }
 
         public static bool GetMouseButtonDown(int button) { return GuiHost.FrameKey == KeyCode.Mouse0 + button; }
 

@@ -94,8 +94,7 @@ namespace UnityEngine
             foreach (var g in Host.LiveObjects())
             {
                 if (!g.activeInHierarchy) continue;
-                if (g is T direct) found.Add(direct);
-                foreach (var c in g.components) if (c is T t && !c.destroyed) found.Add(t);
+                foreach (var c in g.components) if (c is T t) found.Add(t);
             }
             return found.ToArray();
         }

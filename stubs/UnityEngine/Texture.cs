@@ -81,13 +81,10 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        internal readonly int depth;
-
         public RenderTexture(int width, int height, int depth)
         {
             w = width;
             h = height;
-            this.depth = depth;
         }
 
         public static RenderTexture active { get; set; }
