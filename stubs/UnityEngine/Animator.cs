@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Animator, Avatar, HumanPose and the clips animate nothing; a placeholder model has no humanoid avatar.
+// Stand-in for the Unity engine: Animator, Avatar, HumanPose and the clips animate nothing. Nothing makes an Avatar, so no model is
+// humanoid: the pose handler keeps no pose and HumanTrait names no muscles.
 using System;
 
 namespace UnityEngine
@@ -61,44 +62,19 @@ namespace UnityEngine
 
     public sealed class HumanPoseHandler : IDisposable
     {
-        HumanPose held;
+        public HumanPoseHandler(Avatar avatar, Transform root) { }
 
-        public HumanPoseHandler(Avatar avatar, Transform root)
-        {
-            held.bodyRotation = Quaternion.identity;
-            held.muscles = new float[HumanTrait.MuscleCount];
-        }
+        public void GetHumanPose(ref HumanPose humanPose) { }
 
-        public void GetHumanPose(ref HumanPose humanPose)
-        {
-            humanPose.bodyPosition = held.bodyPosition;
-            humanPose.bodyRotation = held.bodyRotation;
-            humanPose.muscles = (float[])held.muscles.Clone();
-        }
-
-        public void SetHumanPose(ref HumanPose humanPose)
-        {
-            held.bodyPosition = humanPose.bodyPosition;
-            held.bodyRotation = humanPose.bodyRotation;
-            if (humanPose.muscles != null) held.muscles = (float[])humanPose.muscles.Clone();
-        }
+        public void SetHumanPose(ref HumanPose humanPose) { }
 
         public void Dispose() { }
     }
 
     public static class HumanTrait
     {
-        // The muscles the scripts name.
-        static readonly string[] names =
-        {
-            "Spine Front-Back", "Spine Left-Right", "Spine Twist Left-Right", "Head Nod Down-Up",
-            "Left Upper Leg Front-Back", "Left Upper Leg In-Out", "Left Lower Leg Stretch",
-            "Right Upper Leg Front-Back", "Right Upper Leg In-Out", "Right Lower Leg Stretch",
-            "Left Forearm Stretch", "Right Forearm Stretch", "Right Hand In-Out"
-        };
+        public static int MuscleCount { get { return 0; } }
 
-        public static int MuscleCount { get { return names.Length; } }
-
-        public static string[] MuscleName { get { return (string[])names.Clone(); } }
+        public static string[] MuscleName { get { return new string[0]; } }
     }
 }

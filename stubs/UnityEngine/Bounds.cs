@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: Bounds, Ray and Plane, the boxes and rays of the scene's maths.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public struct Bounds
@@ -10,9 +12,21 @@ namespace UnityEngine
 
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        internal Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-        public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
-        internal Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+        internal Vector3 extents { get { return m_Extents; } }
+        public Vector3 min { get { return m_Center - m_Extents; } }
+        internal Vector3 max { get { return m_Center + m_Extents; } }
+
+        // The smallest box around the points (one or more).
+        internal static Bounds Around(IList<Vector3> points)
+        {
+            Vector3 min = points[0], max = points[0];
+            foreach (var p in points)
+            {
+                min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
+                max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
+            }
+            return new Bounds((min + max) * .5f, max - min);
+        }
 
         internal void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -36,8 +50,8 @@ namespace UnityEngine
 
         internal Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 
-        internal Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-        internal Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+        internal Vector3 origin { get { return m_Origin; } }
+        internal Vector3 direction { get { return m_Direction; } }
 
         public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
     }
@@ -52,9 +66,6 @@ namespace UnityEngine
             m_Normal = inNormal.normalized;
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
-
-        internal Vector3 normal { get { return m_Normal; } }
-        internal float distance { get { return m_Distance; } }
 
         // enter is the distance along the ray to the plane; it is negative, with false, when the
         // plane lies behind the ray, and 0, with false, when the ray runs parallel to it.

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Material and Shader keep their settings and draw nothing.
+// Stand-in for the Unity engine: Material keeps its colours and texture (not its floats or keywords), Shader its name; they draw nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,8 +19,6 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        Dictionary<string, float> floats = new Dictionary<string, float>();
-        HashSet<string> keywords = new HashSet<string>();
         readonly Shader shader;
 
         public Material(Shader shader)
@@ -34,8 +32,6 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
-            keywords = new HashSet<string>(source.keywords);
             mainTexture = source.mainTexture;
         }
 
@@ -49,9 +45,9 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) { colors[name] = value; }
 
-        public void SetFloat(string name, float value) { floats[name] = value; }
+        public void SetFloat(string name, float value) { }
 
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
+        public void EnableKeyword(string keyword) { }
 
         internal override Object CloneAsset() { return new Material(this); }
     }

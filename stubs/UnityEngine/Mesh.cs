@@ -63,17 +63,7 @@ namespace UnityEngine
 
         public void RecalculateNormals() { }
 
-        public void RecalculateBounds()
-        {
-            if (v.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-            Vector3 min = v[0], max = v[0];
-            foreach (var p in v)
-            {
-                min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-                max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
-            }
-            bounds = new Bounds((min + max) * .5f, max - min);
-        }
+        public void RecalculateBounds() { bounds = v.Length == 0 ? new Bounds(Vector3.zero, Vector3.zero) : Bounds.Around(v); }
 
         public void SetVertices(List<Vector3> inVertices) { v = inVertices.ToArray(); }
 

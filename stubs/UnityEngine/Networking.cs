@@ -89,13 +89,10 @@ namespace UnityEngine.Networking
                 {
                     var request = new HttpRequestMessage(new HttpMethod(method), url);
                     if (uploadHandler != null) request.Content = new ByteArrayContent(uploadHandler.bytes);
+                    // Content headers such as Content-Type are refused by the request and go on its content.
                     foreach (var h in headers)
-                    {
-                        if (request.Content != null && h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
+                        if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
                             request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                        else if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
-                            request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                    }
                     using (var response = await client.SendAsync(request, cancel.Token).ConfigureAwait(false))
                     {
                         responseCode = (long)response.StatusCode;

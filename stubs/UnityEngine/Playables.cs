@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the playable graph of animation clips; it keeps its wiring and times and animates nothing.
+// Stand-in for the Unity engine: the playable graph of animation clips. The scripts build one only for a humanoid avatar,
+// which nothing makes here, so it keeps nothing, animates nothing, and no graph or playable is ever valid.
 using UnityEngine.Playables;
 
 namespace UnityEngine.Playables
@@ -9,31 +10,13 @@ namespace UnityEngine.Playables
 
     public interface IPlayableOutput { }
 
-    // What a playable struct points at; destroying it makes every copy of the struct invalid.
-    internal sealed class PlayableNode
-    {
-        internal bool destroyed;
-        internal double time;
-        internal float[] weights = new float[0];
-        internal PlayableGraph graph;
-    }
-
-    internal interface INode
-    {
-        PlayableNode Node { get; }
-    }
-
     public struct PlayableGraph
     {
-        internal sealed class State { internal bool destroyed; }
+        public static PlayableGraph Create(string name) { return new PlayableGraph(); }
 
-        State state;
+        public bool IsValid() { return false; }
 
-        public static PlayableGraph Create(string name) { return new PlayableGraph { state = new State() }; }
-
-        public bool IsValid() { return state != null && !state.destroyed; }
-
-        public void Destroy() { if (state != null) state.destroyed = true; }
+        public void Destroy() { }
 
         public void Play() { }
 
@@ -44,43 +27,21 @@ namespace UnityEngine.Playables
         public bool Connect<U, V>(U source, int sourceOutputPort, V destination, int destinationInputPort)
             where U : struct, IPlayable where V : struct, IPlayable
         {
-            return source.IsValid() && destination.IsValid();
+            return false;
         }
 
         public void Disconnect<U>(U input, int inputPort) where U : struct, IPlayable { }
 
-        public void DestroyPlayable<U>(U playable) where U : struct, IPlayable
-        {
-            if (playable is INode n && n.Node != null) n.Node.destroyed = true;
-        }
-
-        internal PlayableNode NewNode(int inputs)
-        {
-            return new PlayableNode { graph = this, weights = new float[inputs] };
-        }
+        public void DestroyPlayable<U>(U playable) where U : struct, IPlayable { }
     }
 
     public static class PlayableExtensions
     {
-        static PlayableNode Node<U>(U playable) { return playable is INode n ? n.Node : null; }
+        public static bool IsValid<U>(this U playable) where U : struct, IPlayable { return false; }
 
-        public static bool IsValid<U>(this U playable) where U : struct, IPlayable
-        {
-            var node = Node(playable);
-            return node != null && !node.destroyed && node.graph.IsValid();
-        }
+        public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable { }
 
-        public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable
-        {
-            var node = Node(playable);
-            if (node != null && inputIndex >= 0 && inputIndex < node.weights.Length) node.weights[inputIndex] = weight;
-        }
-
-        public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable
-        {
-            var node = Node(playable);
-            if (node != null) node.time = value;
-        }
+        public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable { }
     }
 
     public static class PlayableOutputExtensions
@@ -91,30 +52,16 @@ namespace UnityEngine.Playables
 
 namespace UnityEngine.Animations
 {
-    public struct AnimationClipPlayable : IPlayable, INode
+    public struct AnimationClipPlayable : IPlayable
     {
-        PlayableNode node;
-
-        PlayableNode INode.Node { get { return node; } }
-
-        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip)
-        {
-            return new AnimationClipPlayable { node = graph.NewNode(0) };
-        }
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) { return new AnimationClipPlayable(); }
 
         public void SetApplyFootIK(bool value) { }
     }
 
-    public struct AnimationMixerPlayable : IPlayable, INode
+    public struct AnimationMixerPlayable : IPlayable
     {
-        PlayableNode node;
-
-        PlayableNode INode.Node { get { return node; } }
-
-        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0)
-        {
-            return new AnimationMixerPlayable { node = graph.NewNode(inputCount) };
-        }
+        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount = 0) { return new AnimationMixerPlayable(); }
     }
 
     public struct AnimationPlayableOutput : IPlayableOutput

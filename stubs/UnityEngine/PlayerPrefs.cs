@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: PlayerPrefs, kept in the file "prefs" (JSON) under Application.persistentDataPath.
-using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,20 +7,19 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        static Dictionary<string, JToken> values;
+        static JObject values;
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "prefs"); } }
 
-        static Dictionary<string, JToken> Values
+        static JObject Values
         {
             get
             {
                 if (values != null) return values;
-                values = new Dictionary<string, JToken>();
+                values = new JObject();
                 try
                 {
-                    if (File.Exists(FilePath))
-                        foreach (var pair in JObject.Parse(File.ReadAllText(FilePath))) values[pair.Key] = pair.Value;
+                    if (File.Exists(FilePath)) values = JObject.Parse(File.ReadAllText(FilePath));
                 }
                 catch (JsonException) { }
                 return values;
@@ -44,10 +42,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            if (values == null) return;
-            var all = new JObject();
-            foreach (var pair in values) all[pair.Key] = pair.Value;
-            File.WriteAllText(FilePath, all.ToString(Formatting.Indented));
+            if (values != null) File.WriteAllText(FilePath, values.ToString(Formatting.Indented));
         }
     }
 }

@@ -51,14 +51,7 @@ namespace UnityEngine
             {
                 var corners = new List<Vector3>();
                 foreach (var local in LocalPoints()) corners.Add(WorldPoint(local));
-                if (corners.Count == 0) return new Bounds(transform.position, Vector3.zero);
-                Vector3 min = corners[0], max = corners[0];
-                foreach (var p in corners)
-                {
-                    min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-                    max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
-                }
-                return new Bounds((min + max) * .5f, max - min);
+                return corners.Count == 0 ? new Bounds(transform.position, Vector3.zero) : Bounds.Around(corners);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources, the assets in the Resources folder beside the game assembly, and TextAsset.
+// Stand-in for the Unity engine: Resources, the assets in the Resources folder beside the game assembly (LoadAll finds none), and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,22 +23,8 @@ namespace UnityEngine
             return null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
-            var found = new List<T>();
-            if (Directory.Exists(full))
-            {
-                foreach (var file in Directory.GetFiles(full, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                    if (Asset(file) is T t) found.Add(t);
-            }
-            else
-            {
-                var one = Load<T>(path);
-                if (one != null) found.Add(one);
-            }
-            return found.ToArray();
-        }
+        // The scripts ask it only for the animation clips of a humanoid avatar, which nothing makes here.
+        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
 
         // What a file holds by its kind: a TextAsset from .json or .txt, and from a placeholder .prefab a GameObject named after it with the components its lines name (none when empty).
         static Object Asset(string file)
