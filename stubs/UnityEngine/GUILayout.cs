@@ -107,6 +107,8 @@ namespace UnityEngine
         {
             Rect r = GUILayoutUtility.Place(100f, 12f, true, null, options);
             GUI.NextControl(false);
+            if (GUI.enabled && GuiHost.TakeSlide(GuiHost.LastLabel, out float moved))
+                value = Mathf.Clamp(moved, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
             GuiHost.Record("Slider", GUI.ToScreen(r), value.ToString("0.###", CultureInfo.InvariantCulture));
             return value;
         }

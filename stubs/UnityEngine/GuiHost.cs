@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: GuiHost, the host's side of input and GUI: queued clicks, typing and keys, the OnGUI passes, and screen captures.
+// Stand-in for the Unity engine: GuiHost, the host's side of input and GUI: queued clicks, typing, slider moves and keys, the OnGUI passes, and screen captures.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,20 +13,24 @@ namespace UnityEngine
         static readonly Queue<string> clicks = new Queue<string>();
         static readonly Queue<string> typing = new Queue<string>();
         static readonly Queue<KeyCode> keys = new Queue<KeyCode>();
+        static readonly Queue<(string label, float value)> slides = new Queue<(string, float)>();
         static readonly List<string> captures = new List<string>();
         static readonly List<string> controls = new List<string>();
 
         // The key that is down in this frame, or None.
         internal static KeyCode FrameKey { get; private set; }
 
-        // True while a queued click or typing has not yet been taken by a control.
-        internal static bool Pending { get { return clicks.Count > 0 || typing.Count > 0; } }
+        // True while a queued click, typing or slider move has not yet been taken by a control.
+        internal static bool Pending { get { return clicks.Count > 0 || typing.Count > 0 || slides.Count > 0; } }
 
         // The next Button, Toggle or SelectionGrid item drawn whose text begins with text is clicked.
         internal static void Click(string text) { clicks.Enqueue(text); }
 
         // The focused text field, or the next one drawn, gets text as its value.
         internal static void Type(string text) { typing.Enqueue(text); }
+
+        // The next slider drawn right after a label whose text begins with label returns value.
+        internal static void Slide(string label, float value) { slides.Enqueue((label, value)); }
 
         // The key is down for exactly one frame, the next one to start.
         internal static void Key(KeyCode key) { keys.Enqueue(key); }
@@ -52,6 +56,7 @@ namespace UnityEngine
             foreach (var e in events)
             {
                 controls.Clear();
+                LastLabel = null;
                 Event.current = e;
                 GUI.BeginPass();
                 try { callAll(); }
@@ -88,11 +93,23 @@ namespace UnityEngine
             return text != null;
         }
 
+        internal static bool TakeSlide(string label, out float value)
+        {
+            value = 0f;
+            if (slides.Count == 0 || label == null || !label.StartsWith(slides.Peek().label, StringComparison.Ordinal)) return false;
+            value = slides.Dequeue().value;
+            return true;
+        }
+
+        // The text of the control recorded last when it is a label, else null.
+        internal static string LastLabel { get; private set; }
+
         // One line a control: kind, x,y,width,height on the screen, and its text with line breaks
         // written as \n, separated by tabs.
         internal static void Record(string kind, Rect r, string text)
         {
             string rect = string.Join(",", new[] { r.x, r.y, r.width, r.height }.Select(v => v.ToString("0.#", CultureInfo.InvariantCulture)));
+            LastLabel = kind == "Label" ? text : null;
             controls.Add(kind + "\t" + rect + "\t" + (text ?? "").Replace("\r", "").Replace("\n", "\\n"));
         }
     }

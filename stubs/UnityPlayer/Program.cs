@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: loads the game assembly, runs its bootstraps and the scene, then the frame loop with an optional input script.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +11,7 @@ namespace UnityPlayer
 {
     static class Program
     {
-        // A click or typing that no control takes in this many frames is given up, so that a run cannot hang on it.
+        // A click, typing or slider move that no control takes in this many frames is given up, so that a run cannot hang on it.
         const int PendingLimit = 600;
 
         static int frameLimit = -1;
@@ -84,7 +85,7 @@ namespace UnityPlayer
             }
         }
 
-        // One line of the input script: click TEXT, type TEXT, key KEYCODE, wait N, shot PATH.
+        // One line of the input script: click TEXT, type TEXT, slide TEXT VALUE, key KEYCODE, wait N, shot PATH.
         static void Play(string line)
         {
             line = line.Trim();
@@ -101,6 +102,13 @@ namespace UnityPlayer
                 case "type":
                     GuiHost.Type(rest);
                     UntilTaken(line, () => GuiHost.TakeType(out _));
+                    break;
+                case "slide":
+                    int last = rest.LastIndexOf(' ');
+                    if (last < 0 || !float.TryParse(rest.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out var to)) { Console.Error.WriteLine("UnityPlayer: slide needs a label and a value: " + line); break; }
+                    string label = rest.Substring(0, last);
+                    GuiHost.Slide(label, to);
+                    UntilTaken(line, () => GuiHost.TakeSlide(label, out _));
                     break;
                 case "key":
                     if (Enum.TryParse<KeyCode>(rest, true, out var key)) { GuiHost.Key(key); Frame(); }

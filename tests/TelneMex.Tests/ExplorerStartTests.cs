@@ -19,11 +19,11 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
 
         public Island()
         {
-            // Paradise on and off again leaves the size at 1 with the ordinary rules. A click on a
-            // text field's contents focuses it: the capacity (180), aboard (100), then the first
-            // field beginning with 1 is the minimum, and 4 the maximum.
+            // The size slider is moved to 3. A click on a text field's contents focuses it: the
+            // capacity (180), aboard (100), then the first field beginning with 1 is the minimum,
+            // and 4 the maximum.
             Run = Player.Run(Home, 3000, Player.Lines(
-                "wait 20", "click New Game", "click First shore", "type Test cove", "click  Paradise", "click  Paradise", "click Tropical",
+                "wait 20", "click New Game", "click First shore", "type Test cove", "slide Island size 3", "click Tropical",
                 "click Generate World", "click Add stranding", "click Deliberate castaways",
                 "click Departure", "click London", "type Porto", "click Porto ·",
                 "click Destination", "click New York", "type Denver", "click Denver ·",
@@ -53,7 +53,7 @@ public class ExplorerStartTests : IClassFixture<ExplorerStartTests.Island>
         Assert.True(island.Backup);
         var save = JsonDocument.Parse(island.Save).RootElement;
         Assert.Equal("Test cove", save.GetProperty("seed").GetString());
-        Assert.Equal(1, save.GetProperty("islandSize").GetInt32());
+        Assert.Equal(3, save.GetProperty("islandSize").GetInt32());
         Assert.Equal("Tropical", save.GetProperty("mode").GetString());
         Assert.False(save.GetProperty("paradise").GetBoolean());
         var incident = save.GetProperty("survivors").GetProperty("incidents")[0];

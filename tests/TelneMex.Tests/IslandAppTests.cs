@@ -35,11 +35,11 @@ public class IslandAppTests : IDisposable
     public void AnEditedProfileIsAppliedAndAnEmptyNameRefused()
     {
         Run(40, "click Edit original survivor", "type ", "click Apply profile", "shot refused",
-            "type Ada", "click Male", "click Apply profile",
+            "type Ada", "click Male", "slide Curiosity 80", "slide Navigation 70", "click Apply profile",
             "click Edit original survivor", "type Zed", "click Cancel");
         Assert.Contains("\tEnter a name.", File.ReadAllText(Path.Combine(home, "refused.txt")));
         var survivor = Load(SavePath).people[0];
-        Assert.Equal(("Ada", "Female"), (survivor.name, survivor.sex));
+        Assert.Equal(("Ada", "Female", 80f, 70f), (survivor.name, survivor.sex, survivor.V("Curiosity"), survivor.K("Navigation")));
     }
 
     [Fact]
