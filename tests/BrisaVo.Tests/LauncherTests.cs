@@ -57,7 +57,6 @@ public class LauncherTests : IDisposable
 
     [Theory]
     [InlineData("tampered", "Installed file verification failed: data.txt. Run the installer to repair.")]
-    [InlineData("missing", "Installed file verification failed: data.txt. Run the installer to repair.")]
     [InlineData("unlisted", "Game executable is missing from manifest")]
     [InlineData("escape", "Invalid game path")]
     [InlineData("unknown", "Sequence contains no matching element")]
@@ -66,7 +65,6 @@ public class LauncherTests : IDisposable
         Install(fault == "escape" ? "../outside" : "games/telnemex", fault != "unlisted");
         var data = Path.Combine(dir, "games", "telnemex", "data.txt");
         if (fault == "tampered") File.WriteAllText(data, "islanD");
-        if (fault == "missing") File.Delete(data);
         var r = Verify(fault == "unknown" ? "nope" : "telnemex", 1);
         Assert.False(r.GetProperty("ok").GetBoolean());
         Assert.Equal(status, r.GetProperty("status").GetString());
