@@ -10,7 +10,7 @@ namespace TelneMex.Tests;
 /// </summary>
 public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, IDisposable
 {
-    // Size 1 (Paradise on and off again), the default plane crash landed, an hour at 360×, then
+    // A temperate island of size 1, the default plane crash landed, an hour at 360×, then
     // Menu (which saves) and Exit.
     public class Island : IDisposable
     {
@@ -20,7 +20,7 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
 
         public Island()
         {
-            Run = Player.Run(Home, 2000, Player.Lines("click New Game", "click  Paradise", "click  Paradise", "click Generate World",
+            Run = Player.Run(Home, 2000, Player.Lines("click New Game", "slide Island size 1", "click Temperate", "click Generate World",
                 "click Add stranding", "click Generate group preview", "click Land this group",
                 "click Play", "click 360×", "wait 60", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
             Save = JsonDocument.Parse(File.ReadAllText(Player.SavePath(Home))).RootElement;

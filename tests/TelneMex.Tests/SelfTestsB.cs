@@ -54,10 +54,10 @@ public class SelfTestsB : IDisposable
         // eleven the replay follows. Landing saves the island.
         string home = Path.Combine(root, "home");
         var landed = Player.Run(home, 3000, Player.Lines(
-            "wait 20", "click New Game", "click  Paradise", "click  Paradise", "click Tropical", "click Generate World",
+            "wait 20", "click New Game", "slide Island size 1", "click Tropical", "click Generate World",
             "click Add stranding", "click 180", "type 80", "click 100", "type 80", "click 1", "type 80", "click 4", "type 80",
             "click Generate group preview", "click Land this group", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
-        Assert.True(landed.ExitCode == 0 && !landed.Output.Contains("no control took"), landed.Output);
+        Player.Played(landed);
         string save = Player.SavePath(home);
         Player.EndsIn(SelfTest("--day-four-replay", Out, save), "DAY_FOUR_REPLAY_OK");
         var tracked = File.ReadAllLines(Path.Combine(Out, "tracked-survivors.txt"));
@@ -78,7 +78,7 @@ public class SelfTestsB : IDisposable
             "click 360", "wait 4150", "click Add stranding", "click 180", "type 80", "click 100", "type 26",
             "click 1", "type 26", "click 4", "type 26", "click Generate group preview", "click Land this group",
             "key Space", "click 360", "wait 181", "click Save", "wait 1", "click Menu", "click Exit"), "--scene", "TelneMex.ExplorerApp");
-        Assert.True(played.ExitCode == 0 && !played.Output.Contains("no control took"), played.Output);
+        Player.Played(played);
         string save = Player.SavePath(home);
         string before = File.ReadAllText(save);
         Player.EndsIn(SelfTest("--saved-run-replay", Out, save), "SAVED_RUN_REPLAY_OK");
