@@ -16,7 +16,10 @@ namespace UnityEngine
         public KeyCode keyCode { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; }
-        public Vector2 mousePosition { get; set; }
+        // The pointer on the screen; a script reads it in the coordinates of the GUI group, scroll
+        // view or window it is drawing in, as the rectangles of its controls are.
+        internal Vector2 screenPosition;
+        public Vector2 mousePosition { get { return GUI.FromScreen(screenPosition); } }
 
         public void Use() { type = Used; }
     }

@@ -113,6 +113,14 @@ namespace UnityEngine
             return Rect.MinMaxRect(xMin, yMin, xMax, yMax);
         }
 
+        // A point on the screen in the current GUI coordinates, the inverse of ToScreen.
+        internal static Vector2 FromScreen(Vector2 p)
+        {
+            var m = matrix;
+            float x = p.x - m.m03, y = p.y - m.m13, det = m.m00 * m.m11 - m.m01 * m.m10;
+            return new Vector2((m.m11 * x - m.m01 * y) / det, (m.m00 * y - m.m10 * x) / det) - Origin;
+        }
+
         public static void Label(Rect position, string text, GUIStyle style) { GuiHost.Record("Label", ToScreen(position), text); }
 
         public static void Label(Rect position, GUIContent content, GUIStyle style) { GuiHost.Record("Label", ToScreen(position), content.text); }

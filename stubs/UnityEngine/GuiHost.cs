@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: GuiHost, the host's side of input and GUI: queued clicks, typing, slider moves and keys, the OnGUI passes, and screen captures.
+// Stand-in for the Unity engine: GuiHost, the host's side of input and GUI: queued clicks, typing, slider moves and keys, the pointer and its buttons, the OnGUI passes, and screen captures.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,13 +12,22 @@ namespace UnityEngine
     {
         static readonly Queue<string> clicks = new Queue<string>();
         static readonly Queue<string> typing = new Queue<string>();
-        static readonly Queue<KeyCode> keys = new Queue<KeyCode>();
+        static readonly Queue<(KeyCode key, int held)> keys = new Queue<(KeyCode, int)>();
         static readonly Queue<(string label, float value)> slides = new Queue<(string, float)>();
         static readonly List<string> captures = new List<string>();
         static readonly List<string> controls = new List<string>();
 
         // The key that is down in this frame, or None.
         internal static KeyCode FrameKey { get; private set; }
+
+        // The pointer, in screen pixels with y counted from the bottom; it rests at the bottom-left corner until moved.
+        internal static Vector3 Pointer { get; private set; }
+
+        // The mouse button held down (from the frame it went down in), the frames it stays down after that one,
+        // and the button that came up in this frame; -1 for none.
+        internal static int HeldButton { get; private set; } = -1;
+        static int heldFrames;
+        internal static int ButtonUp { get; private set; } = -1;
 
         // True while a queued click, typing or slider move has not yet been taken by a control.
         internal static bool Pending { get { return clicks.Count > 0 || typing.Count > 0 || slides.Count > 0; } }
@@ -32,14 +41,22 @@ namespace UnityEngine
         // The next slider drawn right after a label whose text begins with label returns value.
         internal static void Slide(string label, float value) { slides.Enqueue((label, value)); }
 
-        // The key is down for exactly one frame, the next one to start.
-        internal static void Key(KeyCode key) { keys.Enqueue(key); }
+        // The key is down for exactly one frame, the next one to start. A mouse key stays held for
+        // held more frames and comes up in the frame after those.
+        internal static void Key(KeyCode key, int held = 0) { keys.Enqueue((key, held)); }
+
+        // The pointer moves to x,y, in screen pixels from the top-left.
+        internal static void MoveTo(float x, float y) { Pointer = new Vector3(x, Screen.height - y, 0f); }
 
         internal static void Capture(string path) { captures.Add(path); }
 
         internal static void StartFrame()
         {
-            FrameKey = keys.Count > 0 ? keys.Dequeue() : KeyCode.None;
+            ButtonUp = -1;
+            if (HeldButton >= 0 && heldFrames-- == 0) { ButtonUp = HeldButton; HeldButton = -1; }
+            var next = keys.Count > 0 ? keys.Dequeue() : (key: KeyCode.None, held: 0);
+            FrameKey = next.key;
+            if (FrameKey >= KeyCode.Mouse0 && FrameKey <= KeyCode.Mouse3) { HeldButton = FrameKey - KeyCode.Mouse0; heldFrames = next.held; }
         }
 
         // A queued key is delivered first (a mouse key as a MouseDown of its button), then the
@@ -49,10 +66,10 @@ namespace UnityEngine
             var events = new List<Event>();
             var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
             if (FrameKey >= KeyCode.Mouse0 && FrameKey <= KeyCode.Mouse3)
-                events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = 1, mousePosition = mouse });
+                events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = 1, screenPosition = mouse });
             else if (FrameKey != KeyCode.None)
-                events.Add(new Event { type = EventType.KeyDown, keyCode = FrameKey, mousePosition = mouse });
-            events.Add(new Event { type = EventType.Repaint, mousePosition = mouse });
+                events.Add(new Event { type = EventType.KeyDown, keyCode = FrameKey, screenPosition = mouse });
+            events.Add(new Event { type = EventType.Repaint, screenPosition = mouse });
             foreach (var e in events)
             {
                 controls.Clear();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input and KeyCode. Nothing is pressed except the key the player queued for this frame.
+// Stand-in for the Unity engine: Input and KeyCode. Nothing is pressed except the key the player queued for this frame and the mouse button it holds.
 namespace UnityEngine
 {
     public enum KeyCode
@@ -26,8 +26,8 @@ namespace UnityEngine
 
     public static class Input
     {
-        // The mouse rests at the bottom-left corner of the screen and never moves or scrolls.
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        // The pointer the player moved, bottom-left origin; it never scrolls.
+        public static Vector3 mousePosition { get { return GuiHost.Pointer; } }
 
         public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 
@@ -39,10 +39,10 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == GuiHost.FrameKey; }
 
-        public static bool GetMouseButton(int button) { return GetMouseButtonDown(button); }
+        public static bool GetMouseButton(int button) { return GuiHost.HeldButton == button; }
 
         public static bool GetMouseButtonDown(int button) { return GuiHost.FrameKey == KeyCode.Mouse0 + button; }
 
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return GuiHost.ButtonUp == button; }
     }
 }

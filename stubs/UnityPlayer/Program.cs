@@ -85,7 +85,7 @@ namespace UnityPlayer
             }
         }
 
-        // One line of the input script: click TEXT, type TEXT, slide TEXT VALUE, key KEYCODE, wait N, shot PATH.
+        // One line of the input script: click TEXT, type TEXT, slide TEXT VALUE, key KEYCODE, mouse X Y, drag X Y, wait N, shot PATH.
         static void Play(string line)
         {
             line = line.Trim();
@@ -113,6 +113,15 @@ namespace UnityPlayer
                 case "key":
                     if (Enum.TryParse<KeyCode>(rest, true, out var key)) { GuiHost.Key(key); Frame(); }
                     else Console.Error.WriteLine("UnityPlayer: no key " + rest);
+                    break;
+                case "mouse":
+                case "drag":
+                    var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y: " + line); break; }
+                    if (verb == "mouse") { GuiHost.MoveTo(x, y); break; }
+                    GuiHost.Key(KeyCode.Mouse0, 1); Frame();
+                    GuiHost.MoveTo(x, y); Frame();
+                    Frame();
                     break;
                 case "wait":
                     int n;

@@ -80,6 +80,15 @@ public class ExplorerPanelsTests : IClassFixture<ExplorerPanelsTests.Island>, ID
     }
 
     [Fact]
+    public void DragAcrossTheIslandSetsTheRegionFilter()
+    {
+        // The island is ready for the pointer some frames after Continue.
+        Player.Played(Continue(600, "wait 40", "mouse 300 200", "drag 700 500", "wait 1", "shot " + Path.Combine(home, "region")));
+        Assert.Contains(Shot("region"), c => c[2].StartsWith("Region filter active."));
+        Assert.Equal(4, JsonDocument.Parse(File.ReadAllText(Player.SavePath(home))).RootElement.GetProperty("sidebarRegion").GetArrayLength());
+    }
+
+    [Fact]
     public void IslandLogFindsAPersonsAction()
     {
         string name = People[^1].GetProperty("name").GetString();
