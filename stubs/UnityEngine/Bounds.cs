@@ -20,11 +20,7 @@ namespace UnityEngine
         internal static Bounds Around(IList<Vector3> points)
         {
             Vector3 min = points[0], max = points[0];
-            foreach (var p in points)
-            {
-                min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-                max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
-            }
+            foreach (var p in points) { min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
             return new Bounds((min + max) * .5f, max - min);
         }
 

@@ -105,7 +105,7 @@ namespace UnityPlayer
                     break;
                 case "slide":
                     int last = rest.LastIndexOf(' ');
-                    if (last < 0 || !float.TryParse(rest.Substring(last + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out var to)) { Console.Error.WriteLine("UnityPlayer: slide needs a label and a value: " + line); break; }
+                    if (last < 0 || !Number(rest.Substring(last + 1), out var to)) { Console.Error.WriteLine("UnityPlayer: slide needs a label and a value: " + line); break; }
                     string label = rest.Substring(0, last);
                     GuiHost.Slide(label, to);
                     UntilTaken(line, () => GuiHost.TakeSlide(label, out _));
@@ -117,7 +117,7 @@ namespace UnityPlayer
                 case "mouse":
                 case "drag":
                     var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var y)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y: " + line); break; }
+                    if (xy.Length != 2 || !Number(xy[0], out var x) || !Number(xy[1], out var y)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y: " + line); break; }
                     if (verb == "mouse") { GuiHost.MoveTo(x, y); break; }
                     GuiHost.Key(KeyCode.Mouse0, 1); Frame();
                     GuiHost.MoveTo(x, y); Frame();
@@ -137,6 +137,9 @@ namespace UnityPlayer
                     break;
             }
         }
+
+        // A number in a step, written the invariant way (1.5, not 1,5).
+        static bool Number(string text, out float value) { return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value); }
 
         static void UntilTaken(string step, Func<bool> drop)
         {
