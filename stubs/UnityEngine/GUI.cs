@@ -92,10 +92,13 @@ namespace UnityEngine
             return text;
         }
 
+        // A control is clicked by a queued click on its text, or by a left mouse-down over it, which it uses.
         internal static bool ClickControl(string kind, Rect position, string text, string shown)
         {
             NextControl(false);
             GuiHost.Record(kind, ToScreen(position), shown);
+            var e = Event.current;
+            if (enabled && e != null && e.type == EventType.MouseDown && e.button == 0 && position.Contains(e.mousePosition)) { e.Use(); return true; }
             return enabled && GuiHost.TakeClick(text);
         }
 

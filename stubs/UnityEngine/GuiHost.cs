@@ -23,11 +23,23 @@ namespace UnityEngine
         // The pointer, in screen pixels with y counted from the bottom; it rests at the bottom-left corner until moved.
         internal static Vector3 Pointer { get; private set; }
 
-        // The mouse button held down (from the frame it went down in), the frames it stays down after that one,
-        // and the button that came up in this frame; -1 for none.
-        internal static int HeldButton { get; private set; } = -1;
-        static int heldFrames;
+        // The pointer's movement since the last frame, and the wheel's notches in this frame.
+        internal static Vector3 PointerDelta { get; private set; }
+        static Vector3 lastPointer;
+        internal static float Scrolled { get; private set; }
+        static float scrolling;
+
+        // The keys and mouse buttons held down (from the frame they went down in), with the frames each
+        // stays down after that one, and the mouse button that came up in this frame; -1 for none.
+        static readonly Dictionary<KeyCode, int> held = new Dictionary<KeyCode, int>();
+        internal static bool Held(KeyCode key) { return held.ContainsKey(key); }
         internal static int ButtonUp { get; private set; } = -1;
+
+        // The clicks in a row of the last mouse press: a press of the same button within 18 frames
+        // (0.3 s) and 4 pixels of the one before counts on from it.
+        static int clickCount, lastPressFrame = -100;
+        static KeyCode lastPressed;
+        static Vector3 lastPressAt;
 
         // True while a queued click, typing or slider move has not yet been taken by a control.
         internal static bool Pending { get { return clicks.Count > 0 || typing.Count > 0 || slides.Count > 0; } }
@@ -41,9 +53,12 @@ namespace UnityEngine
         // The next slider drawn right after a label whose text begins with label returns value.
         internal static void Slide(string label, float value) { slides.Enqueue((label, value)); }
 
-        // The key is down for exactly one frame, the next one to start. A mouse key stays held for
-        // held more frames and comes up in the frame after those.
+        // The key goes down in the next frame to start, stays held for held more frames and comes
+        // up in the frame after those.
         internal static void Key(KeyCode key, int held = 0) { keys.Enqueue((key, held)); }
+
+        // The wheel turns notches in the next frame to start; positive turns it away from the user.
+        internal static void Scroll(float notches) { scrolling += notches; }
 
         // The pointer moves to x,y, in screen pixels from the top-left.
         internal static void MoveTo(float x, float y) { Pointer = new Vector3(x, Screen.height - y, 0f); }
@@ -53,11 +68,24 @@ namespace UnityEngine
         internal static void StartFrame()
         {
             ButtonUp = -1;
-            if (HeldButton >= 0 && heldFrames-- == 0) { ButtonUp = HeldButton; HeldButton = -1; }
+            foreach (var key in held.Keys.ToList())
+                if (held[key]-- == 0) { held.Remove(key); if (IsMouse(key)) ButtonUp = key - KeyCode.Mouse0; }
             var next = keys.Count > 0 ? keys.Dequeue() : (key: KeyCode.None, held: 0);
             FrameKey = next.key;
-            if (FrameKey >= KeyCode.Mouse0 && FrameKey <= KeyCode.Mouse3) { HeldButton = FrameKey - KeyCode.Mouse0; heldFrames = next.held; }
+            if (FrameKey != KeyCode.None) held[FrameKey] = next.held;
+            if (IsMouse(FrameKey))
+            {
+                bool again = FrameKey == lastPressed && Host.FrameCount - lastPressFrame <= 18 && Vector3.Distance(Pointer, lastPressAt) <= 4f;
+                clickCount = again ? clickCount + 1 : 1;
+                lastPressed = FrameKey; lastPressFrame = Host.FrameCount; lastPressAt = Pointer;
+            }
+            PointerDelta = Pointer - lastPointer;
+            lastPointer = Pointer;
+            Scrolled = scrolling;
+            scrolling = 0f;
         }
+
+        static bool IsMouse(KeyCode key) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse3; }
 
         // A queued key is delivered first (a mouse key as a MouseDown of its button), then the
         // Repaint; the controls recorded are those of the last pass.
@@ -65,8 +93,8 @@ namespace UnityEngine
         {
             var events = new List<Event>();
             var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-            if (FrameKey >= KeyCode.Mouse0 && FrameKey <= KeyCode.Mouse3)
-                events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = 1, screenPosition = mouse });
+            if (IsMouse(FrameKey))
+                events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = clickCount, screenPosition = mouse });
             else if (FrameKey != KeyCode.None)
                 events.Add(new Event { type = EventType.KeyDown, keyCode = FrameKey, screenPosition = mouse });
             events.Add(new Event { type = EventType.Repaint, screenPosition = mouse });

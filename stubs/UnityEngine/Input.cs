@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input and KeyCode. Nothing is pressed except the key the player queued for this frame and the mouse button it holds.
+// Stand-in for the Unity engine: Input and KeyCode. Nothing is pressed, turned or moved except what the player queued: the keys and mouse buttons it holds, the wheel and the pointer.
 namespace UnityEngine
 {
     public enum KeyCode
@@ -13,6 +13,9 @@ namespace UnityEngine
         S = 115,
         W = 119,
         UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
         F11 = 292,
         RightShift = 303,
         LeftShift = 304,
@@ -26,20 +29,34 @@ namespace UnityEngine
 
     public static class Input
     {
-        // The pointer the player moved, bottom-left origin; it never scrolls.
+        // The pointer the player moved, bottom-left origin.
         public static Vector3 mousePosition { get { return GuiHost.Pointer; } }
 
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static Vector2 mouseScrollDelta { get { return new Vector2(0f, GuiHost.Scrolled); } }
 
-        public static float GetAxis(string axisName) { return 0f; }
+        // Unity's default axes: the arrow keys or WASD give -1, 0 or 1 at once, and the mouse its
+        // movement since the last frame at 0.1 a pixel.
+        public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
-        public static float GetAxisRaw(string axisName) { return 0f; }
+        public static float GetAxisRaw(string axisName)
+        {
+            switch (axisName)
+            {
+                case "Horizontal": return Pair(KeyCode.D, KeyCode.RightArrow) - Pair(KeyCode.A, KeyCode.LeftArrow);
+                case "Vertical": return Pair(KeyCode.W, KeyCode.UpArrow) - Pair(KeyCode.S, KeyCode.DownArrow);
+                case "Mouse X": return GuiHost.PointerDelta.x * 0.1f;
+                case "Mouse Y": return GuiHost.PointerDelta.y * 0.1f;
+                default: return 0f;
+            }
+        }
 
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
+        static float Pair(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
+
+        public static bool GetKey(KeyCode key) { return GuiHost.Held(key); }
 
         public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && key == GuiHost.FrameKey; }
 
-        public static bool GetMouseButton(int button) { return GuiHost.HeldButton == button; }
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 
         public static bool GetMouseButtonDown(int button) { return GuiHost.FrameKey == KeyCode.Mouse0 + button; }
 

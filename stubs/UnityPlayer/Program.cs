@@ -85,7 +85,7 @@ namespace UnityPlayer
             }
         }
 
-        // One line of the input script: click TEXT, type TEXT, slide TEXT VALUE, key KEYCODE, mouse X Y, drag X Y, wait N, shot PATH.
+        // One line of the input script: click TEXT, type TEXT, slide TEXT VALUE, key KEYCODE, hold KEYCODE N, mouse X Y, drag X Y [BUTTON], scroll N, wait N, shot PATH.
         static void Play(string line)
         {
             line = line.Trim();
@@ -114,12 +114,23 @@ namespace UnityPlayer
                     if (Enum.TryParse<KeyCode>(rest, true, out var key)) { GuiHost.Key(key); Frame(); }
                     else Console.Error.WriteLine("UnityPlayer: no key " + rest);
                     break;
+                case "hold":
+                    var keyFrames = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (keyFrames.Length != 2 || !Enum.TryParse<KeyCode>(keyFrames[0], true, out var holding) || !int.TryParse(keyFrames[1], out var frames) || frames < 1) { Console.Error.WriteLine("UnityPlayer: hold needs a key and a number of frames: " + line); break; }
+                    GuiHost.Key(holding, frames - 1);
+                    for (int i = 0; i < frames && Going(); i++) Frame();
+                    break;
+                case "scroll":
+                    if (!Number(rest, out var notches)) { Console.Error.WriteLine("UnityPlayer: scroll needs a number of notches: " + line); break; }
+                    GuiHost.Scroll(notches); Frame();
+                    break;
                 case "mouse":
                 case "drag":
                     var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (xy.Length != 2 || !Number(xy[0], out var x) || !Number(xy[1], out var y)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y: " + line); break; }
+                    int button = 0;
+                    if (xy.Length < 2 || xy.Length > (verb == "drag" ? 3 : 2) || !Number(xy[0], out var x) || !Number(xy[1], out var y) || xy.Length == 3 && (!int.TryParse(xy[2], out button) || button < 0 || button > 2)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y" + (verb == "drag" ? " and maybe a button 0, 1 or 2: " : ": ") + line); break; }
                     if (verb == "mouse") { GuiHost.MoveTo(x, y); break; }
-                    GuiHost.Key(KeyCode.Mouse0, 1); Frame();
+                    GuiHost.Key(KeyCode.Mouse0 + button, 1); Frame();
                     GuiHost.MoveTo(x, y); Frame();
                     Frame();
                     break;

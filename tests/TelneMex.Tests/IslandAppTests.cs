@@ -65,6 +65,14 @@ public class IslandAppTests : IDisposable
     }
 
     [Fact]
+    public void HoldingDPansTheCameraSoTheResidentsLabelMovesLeft()
+    {
+        Run(70, "wait 30", "shot before", "hold D 30", "shot after");
+        float LabelX(string shot) => float.Parse(File.ReadAllLines(Path.Combine(home, shot + ".txt")).Single(l => l.EndsWith("\t● Original survivor")).Split('\t', ',')[1], System.Globalization.CultureInfo.InvariantCulture);
+        Assert.True(LabelX("after") < LabelX("before") - 100, LabelX("before") + " → " + LabelX("after"));
+    }
+
+    [Fact]
     public void ACorruptSaveIsLeftOnDiskAndANewRunStarts()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
