@@ -128,7 +128,8 @@ namespace UnityPlayer
                 case "drag":
                     var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     int button = 0;
-                    if (xy.Length < 2 || xy.Length > (verb == "drag" ? 3 : 2) || !Number(xy[0], out var x) || !Number(xy[1], out var y) || xy.Length == 3 && (!int.TryParse(xy[2], out button) || button < 0 || button > 2)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y" + (verb == "drag" ? " and maybe a button 0, 1 or 2: " : ": ") + line); break; }
+                    bool fits = xy.Length == 2 || verb == "drag" && xy.Length == 3 && int.TryParse(xy[2], out button) && button >= 0 && button <= 2;
+                    if (!fits || !Number(xy[0], out var x) || !Number(xy[1], out var y)) { Console.Error.WriteLine("UnityPlayer: " + verb + " needs X and Y" + (verb == "drag" ? " [0, 1 or 2]: " : ": ") + line); break; }
                     if (verb == "mouse") { GuiHost.MoveTo(x, y); break; }
                     GuiHost.Key(KeyCode.Mouse0 + button, 1); Frame();
                     GuiHost.MoveTo(x, y); Frame();
