@@ -97,9 +97,10 @@ namespace UnityEngine
         {
             NextControl(false);
             GuiHost.Record(kind, ToScreen(position), shown);
+            if (!enabled) return false;
             var e = Event.current;
-            if (enabled && e != null && e.type == EventType.MouseDown && e.button == 0 && position.Contains(e.mousePosition)) { e.Use(); return true; }
-            return enabled && GuiHost.TakeClick(text);
+            if (e != null && e.type == EventType.MouseDown && e.button == 0 && position.Contains(e.mousePosition)) { e.Use(); return true; }
+            return GuiHost.TakeClick(text);
         }
 
         // The rectangle's bounds on the screen, through the current origin and the GUI matrix.

@@ -92,7 +92,7 @@ namespace UnityEngine
         internal static void RunOnGUI(Action callAll)
         {
             var events = new List<Event>();
-            var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            var mouse = new Vector2(Pointer.x, Screen.height - Pointer.y);
             if (IsMouse(FrameKey))
                 events.Add(new Event { type = EventType.MouseDown, button = FrameKey - KeyCode.Mouse0, clickCount = clickCount, screenPosition = mouse });
             else if (FrameKey != KeyCode.None)

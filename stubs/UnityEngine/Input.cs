@@ -58,7 +58,7 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 
-        public static bool GetMouseButtonDown(int button) { return GuiHost.FrameKey == KeyCode.Mouse0 + button; }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 
         public static bool GetMouseButtonUp(int button) { return GuiHost.ButtonUp == button; }
     }

@@ -64,6 +64,11 @@ namespace UnityPlayer
             framesRun++;
         }
 
+        static void Frames(int n)
+        {
+            for (int i = 0; i < n && Going(); i++) Frame();
+        }
+
         static List<(MethodInfo method, RuntimeInitializeLoadType when)> Bootstraps(Assembly assembly)
         {
             var found = new List<(MethodInfo, RuntimeInitializeLoadType)>();
@@ -118,7 +123,7 @@ namespace UnityPlayer
                     var keyFrames = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     if (keyFrames.Length != 2 || !Enum.TryParse<KeyCode>(keyFrames[0], true, out var holding) || !int.TryParse(keyFrames[1], out var frames) || frames < 1) { Console.Error.WriteLine("UnityPlayer: hold needs a key and a number of frames: " + line); break; }
                     GuiHost.Key(holding, frames - 1);
-                    for (int i = 0; i < frames && Going(); i++) Frame();
+                    Frames(frames);
                     break;
                 case "scroll":
                     if (!Number(rest, out var notches)) { Console.Error.WriteLine("UnityPlayer: scroll needs a number of notches: " + line); break; }
@@ -138,7 +143,7 @@ namespace UnityPlayer
                 case "wait":
                     int n;
                     if (!int.TryParse(rest, out n)) { Console.Error.WriteLine("UnityPlayer: wait needs a number of frames: " + line); break; }
-                    for (int i = 0; i < n && Going(); i++) Frame();
+                    Frames(n);
                     break;
                 case "shot":
                     GuiHost.Capture(rest);
