@@ -153,7 +153,7 @@ namespace TelneMex
                 workHoursPerPerson = workAllowance,
                 warning = "Scenario calibration, not an empirical carrying-capacity claim. Generic processing and diet abstractions; no autonomous people."
             };
-            result.initialFoodKg = FoodStock();
+            startLastYearStock = result.initialFoodKg = FoodStock();
         }
 
         double FoodStock()
@@ -315,7 +315,7 @@ namespace TelneMex
             result.consumedKcal += consumed;
             result.proteinKg += protein; result.fatKg += fat; result.testedDays++;
             // Stock is snapshotted on the day that completes year years − 1, as the baseline for
-            // the final-year stock ratio.
+            // the final-year stock ratio; a one-year audit keeps the starting stock.
             if (result.testedDays == (years - 1) * 365) startLastYearStock = FoodStock();
             if (result.testedDays > (years-1) * 365)
             {
