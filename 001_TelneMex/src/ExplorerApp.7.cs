@@ -22,7 +22,7 @@ namespace TelneMex
         float ViewingDistance()
         {
             Camera camera=world.cameraView;
-            if(Physics.Raycast(camera.ViewportPointToRay(new Vector3(.5f,.5f)),out RaycastHit hit,15000f))return Mathf.Max(BaseSimulationSpeed,hit.distance);
+            if(Physics.Raycast(camera.ViewportPointToRay(new Vector3(.5f,.5f)),out RaycastHit hit,15000f))return Mathf.Max(10f,hit.distance);
             return Mathf.Max(20f,camera.transform.position.y-world.generator.Height(camera.transform.position.x,camera.transform.position.z))*2f;
         }
 
