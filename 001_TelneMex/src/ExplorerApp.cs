@@ -521,12 +521,14 @@ namespace TelneMex
                 .GroupBy(p => p.name).ToDictionary(g => g.Key, g => g.Select(p => p.id).ToList());
             string pattern = string.Join("|", nameLinks.Keys.OrderByDescending(n => n.Length).Select(Regex.Escape));
             // Names come first and longest-first, so a multi-word name matches whole before any
-            // shorter name inside it or the generic word token can claim those characters. The
+            // shorter name inside it or the generic word token can claim those characters. A name
+            // must not run on into a letter or digit, so a longer word that begins with one falls
+            // to the generic non-space branch whole. The
             // rest of the pattern splits text into line breaks, runs of non-space, and runs of
             // spaces or tabs, so every character of the input lands in exactly one token. With no
             // names the alternation prefix is dropped, since an empty "(?:)" branch would match
             // the empty string.
-            linkTokens = new Regex((pattern.Length > 0 ? "(?:" + pattern + ")|" : "") + "\\r\\n|\\n|[^\\s]+|[ \\t]+", RegexOptions.CultureInvariant);
+            linkTokens = new Regex((pattern.Length > 0 ? "(?:" + pattern + ")(?!\\w)|" : "") + "\\r\\n|\\n|[^\\s]+|[ \\t]+", RegexOptions.CultureInvariant);
         }
 
         void LinkedText(string value, GUIStyle style)
@@ -554,9 +556,8 @@ namespace TelneMex
                 // content. A single word wider than the pane therefore stays on its own row and
                 // overflows rather than splitting, and whitespace never starts a new row.
                 if (x + size > width && x > 0f && !string.IsNullOrWhiteSpace(token)) { x = 0f; y += lineHeight; }
-                // Only a token that is exactly a whole name is linked. A name followed by
-                // punctuation is matched by the generic non-space branch when it is longer, so it
-                // stays plain text.
+                // Only a token that is exactly a whole name is linked. Punctuation after a name, as
+                // in "Name:" or "Name's", is a plain token of its own.
                 bool linked = nameLinks.ContainsKey(token);
                 pieces.Add(Tuple.Create(token, new Rect(x, y, size, lineHeight), linked));
                 x += size;
