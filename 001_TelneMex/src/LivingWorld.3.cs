@@ -165,9 +165,9 @@ namespace TelneMex
             }
             float water = 0, snowTotal = 0;
             foreach (var c in model.state.cells) { water += c.soilL; snowTotal += c.snowL; }
-            // Wetness is the inverse of the average soil water over ten million square metres,
-            // reaching zero at 35.
-            float wet = Mathf.Clamp01(1 - water / 1e7f / 35), snow = Mathf.Clamp01(snowTotal / 1e7f / 12);
+            // Wetness follows the average soil water over ten million square metres, reaching full
+            // at 35.
+            float wet = Mathf.Clamp01(water / 1e7f / 35), snow = Mathf.Clamp01(snowTotal / 1e7f / 12);
             var colours = new Color[baseColors.Length];
             for (int i = 0; i < colours.Length; i++)
             {
