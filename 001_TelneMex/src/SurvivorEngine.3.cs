@@ -62,7 +62,7 @@ var tcell=world.state.cells.Find(c=>c.id==target.cellId);if(tcell!=null&&tcell.f
 target.burning=true;target.originalMaterialKg=Mathf.Max(.1f,target.materialKg);Record(Find(fire.owner),"Fire","A nearby "+target.kind.ToLower()+" caught fire from "+fire.name+".");QueueNotable(Find(target.owner),"structure-fire-"+target.id,target.name+" has caught fire.",true);return true;}
 void AdvanceStructureFires(float seconds){float hours=seconds/3600f;
 // Fire spreads only between nearby lit surfaces.
-foreach(var fire in state.structures.Where(s=>s.kind=="Campfire"&&s.lit||s.burning).ToArray())foreach(var target in state.structures.Where(s=>!s.destroyed&&!s.burning&&(s.materialKg>0||s.flammableFuelKg>0)&&Vector3.Distance(s.position,fire.position)<4).ToArray())if(rng.NextDouble()<1-System.Math.Exp(-.1f*(1+world.state.windMS*.1f)*hours))IgniteWoodenStructure(fire,target);
+foreach(var fire in state.structures.Where(s=>s.kind=="Campfire"&&s.lit||s.burning).ToArray())foreach(var target in state.structures.Where(s=>s!=fire&&!s.destroyed&&!s.burning&&(s.materialKg>0||s.flammableFuelKg>0)&&Vector3.Distance(s.position,fire.position)<4).ToArray())if(rng.NextDouble()<1-System.Math.Exp(-.1f*(1+world.state.windMS*.1f)*hours))IgniteWoodenStructure(fire,target);
 foreach(var s in state.structures.Where(s=>s.burning).ToArray()){
 // A flammable coating is consumed before the timber that it has preserved.
 if(s.flammableFuelKg>0){float amt=Mathf.Min(s.flammableFuelKg,8f*hours);s.flammableFuelKg-=amt;s.integrity=Mathf.Max(.1f,s.integrity-hours*.05f);if(s.flammableFuelKg<=.001f||world.state.rainMmHour>10)s.burning=false;continue;}
