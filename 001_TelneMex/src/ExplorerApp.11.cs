@@ -276,7 +276,8 @@ namespace TelneMex
                 yield return start.SendWebRequest();
                 if (start.result != UnityWebRequest.Result.Success)
                 { analysisStatus = "Save was not submitted: " + SafeUploadError(start) + " Local save is safe."; analysisBusy = false; yield break; }
-                ticket = JsonUtility.FromJson<UploadTicket>(start.downloadHandler.text);
+                // An unparsable body is an invalid response, handled below.
+                try { ticket = JsonUtility.FromJson<UploadTicket>(start.downloadHandler.text); } catch (ArgumentException) { ticket = null; }
             }
             // chunkSize must lie in 1..1 MiB, which keeps the buffer allocation and the int cast
             // below bounded.
@@ -320,7 +321,9 @@ namespace TelneMex
                 yield return complete.SendWebRequest();
                 if (complete.result == UnityWebRequest.Result.Success)
                 {
-                    var receipt = JsonUtility.FromJson<UploadReceipt>(complete.downloadHandler.text);
+                    UploadReceipt receipt;
+                    // An unparsable body confirms nothing.
+                    try { receipt = JsonUtility.FromJson<UploadReceipt>(complete.downloadHandler.text); } catch (ArgumentException) { receipt = new UploadReceipt(); }
                     analysisStatus = receipt.saved ? "Submitted for private review. Reference: " + receipt.id : "Upload was not confirmed. Local save is safe.";
                     // The receipt is kept only after the server confirms, and then the outbox is
                     // pruned to the two newest snapshots.
