@@ -268,7 +268,7 @@ namespace TelneMex
                         {
                             // Early phases are viewed from 35°, later ones from -70°.
                             animationGallery.SetReviewAngle(phase < .5f ? 35 : -70);
-                            animationGallery.Capture(Path.Combine(folder, Path.GetFileName(key) + "-" + motion + "-" + phase.ToString("0.00", CultureInfo.InvariantCulture) + ".png"));
+                            animationGallery.Capture(Path.Combine(folder, Path.GetFileName(key) + "-" + motion + "-" + phase.ToString("0.000", CultureInfo.InvariantCulture) + ".png"));
                         }
                     }
                 }
