@@ -28,10 +28,10 @@ namespace TelneMex
             int minutes=seconds/60;
             // Day is 1-based: world.hour 0..23 is Day 1, and hour 50 shows as Day 3 at 02:mm:ss.
             GUILayout.Label($"Day {world.hour/24+1} · {world.hour%24:00}:{minutes:00}:{seconds%60:00}",hudSmall,GUILayout.Width(150),GUILayout.Height(36));
-            // Time controls are disabled while paused, during an audit, or while a notable popup
-            // is open, so speed cannot change underneath those states; GUI.enabled is restored
-            // right after the buttons.
-            GUI.enabled=!paused&&!auditBusy&&!notablePopupOpen;
+            // Time controls stay disabled where the caller disabled the bar, and are disabled while
+            // paused, during an audit, or while a notable popup is open, so speed cannot change
+            // underneath those states; GUI.enabled is restored right after the buttons.
+            GUI.enabled&=!paused&&!auditBusy&&!notablePopupOpen;
             // The Play style (hudActive) marks the stopped state, and "running" also counts the
             // menu pause, so a paused game always offers Play.
             bool running=ecologyRunning&&!paused; if(GUILayout.Button(running?"Pause":"Play",running?hudButton:hudActive,GUILayout.Width(64),GUILayout.Height(36)))ToggleIslandTime();
