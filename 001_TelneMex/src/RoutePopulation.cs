@@ -390,9 +390,10 @@ namespace TelneMex
                 }
                 incident.manifest.Add(new ManifestRecord { name = person, age = age, role = "Passenger", fate = fate });
             }
-            // Every manifest role is reset to Passenger here, so crew are chosen again below,
-            // whatever Generate assigned.
+            // Every manifest role and survivor's role is reset to Passenger here, so crew are
+            // chosen again below, whatever Generate assigned.
             foreach (var row in incident.manifest) row.role = "Passenger";
+            foreach (Person p in group) p.travelRole = "Passenger";
             // Ordering by draws from the seeded generator shuffles the adults reproducibly.
             List<ManifestRecord> adults = incident.manifest.Where(x => x.age >= 18).OrderBy(x => r.Next()).ToList();
             // When there are fewer adults than crew seats, the first minors in the manifest are
