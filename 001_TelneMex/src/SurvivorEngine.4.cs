@@ -183,7 +183,7 @@ namespace TelneMex
 
         public bool RecoverRemainsFood(Person p, StructureRecord body)
         {
-            if (body == null || body.buried || body.edibleRemainsKg < .05f || body.remainsQuality < .2f || Vector3.Distance(p.position, body.position) > 3) return false;
+            if (body == null || body.buried || body.edibleRemainsKg < .05f || body.remainsQuality < .2f || Vector3.Distance(p.position, body.position) > 5) return false;
             // At most 0.5 kg is taken per action, and it is taken from both edible and total mass
             // so the two stay consistent.
             const float maxRecovery = .5f; float k = Mathf.Min(maxRecovery, body.edibleRemainsKg); body.edibleRemainsKg -= k; body.bodyMassKg -= k;
