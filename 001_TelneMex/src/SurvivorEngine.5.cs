@@ -82,7 +82,7 @@ namespace TelneMex {
         void LookForLand(Person p){var k=p.locationTheory;bool day=world.state.hour%24>=6&&world.state.hour%24<19;bool usefulSky=world.state.rainMmHour<1f&&world.state.cloud<.65f;k.lastLookoutHour=world.state.hour;k.orientationConfidence=Mathf.Clamp(k.orientationConfidence+(usefulSky?(p.K("Navigation")>40?15:6):0),0,75);
             string outcome=(usefulSky?(day?"The sun gives me a rough direction, but not a location.":"I can look at the stars, although interpreting them takes skill."):"Cloud and rain limit what I can make out.")+" I have not identified a separate landmass or verified an offshore crossing. An unclear horizon is not proof that no land is nearby.";
             // Each lookout lowers the location estimate's confidence by 2, never below 5.
-            k.evidence=outcome;k.updatedHour=world.state.hour;if(k.analyzed)k.confidence=Mathf.Max(5,k.confidence-2);Thought(p,outcome,true,"coast");Record(p,"Geographic observation",outcome);SetAction(p,"Studying the horizon",outcome);}
+            k.evidence=outcome;if(k.analyzed)k.confidence=Mathf.Max(5,k.confidence-2);Thought(p,outcome,true,"coast");Record(p,"Geographic observation",outcome);SetAction(p,"Studying the horizon",outcome);}
         /// <summary>
         /// Both theories are initialized before checks so that reports exists on the receiver.
         /// Sharing needs value of at least 0.2. High privacy or resentment can withhold it, and a
