@@ -206,9 +206,9 @@ public partial class SurvivorEngine
   }
   if(string.IsNullOrEmpty(h.projectKey))return;
   float now=ProjectProgress(p,h.projectKey);
-  // Only a gain of more than 0.02 resets the stall timer and clears the obstacle.
-  if(now>h.progress+.02f){h.lastProgress=state.simulationSeconds;h.obstacle="";}
-  h.progress=now;
+  // Only a gain of more than 0.02 resets the stall timer and clears the obstacle. Smaller gains
+  // are kept back until they add up to one; a fall is followed at once.
+  if(now>h.progress+.02f){h.lastProgress=state.simulationSeconds;h.obstacle="";h.progress=now;}else if(now<h.progress)h.progress=now;
   // Must be checked before the stall test, so a finished project is never marked stalled.
   if(now>=.99f){RememberProject(p,"Completed","The intended result is available now.");h.projectKey="";h.project="No active project";h.status="Completed";return;}
   // After 2 h without progress the project is dropped. The 30-minute penalty in ProjectSupport
