@@ -63,14 +63,14 @@ public class IslandWorld:MonoBehaviour {
         if(!actors.ContainsKey(p.id)){string actor=p.age>62?(p.gender=="Woman"?"Grandma":"Grandpa"):(p.gender=="Woman"?(p.id%2==0?"HipsterGirl":"SummerGirl"):(p.id%2==0?"HipsterGuy":"Tourist"));var go=PlaceAsset("Synty/Characters/SK_Character_"+actor,p.position,p.age<16?1.35f:1.8f,0);if(go==null)go=GameObject.CreatePrimitive(PrimitiveType.Capsule);go.transform.SetParent(actorRoot);go.name=p.name;actors[p.id]=go;var animator=go.GetComponent<Animator>();if(animator!=null){var controller=Resources.Load<RuntimeAnimatorController>("SurvivorLocomotion");if(controller!=null){animator.runtimeAnimatorController=controller;animator.applyRootMotion=false;animators[p.id]=animator;}}}
         // A lean-to is only ever built once per id, and it is not removed if p.shelter later
         // becomes false. Lean-tos are laid out in rows of eight on a 6 m grid from Camp.
-        if(p.shelter && !shelters.Contains(p.id)){shelters.Add(p.id);var lean=GameObject.CreatePrimitive(PrimitiveType.Cube);lean.name=p.name+" lean-to";var positionOnCamp=IslandSimulation.Places["Camp"]+new Vector3(p.id%8*6,0,p.id/8*6);positionOnCamp.y=Height(positionOnCamp.x,positionOnCamp.z)+1;lean.transform.position=positionOnCamp;lean.transform.localScale=new Vector3(3,1.8f,3);lean.transform.rotation=Quaternion.Euler(0,0,18);lean.GetComponent<Renderer>().material=Mat("Salvaged cloth",new Color(.57f,.54f,.35f));}
+        if(p.shelter && !shelters.ContainsKey(p.id)){var lean=GameObject.CreatePrimitive(PrimitiveType.Cube);shelters[p.id]=lean;lean.name=p.name+" lean-to";var positionOnCamp=IslandSimulation.Places["Camp"]+new Vector3(p.id%8*6,0,p.id/8*6);positionOnCamp.y=Height(positionOnCamp.x,positionOnCamp.z)+1;lean.transform.position=positionOnCamp;lean.transform.localScale=new Vector3(3,1.8f,3);lean.transform.rotation=Quaternion.Euler(0,0,18);lean.GetComponent<Renderer>().material=Mat("Salvaged cloth",new Color(.57f,.54f,.35f));}
     }}
     /// <summary>
-    /// Lean-tos are not children of actorRoot and stay in the scene here, even though their ids are
-    /// cleared.
+    /// Lean-tos are not children of actorRoot, so they and their materials are destroyed here with
+    /// their ids.
     /// </summary>
-    public void ClearActors(){foreach(var a in actors.Values)if(a!=null)Destroy(a);actors.Clear();animators.Clear();shelters.Clear();}
-    HashSet<int> shelters=new HashSet<int>(); Dictionary<int,Animator> animators=new Dictionary<int,Animator>();
+    public void ClearActors(){foreach(var a in actors.Values)if(a!=null)Destroy(a);foreach(var lean in shelters.Values){Destroy(lean.GetComponent<Renderer>().sharedMaterial);Destroy(lean);}actors.Clear();animators.Clear();shelters.Clear();}
+    Dictionary<int,GameObject> shelters=new Dictionary<int,GameObject>(); Dictionary<int,Animator> animators=new Dictionary<int,Animator>();
     /// <summary>
     /// While playing, a person with a task is drawn partway along from→to. Adding the frame
     /// fraction to elapsed makes the movement smooth between simulation steps. Facing only turns
