@@ -50,7 +50,7 @@ public partial class LivingWorld {
    state.cells.Add(c);}
   // Per-cell quantities set above as absolutes are rescaled here once the cell count is known, so
   // every cell gets an equal share of the map area.
-  float area=map.AreaM2/state.cells.Count;foreach(var c in state.cells){c.areaM2=area;c.litterKg*=map.AreaFraction;c.wildlifeKg*=map.AreaFraction;c.salvageKg*=map.AreaFraction;c.soilL*=area;float seasonSine=Mathf.Sin(2*Mathf.PI*(options.startDay-81)/365)*(options.southernHemisphere?-1:1),seasonCos=Mathf.Cos(2*Mathf.PI*(options.startDay-81)/365)*(options.southernHemisphere?-1:1);if(map.Climate=="Cold")c.snowL=area*(Mathf.Max(0,-seasonSine)*35+(seasonCos>0?Mathf.Max(0,1-Mathf.Abs(seasonSine))*15:0));
+  float area=map.AreaM2/state.cells.Count;foreach(var c in state.cells){c.areaM2=area;c.litterKg*=map.AreaFraction;c.wildlifeKg*=map.AreaFraction;c.salvageKg*=map.AreaFraction;c.soilL*=area;float seasonSine=Mathf.Sin(2*Mathf.PI*(Day-81)/365)*(options.southernHemisphere?-1:1),seasonCos=Mathf.Cos(2*Mathf.PI*(Day-81)/365)*(options.southernHemisphere?-1:1);if(map.Climate=="Cold")c.snowL=area*(Mathf.Max(0,-seasonSine)*35+(seasonCos>0?Mathf.Max(0,1-Mathf.Abs(seasonSine))*15:0));
    // Wood was seeded per 30000 m², so it is scaled by the real cell area; capacity leaves 25%
    // headroom for growth.
    c.liveWoodKg*=area/30000;c.fallenWoodKg*=area/30000;c.woodCapacityKg=c.liveWoodKg*1.25f;}
