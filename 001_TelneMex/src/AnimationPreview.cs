@@ -28,7 +28,7 @@ public bool SubmitFeedback(string comment){LoadFeedback();if(feedbackLoadFailed)
  try{IO.Directory.CreateDirectory(app.AnimationFeedbackFolder);var note=new AnimationFeedbackNote{id=Guid.NewGuid().ToString("N"),utc=DateTime.UtcNow.ToString("o"),gameVersion="0.10.3",motion=selectedMotion.ToString(),animation=SurvivorActionAnimator.Labels[(int)selectedMotion],model=modelKey,sex=actor.previewPerson.sex,comment=comment.Trim(),phase=actor.Phase,viewAngle=angle};
 // The snapshot is written before the notes file, so a saved note never names a missing image. The
 // new list is built apart from feedback, so a failed write leaves the loaded notes unchanged.
-note.snapshot=note.id+".png";Capture(IO.Path.Combine(app.AnimationFeedbackFolder,note.snapshot));var next=new AnimationFeedbackFile{notes=new List<AnimationFeedbackNote>(feedback.notes)};next.notes.Add(note);var temporary=FeedbackFile+".tmp";
+note.snapshot=note.id+".png";Capture(IO.Path.Combine(app.AnimationFeedbackFolder,note.snapshot));var next=new AnimationFeedbackFile{schema=feedback.schema,notes=new List<AnimationFeedbackNote>(feedback.notes)};next.notes.Add(note);var temporary=FeedbackFile+".tmp";
  // Writes to a .tmp file, then swaps it in; an existing notes.json is kept as notes.json.bak. The
  // first save has nothing to replace, so it moves the file instead.
  IO.File.WriteAllText(temporary,JsonUtility.ToJson(next,true));if(IO.File.Exists(FeedbackFile))IO.File.Replace(temporary,FeedbackFile,FeedbackFile+".bak");else IO.File.Move(temporary,FeedbackFile);feedback=next;feedbackDrafts[selectedMotion]="";
