@@ -101,7 +101,7 @@ public Vector3[] BonePositions(){var animator=model.GetComponent<Animator>();ret
 /// is restored afterwards.
 /// </summary>
 public void Capture(string path){cameraView.Render();var previous=RenderTexture.active;RenderTexture.active=texture;var image=new Texture2D(texture.width,texture.height,TextureFormat.RGB24,false);image.ReadPixels(new Rect(0,0,texture.width,texture.height),0,0);image.Apply();
- IO.File.WriteAllBytes(path,image.EncodeToPNG());Destroy(image);RenderTexture.active=previous;}
+ try{IO.File.WriteAllBytes(path,image.EncodeToPNG());}finally{Destroy(image);RenderTexture.active=previous;}}
 public void Draw(float w,float h,GUIStyle panel,GUIStyle heading,GUIStyle text,GUIStyle small,GUIStyle button,GUIStyle active){GUI.Box(new Rect(0,0,w,h),GUIContent.none,panel);GUILayout.BeginArea(new Rect(24,20,350,h-40));GUILayout.Label("Animation preview",heading);GUILayout.Label("An isolated preview. Your island is paused and no survivors or supplies are added.",small);scroll=GUILayout.BeginScrollView(scroll);
  foreach(SurvivorMotion motion in Enum.GetValues(typeof(SurvivorMotion)))if(GUILayout.Button(SurvivorActionAnimator.Labels[(int)motion],selectedMotion==motion?active:button))Select(motion);
  GUILayout.EndScrollView();if(GUILayout.Button("Return to game",button))app.CloseAnimationPreview();GUILayout.EndArea();
