@@ -13,6 +13,7 @@ namespace TelneMex
         private readonly Arm left, right;
         private readonly Foot leftFoot, rightFoot;
         private readonly List<Material> materials = new List<Material>();
+        private readonly List<Mesh> meshes = new List<Mesh>();
         private GameObject prop;
         private GameObject context;
         private Transform pencil;
@@ -262,13 +263,13 @@ namespace TelneMex
             // Both values are reset every frame. 100 acts as "no limit" for motions that never set
             // MinimumWorkForward.
             MaxContactError = 0; MinimumWorkForward = 100;
-            // Props, the preview context and every material made for them are rebuilt only when
-            // the motion changes. Materials are destroyed explicitly, because destroying their
-            // objects does not free them.
+            // Props, the preview context and every material and vessel mesh made for them are
+            // rebuilt only when the motion changes. Materials and meshes are destroyed explicitly,
+            // because destroying their objects does not free them.
             if (motion != previous)
             {
                 ClearProps(); if (context != null) Object.Destroy(context);
-                foreach (Material m in materials) Object.Destroy(m); materials.Clear(); previous = motion; CreateProps(motion); if (preview) CreateContext(motion);
+                foreach (Material m in materials) Object.Destroy(m); materials.Clear(); foreach (Mesh m in meshes) Object.Destroy(m); meshes.Clear(); previous = motion; CreateProps(motion); if (preview) CreateContext(motion);
             }
             // Only the fractional part of phase is used, so any real phase maps to one cycle in
             // [0, 1). For example 2.25 becomes 0.25, which gives a wave of 1 and a cycle of 0.
@@ -392,7 +393,7 @@ namespace TelneMex
                     for (int j = 0; j < 3; j++) triangles.AddRange(new[] { b - 4 + j, b + j, b - 3 + j, b - 3 + j, b + j, b + 1 + j });
                 }
             }
-            Mesh mesh = new Mesh(); mesh.SetVertices(vertices); mesh.SetTriangles(triangles, 0); mesh.RecalculateNormals();
+            Mesh mesh = new Mesh(); meshes.Add(mesh); mesh.SetVertices(vertices); mesh.SetTriangles(triangles, 0); mesh.RecalculateNormals();
             GameObject o = new GameObject("Open vessel") { layer = model.gameObject.layer }; o.transform.SetParent(parent, false);
             o.AddComponent<MeshFilter>().sharedMesh = mesh;
             o.AddComponent<MeshRenderer>().sharedMaterial = Material(Steel);
@@ -498,7 +499,7 @@ namespace TelneMex
         public void Dispose()
         {
             ClearProps(); if (context != null) Object.Destroy(context);
-            foreach (Material m in materials) Object.Destroy(m); materials.Clear();
+            foreach (Material m in materials) Object.Destroy(m); materials.Clear(); foreach (Mesh m in meshes) Object.Destroy(m); meshes.Clear();
         }
         private class Arm
         {
