@@ -14,7 +14,7 @@ namespace TelneMex
 
     public partial class ExplorerApp : MonoBehaviour
     {
-        private sealed partial class gz
+        private sealed partial class SurvivorTestQueries
         {
             internal bool IsEscapeGoal(PersonalGoal g)
             {
@@ -56,59 +56,59 @@ namespace TelneMex
                 return !p.dead;
             }
 
-            internal static readonly gz ava = new gz();
+            internal static readonly SurvivorTestQueries Instance = new SurvivorTestQueries();
 
-            internal bool bgt(Person p)
+            internal bool ValuesUninitialized(Person p)
             {
                 return !p.values.initialized;
             }
 
-            internal bool bgu(LocationData l)
+            internal bool IsHeathrow(LocationData l)
             {
                 return l.code == "LHR";
             }
 
-            internal bool bgv(LocationData l)
+            internal bool IsKennedy(LocationData l)
             {
                 return l.code == "JFK";
             }
 
-            internal bool bgw(Person p)
+            internal bool HasRelationships(Person p)
             {
                 return p.relationships.Count > 0;
             }
 
-            internal double bgx(Person p)
+            internal double CarriedFuelKg(Person p)
             {
                 return p.wood + p.torchFuelKg;
             }
 
-            internal double bgy(StructureRecord s)
+            internal double StructureWoodKg(StructureRecord s)
             {
                 return s.woodKg;
             }
 
-            internal bool bgz(Person p)
+            internal bool HasNoThoughts(Person p)
             {
                 return p.thoughts.Count == 0;
             }
 
-            internal bool bha(Person p)
+            internal bool HasNotes(Person p)
             {
                 return p.notes.Count > 0;
             }
 
-            internal bool bhb(Person p)
+            internal bool IsMinor(Person p)
             {
                 return p.age < 18;
             }
 
-            internal bool bhc(PersonalBelief b)
+            internal bool IsRescueBelief(PersonalBelief b)
             {
                 return b.key == "rescue";
             }
 
-            internal bool bhd(PersonalGoal g)
+            internal bool IsDeferredEscapeGoal(PersonalGoal g)
             {
                 return g.key == "escape" && g.status == "Deferred";
             }
@@ -245,12 +245,12 @@ namespace TelneMex
             {
                 WorldSettings legacy = JsonUtility.FromJson<WorldSettings>(File.ReadAllText(legacyPath));
                 int legacyPeople = legacy.survivors.people.Count;
-                int legacyTotal = legacy.survivors.people.Sum(new Func<Person, int>(gz.ava.SavedValueCount));
+                int legacyTotal = legacy.survivors.people.Sum(SurvivorTestQueries.Instance.SavedValueCount);
                 int legacyHour = legacy.ecology.hour;
                 yield return GenerateWorld(legacy, true);
                 if (survivors.state.people.Count != legacyPeople || ecology.state.hour != legacyHour ||
-                    survivors.state.people.Sum(new Func<Person, int>(gz.ava.CurrentValueCount)) != legacyTotal ||
-                    survivors.state.people.Any(new Func<Person, bool>(gz.ava.bgt)))
+                    survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentValueCount) != legacyTotal ||
+                    survivors.state.people.Any(SurvivorTestQueries.Instance.ValuesUninitialized))
                     throw new Exception("Old save values migration failed");
                 SaveWorld();
                 Debug.Log("SURVIVOR_031_SAVE_MIGRATION_OK");
@@ -299,8 +299,8 @@ namespace TelneMex
                 aboard = 40,
                 crew = 2,
                 deaths = 16,
-                origin = RoutePopulation.locations.Find(new Predicate<LocationData>(gz.ava.bgu)),
-                destination = RoutePopulation.locations.Find(new Predicate<LocationData>(gz.ava.bgv))
+                origin = RoutePopulation.locations.Find(SurvivorTestQueries.Instance.IsHeathrow),
+                destination = RoutePopulation.locations.Find(SurvivorTestQueries.Instance.IsKennedy)
             };
             // Generating a group must not change the state until LandGroup is called.
             GeneratedGroup group = SurvivorGroups.Generate(plan, survivors.state, ecology.state.hour);
@@ -317,7 +317,7 @@ namespace TelneMex
             // The count is 18 because plan.min and plan.max are both 18; every later group raises
             // this total.
             int expectedPeople = 18;
-            Person related = group.people.FirstOrDefault(new Func<Person, bool>(gz.ava.bgw));
+            Person related = group.people.FirstOrDefault(SurvivorTestQueries.Instance.HasRelationships);
             if (related == null)
                 throw new Exception("No relationship fixture");
             SelectPerson(related.id);
@@ -349,12 +349,12 @@ namespace TelneMex
             // Personal wood must equal what people carry plus what is in their structures, to
             // within 0.1 kg.
             if (Math.Abs(ecology.state.ledger.personalWoodKg -
-                         (survivors.state.people.Sum(new Func<Person, double>(gz.ava.bgx)) +
-                          survivors.state.structures.Sum(new Func<StructureRecord, double>(gz.ava.bgy)))) > 0.1)
+                         (survivors.state.people.Sum(SurvivorTestQueries.Instance.CarriedFuelKg) +
+                          survivors.state.structures.Sum(SurvivorTestQueries.Instance.StructureWoodKg))) > 0.1)
                 throw new Exception("Personal wood conservation");
-            if (survivors.state.people.Any(new Func<Person, bool>(gz.ava.bgz)))
+            if (survivors.state.people.Any(SurvivorTestQueries.Instance.HasNoThoughts))
                 throw new Exception("Missing thoughts");
-            int journals = survivors.state.people.Count(new Func<Person, bool>(gz.ava.bha));
+            int journals = survivors.state.people.Count(SurvivorTestQueries.Instance.HasNotes);
             if (journals < 1)
                 throw new Exception("No selective journals");
 
@@ -366,7 +366,7 @@ namespace TelneMex
             plan.crew = 1;
             plan.deaths = 2;
             GeneratedGroup family = SurvivorGroups.Generate(plan, survivors.state, ecology.state.hour);
-            if (family.people.Any(new Func<Person, bool>(gz.ava.bhb)))
+            if (family.people.Any(SurvivorTestQueries.Instance.IsMinor))
                 throw new Exception("Diving child");
             survivors.Add(family);
             // This group is added with Add and not LandGroup, but the count check still expects
@@ -393,7 +393,7 @@ namespace TelneMex
             subject.cognitiveHealth = new CognitiveHealth();
             subject.development.initialized = false;
             Person avoid = trio.people[1];
-            PersonalBelief belief = subject.beliefs.Find(new Predicate<PersonalBelief>(gz.ava.bhc));
+            PersonalBelief belief = subject.beliefs.Find(SurvivorTestQueries.Instance.IsRescueBelief);
             belief.confidence = 90f;
             subject.arrivalHour = mindWorld.state.hour;
             subject.knownSites.Clear();
@@ -410,7 +410,7 @@ namespace TelneMex
             Person.Set(subject.traits, "Desire for rescue", 90f);
             mindWorld.Tick();
             mindEngine.Tick();
-            if (subject.raft != 0 || !subject.goals.Any(new Func<PersonalGoal, bool>(gz.ava.bhd)))
+            if (subject.raft != 0 || !subject.goals.Any(SurvivorTestQueries.Instance.IsDeferredEscapeGoal))
                 throw new Exception("Rescue expectation did not defer escape");
             // Thirty days pass with no rescue; belief confidence must fall below 45 and the escape
             // goal must stop being deferred.
@@ -419,7 +419,7 @@ namespace TelneMex
                 mindWorld.state.hour = subject.arrivalHour + day * 24;
                 mindEngine.Reconsider(subject);
             }
-            if (belief.confidence >= 45f || subject.goals.First(new Func<PersonalGoal, bool>(gz.ava.IsEscapeGoal)).status == "Deferred")
+            if (belief.confidence >= 45f || subject.goals.First(SurvivorTestQueries.Instance.IsEscapeGoal).status == "Deferred")
                 throw new Exception("Expectation failed to update with time");
 
             subject.position = avoid.position;
@@ -483,13 +483,13 @@ namespace TelneMex
                 yield return null;
             if (survivors.state.people.Count != people || ecology.state.hour != hour)
                 throw new Exception("Continue mismatch");
-            if (survivors.state.people.Sum(new Func<Person, int>(gz.ava.CurrentValueCount)) != saved.survivors.people.Sum(new Func<Person, int>(gz.ava.SavedValueCount)) ||
-                survivors.state.people.Sum(new Func<Person, int>(gz.ava.CurrentDisclosureCount)) != saved.survivors.people.Sum(new Func<Person, int>(gz.ava.SavedDisclosureCount)))
+            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentValueCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedValueCount) ||
+                survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentDisclosureCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedDisclosureCount))
                 throw new Exception("Values or information history lost");
-            if (survivors.state.people.Sum(new Func<Person, int>(gz.ava.CurrentNoteCount)) != saved.survivors.people.Sum(new Func<Person, int>(gz.ava.SavedNoteCount)))
+            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentNoteCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedNoteCount))
                 throw new Exception("Journal lost");
 
-            SelectPerson(survivors.state.people.First(new Func<Person, bool>(gz.ava.IsAlive)).id);
+            SelectPerson(survivors.state.people.First(SurvivorTestQueries.Instance.IsAlive).id);
             PersonCamera(false);
             // The clock stops while ecologyRunning is false, so the hour must not change over 20
             // frames.
