@@ -1,4 +1,4 @@
-// Stand-in for the save-analysis upload service that ExplorerApp (ExplorerApp.11.cs, SubmitSavedWorld)
+// Stand-in for the save-analysis upload service that ExplorerApp (ExplorerApp.SaveSharing.cs, SubmitSavedWorld)
 // sends shared saves to. It answers exactly those calls on 127.0.0.1 and keeps what it receives in a folder.
 // Usage: AnalysisServer PORT FOLDER; the game's endpoint is then http://127.0.0.1:PORT/api/telnemex/saves
 using System;
