@@ -219,11 +219,10 @@ public class ExplorerWorld : MonoBehaviour {
     // the clouds and the rain.
     public void ApplyWeather(EcologyState state){
         if(sun==null)return;
-        // Despite its name, noon holds the sunrise hour. With 10 daylight hours the sun rises at 7
-        // and phase runs 0 to 1 from 7 to 17.
-        float half=state.daylightHours/2f,noon=12f-half;
+        // With 10 daylight hours the sun rises at 7 and phase runs 0 to 1 from 7 to 17.
+        float half=state.daylightHours/2f,sunrise=12f-half;
         // The divisor is floored at 1 hour so a polar night with no daylight can't divide by zero.
-        float phase=((state.hour%24)-noon)/Mathf.Max(1f,state.daylightHours);
+        float phase=((state.hour%24)-sunrise)/Mathf.Max(1f,state.daylightHours);
         // Outside daylight the altitude is 0, so intensity, ambient light and fog colour go to
         // their night values.
         float altitude=phase>=0&&phase<=1?Mathf.Sin(phase*Mathf.PI):0;
