@@ -220,7 +220,7 @@ public class ExplorerWorld : MonoBehaviour {
     public void ApplyWeather(EcologyState state){
         if(sun==null)return;
         // With 10 daylight hours the sun rises at 7 and phase runs 0 to 1 from 7 to 17.
-        float half=state.daylightHours/2f,sunrise=12f-half;
+        float sunrise=12f-state.daylightHours/2f;
         // The divisor is floored at 1 hour so a polar night with no daylight can't divide by zero.
         float phase=((state.hour%24)-sunrise)/Mathf.Max(1f,state.daylightHours);
         // Outside daylight the altitude is 0, so intensity, ambient light and fog colour go to
