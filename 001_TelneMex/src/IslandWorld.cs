@@ -23,7 +23,7 @@ public class IslandWorld:MonoBehaviour {
     /// floors at 0.35 above the coast, plus a 90 m Gaussian hill near (-450, 450), plus Perlin
     /// relief that fades out toward the shore.
     /// </summary>
-    public float Height(float x,float z){float rr=Mathf.Sqrt(x*x/(1800*1800*shoreScale*shoreScale)+z*z/(1700*1700*shoreScale*shoreScale));float angle=Mathf.Atan2(z/(1700*shoreScale),x/(1800*shoreScale));float boundary=1+0.10f*Mathf.Sin(3*angle)+0.06f*Mathf.Cos(5*angle);float r=rr/boundary;float elevation=Mathf.Max(0.35f,(1-r)*25f)+Mathf.Exp(-(((x+450)*(x+450)+(z-450)*(z-450)))/170000)*90+Mathf.PerlinNoise(x*.003f+12,z*.003f+20)*Mathf.Clamp01((1-r)*6)*12;return elevation;}
+    public float Height(float x,float z){float rr=Mathf.Sqrt(x*x/(1800*1800*shoreScale*shoreScale)+z*z/(1700*1700*shoreScale*shoreScale));float angle=Mathf.Atan2(z/(1700*shoreScale),x/(1800*shoreScale));float boundary=1+0.10f*Mathf.Sin(3*angle)+0.06f*Mathf.Cos(5*angle);float r=rr/boundary;return Mathf.Max(0.35f,(1-r)*25f)+Mathf.Exp(-(((x+450)*(x+450)+(z-450)*(z-450)))/170000)*90+Mathf.PerlinNoise(x*.003f+12,z*.003f+20)*Mathf.Clamp01((1-r)*6)*12;}
     void MeshLand(){
         // Ring 0 collapses every segment to the origin, so the innermost band forms a fan around
         // the centre.
