@@ -163,7 +163,7 @@ public partial class LivingWorld {
     // Juveniles grow logistically toward capacity; each kg gained consumes 10 kg of feed, and
     // growth is limited to a tenth of available feed.
     float total=c.fishKg+c.juvenileFishKg;float feeding=Mathf.Max(0,total*.025f/24*(1-total/c.fishCapacityKg));feeding=Mathf.Min(feeding,c.fishFeedKg*.1f);c.fishFeedKg-=feeding*10;c.juvenileFishKg+=feeding;
-    float adultHarvest=c.juvenileFishKg*.0007f;c.juvenileFishKg-=adultHarvest;c.fishKg+=adultHarvest;state.ledger.marineFoodKg+=feeding;}
+    float matured=c.juvenileFishKg*.0007f;c.juvenileFishKg-=matured;c.fishKg+=matured;state.ledger.marineFoodKg+=feeding;}
    if(c.burningKg>0&&!Rules.fireSpread){c.burningKg=0;c.wildfire=false;}
    if(c.burningKg>0){
     if(c.wildfire){float canopyHeat=Mathf.Min(c.liveWoodKg,1+state.windMS*.15f);c.liveWoodKg-=canopyHeat;c.fallenWoodKg+=canopyHeat;c.burningKg+=canopyHeat;c.pollinators=Mathf.Max(0,c.pollinators-.005f);float vegetationBurn=Mathf.Min(c.plantKg,.005f*c.burningKg);c.plantKg-=vegetationBurn;c.ripeKg=Mathf.Min(c.ripeKg,c.plantKg);c.litterKg+=vegetationBurn;state.ledger.foodDecayKg+=vegetationBurn;}
