@@ -8,7 +8,7 @@ namespace TelneMex
 {
     [Serializable] public class WorldSettings
     {
-        public int schema = 1, resourceBaseline = 50, terrainVersion = 2, islandSize = 10; public string worldRunId = "";
+        public int schema = 1, resourceBaseline = LivingWorld.ManagedTarget, terrainVersion = 2, islandSize = 10; public string worldRunId = "";
         public string seed = "TelneMex", mode = "Random", resolved = "Temperate"; public bool paradise, excludeRuins;
         public float timeOfDay = 14f; public string version = "0.8.0"; public Vector2[] sidebarRegion;
         public Vector3 cameraPosition, cameraAngles; public EcologyState ecology; public WorldRules rules = new WorldRules(); public EnvironmentOptions environment = new EnvironmentOptions(); public SurvivorState survivors;
@@ -38,7 +38,7 @@ namespace TelneMex
         {
             // Zero or negative sizes become 10; anything above 10 is clamped down to 10.
             this.settings = settings; settings.islandSize = settings.islandSize <= 0 ? 10 : Mathf.Clamp(settings.islandSize, 1, 10);
-            if (settings.resourceBaseline <= 0) settings.resourceBaseline = 50;
+            if (settings.resourceBaseline <= 0) settings.resourceBaseline = LivingWorld.ManagedTarget;
             // Offset stays below 1370 because the hash is reduced modulo 10000 before scaling by
             // 0.137.
             hash = Hash(settings.seed); offset = ((uint) hash % 10000u) * 0.137f;
