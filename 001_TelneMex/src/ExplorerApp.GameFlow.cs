@@ -170,7 +170,7 @@ namespace TelneMex
             Vector2 town = world.generator.TownPosition;
             Vector3 p = new Vector3(town.x, world.generator.Height(town.x, town.y), town.y);
             world.cameraView.transform.position = p + new Vector3(280f, 170f, -330f);
-            world.cameraView.transform.LookAt(p + Vector3.up * BaseSimulationSpeed);
+            world.cameraView.transform.LookAt(p + Vector3.up * 10f);
             AnglesFromCamera();
             orbit = false;
         }
@@ -389,7 +389,7 @@ namespace TelneMex
             if (Btn("Randomize seed")) { seedText = Guid.NewGuid().ToString("N").Substring(0, 12); RefreshPreview(); }
             GUILayout.Space(14f);
             Label("Island size: " + islandSize + " / 10");
-            int wanted = Mathf.RoundToInt(GUILayout.HorizontalSlider(islandSize, 1f, BaseSimulationSpeed));
+            int wanted = Mathf.RoundToInt(GUILayout.HorizontalSlider(islandSize, 1f, 10f));
             if (wanted != islandSize) { islandSize = wanted; RefreshPreview(); }
             Small(islandSize + " km² · " + (islandSize * 5) + "-person managed resource target. 10 is the original island area.");
             GUILayout.Space(14f);
