@@ -137,7 +137,7 @@ namespace TelneMex
                     // IMGUI button numbers map onto the mouse KeyCodes in order: button 1 becomes
                     // Mouse1, button 2 becomes Mouse2. Left mouse, button 0, is excluded above, so
                     // a click stays a GUI click.
-                    if(SetControl(captureBinding,(KeyCode)(KeyCode.Mouse0+e.button)))captureBinding="";
+                    if(SetControl(captureBinding,KeyCode.Mouse0+e.button))captureBinding="";
                     bindingSuppressFrame=Time.frameCount;e.Use();
                 }
             }
