@@ -261,10 +261,10 @@ namespace TelneMex
             float vertical = (BoundHeld("up") ? 1f : 0f) - (BoundHeld("down") ? 1f : 0f);
             Vector3 direction = CameraTravel(world.cameraView.transform.rotation, keys, vertical);
             if (direction.sqrMagnitude > 0f) { following = false;
-                float distance = CameraMovementSpeed(ViewingDistance());
+                float speed = CameraMovementSpeed(ViewingDistance());
                 // The frame time is capped at 0.1 s so a hitch cannot throw the camera a long way
                 // in one frame.
-                Vector3 move = direction * distance * Mathf.Min(Time.unscaledDeltaTime, 0.1f);
+                Vector3 move = direction * speed * Mathf.Min(Time.unscaledDeltaTime, 0.1f);
                 // In orbit mode the pivot moves with the camera, so the orbit distance stays the
                 // same.
                 if (orbit) orbitPoint += move;
