@@ -302,10 +302,10 @@ namespace TelneMex
             for(int i=0;i<8;i++)yield return null;
             ScreenCapture.CaptureScreenshot(Path.Combine(folder,"location-beliefs.png"));
             for(int i=0;i<4;i++)yield return null;
-            CloseCharacterWindows();survivors.RefreshCamps();var camps=survivors.Camps().First();SelectStructure(camps.id);peopleOpen=true;rosterPinned=true;rosterMode=7;
+            CloseCharacterWindows();survivors.RefreshCamps();var campGroup=survivors.Camps().First();SelectStructure(campGroup.id);peopleOpen=true;rosterPinned=true;rosterMode=7;
             for(int i=0;i<8;i++)yield return null;
             // The camp overview must open with no person selected.
-            RequireInteraction(SelectedPerson==null&&selectedStructure==camps.id,"camp overview cannot open as a normal information window");
+            RequireInteraction(SelectedPerson==null&&selectedStructure==campGroup.id,"camp overview cannot open as a normal information window");
             ScreenCapture.CaptureScreenshot(Path.Combine(folder,"camp-overview.png"));
             for(int i=0;i<4;i++)yield return null;
             SaveWorld();
