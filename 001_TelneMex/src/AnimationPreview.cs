@@ -35,7 +35,7 @@ note.snapshot=note.id+".png";Capture(IO.Path.Combine(app.AnimationFeedbackFolder
  feedbackStatus="Saved your note for "+note.animation+".";return true;}
  catch(Exception e){feedbackStatus="Couldn't save your note. Your text is still here. "+e.Message;return false;}}
 void DrawFeedback(Rect rect,GUIStyle panel,GUIStyle heading,GUIStyle text,GUIStyle small,GUIStyle button){LoadFeedback();GUILayout.BeginArea(rect,panel);
- GUILayout.Label("Your animation notes",heading);var labelText="For: "+SurvivorActionAnimator.Labels[(int)selectedMotion];GUILayout.Label(labelText,text);GUILayout.Label("Pause or rotate the preview to inspect a pose. Your note includes a snapshot and the character appearance.",small);
+ GUILayout.Label("Your animation notes",heading);GUILayout.Label("For: "+SurvivorActionAnimator.Labels[(int)selectedMotion],text);GUILayout.Label("Pause or rotate the preview to inspect a pose. Your note includes a snapshot and the character appearance.",small);
  string draft;if(!feedbackDrafts.TryGetValue(selectedMotion,out draft))draft="";GUI.SetNextControlName("animation-note");
  var noteStyle=new GUIStyle(GUI.skin.textArea){fontSize=16,wordWrap=true,padding=new RectOffset(10,10,10,10)};
  // The area is 26% of the panel height, held between 150 and 230 pixels. FeedbackTyping follows
