@@ -41,12 +41,12 @@ namespace TelneMex
         public SurvivorContactRig(Animator animator, Dictionary<HumanBodyBones, Quaternion> bind)
         {
             this.bind = bind; this.animator = animator; model = animator.transform; root = model.parent;
-            Transform head = animator.GetBoneTransform(HumanBodyBones.Head), legL = animator.GetBoneTransform(HumanBodyBones.LeftFoot), legR = animator.GetBoneTransform(HumanBodyBones.RightFoot);
+            Transform head = animator.GetBoneTransform(HumanBodyBones.Head), footL = animator.GetBoneTransform(HumanBodyBones.LeftFoot), footR = animator.GetBoneTransform(HumanBodyBones.RightFoot);
             // Body scale is head height above the mean foot height over 1.5 units, floored at 0.45
             // so a collapsed or tiny pose cannot shrink every offset toward zero. Example: head at
             // 1.8 and feet at 0.0 give a scale of 1.2.
-            scale = Mathf.Max(0.45f, ((head.position.y - (legL.position.y + legR.position.y) * .5f) / 1.5f));
-            groundFoot = Mathf.Min(legL.position.y, legR.position.y) - root.position.y;
+            scale = Mathf.Max(0.45f, ((head.position.y - (footL.position.y + footR.position.y) * .5f) / 1.5f));
+            groundFoot = Mathf.Min(footL.position.y, footR.position.y) - root.position.y;
             left = MakeArm(true); right = MakeArm(false); leftFoot = MakeFoot(true); rightFoot = MakeFoot(false); MeasureBodyClearance();
         }
         private bool TorsoWeighted(SkinnedMeshRenderer renderer, BoneWeight w)
