@@ -264,7 +264,7 @@ namespace TelneMex
             result.producedKcal += a;
             // Demand is 2400 kcal per person per day, 120000 kcal for 50 people. Fat and protein
             // targets are 0.05 kg per person each.
-            float request = people * 2400f, protein = 0f, fat = 0f, consumed = 0f;
+            float request = people * LivingWorld.KcalPerPersonDay, protein = 0f, fat = 0f, consumed = 0f;
             // Preserved staples and edible processed food are consumable; raw plants, fibre,
             // poisons and wraps are neither nourishment nor draught fuel.
             var diet = model.state.food.Where(f => LivingWorld.IsEdible(f) || (f.species == "Hardy grain" && f.storage == "Sealed dry" && !f.spoiled)).ToArray();
@@ -292,7 +292,7 @@ namespace TelneMex
             // little of the energy budget as possible.
             foreach (var lot in diet.OrderByDescending(f => LivingWorld.Species[f.species].fat / LivingWorld.Species[f.species].kcal))
             {
-                float need = people * 0.05f - fat;
+                float need = people * LivingWorld.FatPerPersonDay - fat;
                 float fatScale = LivingWorld.Species[lot.species].fat * lot.nutritionScale;
                 if (need > 0 && fatScale > 0) consume(lot, need / fatScale);
             }
@@ -300,7 +300,7 @@ namespace TelneMex
             // already supplied.
             foreach (var lot in diet.OrderByDescending(f => LivingWorld.Species[f.species].protein / LivingWorld.Species[f.species].kcal))
             {
-                float need = people * 0.05f - protein;
+                float need = people * LivingWorld.ProteinPerPersonDay - protein;
                 float proteinScale = LivingWorld.Species[lot.species].protein * lot.nutritionScale;
                 if (need > 0 && proteinScale > 0) consume(lot, need / proteinScale);
             }
@@ -311,7 +311,7 @@ namespace TelneMex
             // The threshold of 1 kcal absorbs float rounding, so a day that is met exactly is not
             // counted as short.
             if (request > 1) result.energyShortDays++;
-            if (protein < people * 0.05f || fat < people * 0.05f) result.nutritionShortDays++;
+            if (protein < people * LivingWorld.ProteinPerPersonDay || fat < people * LivingWorld.FatPerPersonDay) result.nutritionShortDays++;
             result.consumedKcal += consumed;
             result.proteinKg += protein; result.fatKg += fat; result.testedDays++;
             // Stock is snapshotted on the day that completes year years − 1, as the baseline for
@@ -320,7 +320,7 @@ namespace TelneMex
             if (result.testedDays > (years-1) * 365)
             {
                 if (request > 1) result.lastYearEnergyShortDays++;
-                if (protein < people * 0.05f || fat < people * 0.05f) result.lastYearNutritionShortDays++;
+                if (protein < people * LivingWorld.ProteinPerPersonDay || fat < people * LivingWorld.FatPerPersonDay) result.lastYearNutritionShortDays++;
             }
             if (result.testedDays > (years-1) * 365) lastYearKcal.Add(a);
             // Incremental mean: each day moves the average by (today − mean) / days, so no per-day
@@ -334,7 +334,7 @@ namespace TelneMex
                 result.renewalRatio = (float)(result.finalFoodKg / Math.Max(1, result.initialFoodKg));
                 // The final year's mean daily harvested kcal over 2400 gives supported headcount.
                 // For example, 43.8 million kcal / 365 / 2400 = 50 people.
-                result.finalYearSupportedPeople = (float)(lastYearKcal.Sum() / 365f / 2400f);
+                result.finalYearSupportedPeople = (float)(lastYearKcal.Sum() / 365f / LivingWorld.KcalPerPersonDay);
                 result.waterResidualL = model.WaterBalanceError();
             }
         }
