@@ -334,7 +334,7 @@ namespace TelneMex
                 result.renewalRatio = (float)(result.finalFoodKg / Math.Max(1, result.initialFoodKg));
                 // The final year's mean daily harvested kcal over 2400 gives supported headcount.
                 // For example, 43.8 million kcal / 365 / 2400 = 50 people.
-                result.finalYearSupportedPeople = (float)(lastYearKcal.Sum() / 365f / LivingWorld.KcalPerPersonDay);
+                result.finalYearSupportedPeople = lastYearKcal.Sum() / 365f / LivingWorld.KcalPerPersonDay;
                 result.waterResidualL = model.WaterBalanceError();
             }
         }
