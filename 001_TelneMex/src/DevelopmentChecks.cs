@@ -129,7 +129,7 @@ namespace TelneMex
         public EcologyAuditResult result;
         readonly int people, years;
         readonly bool clustered, overharvest;
-        float lastHarvestDistance, workRemaining;
+        float dayTravelHours, workRemaining;
         double startLastYearStock;
         readonly float workAllowance;
         readonly List<float> lastYearKcal = new List<float>();
@@ -175,7 +175,7 @@ namespace TelneMex
             // Tending cultivated land is charged before any gathering at 0.25 hours per arable
             // hectare. A large arable area can use up the whole day's labour.
             remaining -= model.state.cells.Sum(c => c.arableHa) * 0.25f;
-            lastHarvestDistance = 0f;
+            dayTravelHours = 0f;
             var drops = new List<Vector2> { Vector2.zero };
             for (int i = 0; i < 8; i++) drops.Add(model.map.Boundary(i * Mathf.PI / 4f) * 0.65f);
             // Arable cells are visited first, then coastal cells, then the rest, so labour goes to
@@ -225,7 +225,7 @@ namespace TelneMex
                             {
                                 remaining -= route + amount / rate + amount * 0.06f;
                                 result.workHours += route + amount / rate + amount * 0.06f;
-                                lastHarvestDistance += route;
+                                dayTravelHours += route;
                                 Prepare(lot);
                                 a += Energy(lot);
                             }
@@ -253,7 +253,7 @@ namespace TelneMex
                         {
                             remaining -= route + amount / 3f + amount * 0.12f;
                             result.workHours += route + amount / 3f + amount * 0.12f;
-                            lastHarvestDistance += route;
+                            dayTravelHours += route;
                             Prepare(lot);
                             a += Energy(lot);
                         }
@@ -325,7 +325,7 @@ namespace TelneMex
             if (result.testedDays > (years-1) * 365) lastYearKcal.Add(a);
             // Incremental mean: each day moves the average by (today − mean) / days, so no per-day
             // list is kept.
-            result.meanTravelHours += (lastHarvestDistance - result.meanTravelHours) / result.testedDays;
+            result.meanTravelHours += (dayTravelHours - result.meanTravelHours) / result.testedDays;
             if (Done)
             {
                 result.finalFoodKg = FoodStock();
