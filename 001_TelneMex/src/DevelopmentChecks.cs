@@ -170,8 +170,8 @@ namespace TelneMex
             // Run the real resource loop daily; hourly passes were only needed by tasks.
             for (int h = 0; h < 24; h++) model.Tick();
             // The daily labour pool is people times the hourly allowance, 50 × 6 = 300 hours by
-            // default. The variable a sums the day's edible harvest in kcal.
-            float remaining = people * workAllowance, a = 0f;
+            // default.
+            float remaining = people * workAllowance, harvestKcal = 0f;
             // Tending cultivated land is charged before any gathering at 0.25 hours per arable
             // hectare. A large arable area can use up the whole day's labour.
             remaining -= model.state.cells.Sum(c => c.arableHa) * 0.25f;
@@ -227,7 +227,7 @@ namespace TelneMex
                                 result.workHours += route + amount / rate + amount * 0.06f;
                                 dayTravelHours += route;
                                 Prepare(lot);
-                                a += Energy(lot);
+                                harvestKcal += Energy(lot);
                             }
                         }
                     }
@@ -255,13 +255,13 @@ namespace TelneMex
                             result.workHours += route + amount / 3f + amount * 0.12f;
                             dayTravelHours += route;
                             Prepare(lot);
-                            a += Energy(lot);
+                            harvestKcal += Energy(lot);
                         }
                     }
                 }
                 if (remaining <= 0) break;
             }
-            result.producedKcal += a;
+            result.producedKcal += harvestKcal;
             // Demand is 2400 kcal per person per day, 120000 kcal for 50 people. Fat and protein
             // targets are 0.05 kg per person each.
             float request = people * LivingWorld.KcalPerPersonDay, protein = 0f, fat = 0f, consumed = 0f;
@@ -322,7 +322,7 @@ namespace TelneMex
                 if (request > 1) result.lastYearEnergyShortDays++;
                 if (protein < people * LivingWorld.ProteinPerPersonDay || fat < people * LivingWorld.FatPerPersonDay) result.lastYearNutritionShortDays++;
             }
-            if (result.testedDays > (years-1) * 365) lastYearKcal.Add(a);
+            if (result.testedDays > (years-1) * 365) lastYearKcal.Add(harvestKcal);
             // Incremental mean: each day moves the average by (today − mean) / days, so no per-day
             // list is kept.
             result.meanTravelHours += (dayTravelHours - result.meanTravelHours) / result.testedDays;
@@ -347,17 +347,17 @@ namespace TelneMex
             if (source == null) return;
             // At most 20 kg moves per call, enough to bring the target 5 kg above the buffer. For
             // example, 12 kg present with a 25 kg buffer moves 18 kg.
-            float a = Mathf.Min(20f, buffer - target.fallenWoodKg + 5f);
+            float movedKg = Mathf.Min(20f, buffer - target.fallenWoodKg + 5f);
             // The round trip plus carrying time at 15 kg per hour must fit the remaining labour,
             // or nothing moves.
-            float route = model.RouteHours(new Vector2(target.x, target.z), source, a) * 2f + a / 15f;
+            float route = model.RouteHours(new Vector2(target.x, target.z), source, movedKg) * 2f + movedKg / 15f;
             if (route > workRemaining) return;
-            source.fallenWoodKg -= a;
+            source.fallenWoodKg -= movedKg;
             // Moisture becomes the mass-weighted mean of old and new wood. For example, 10 kg at
             // 0.2 plus 20 kg at 0.5 gives 0.4. It is computed before the target's wood mass is
             // increased.
-            target.fuelMoisture = (target.fallenWoodKg * target.fuelMoisture + a * source.fuelMoisture) / (target.fallenWoodKg + a);
-            target.fallenWoodKg += a; workRemaining -= route;
+            target.fuelMoisture = (target.fallenWoodKg * target.fuelMoisture + movedKg * source.fuelMoisture) / (target.fallenWoodKg + movedKg);
+            target.fallenWoodKg += movedKg; workRemaining -= route;
             // Include this separately from harvest hours in returned labour.
             result.workHours += route;
         }
