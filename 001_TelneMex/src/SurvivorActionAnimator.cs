@@ -226,7 +226,7 @@ namespace TelneMex
             weight = players[1 - front].IsValid() ? 0f : 1f;
         }
 
-        void M(string name, float value)
+        void Muscle(string name, float value)
         {
             // The spine's front axis is inverted relative to the limbs.
             if (name == "Spine Front-Back") value = -value;
@@ -237,25 +237,25 @@ namespace TelneMex
 
         void Arm(string side, float frontBack, float downUp, float bend)
         {
-            M(side + " Arm Front-Back", -frontBack);
-            M(side + " Arm Down-Up", downUp);
-            M(side + " Forearm Stretch", bend);
+            Muscle(side + " Arm Front-Back", -frontBack);
+            Muscle(side + " Arm Down-Up", downUp);
+            Muscle(side + " Forearm Stretch", bend);
         }
 
         void Crouch(float amount)
         {
             lower = amount;
-            M("Left Upper Leg Front-Back", -0.4f); M("Right Upper Leg Front-Back", -0.4f);
-            M("Left Lower Leg Stretch", -0.85f); M("Right Lower Leg Stretch", -0.85f);
-            M("Spine Front-Back", 0.3f);
+            Muscle("Left Upper Leg Front-Back", -0.4f); Muscle("Right Upper Leg Front-Back", -0.4f);
+            Muscle("Left Lower Leg Stretch", -0.85f); Muscle("Right Lower Leg Stretch", -0.85f);
+            Muscle("Spine Front-Back", 0.3f);
         }
 
         void Seated()
         {
             lower = 0.46f;
-            M("Left Upper Leg Front-Back", -1f); M("Right Upper Leg Front-Back", -1f);
-            M("Left Lower Leg Stretch", -0.55f); M("Right Lower Leg Stretch", -0.55f);
-            M("Left Upper Leg In-Out", 0.18f); M("Right Upper Leg In-Out", 0.18f);
+            Muscle("Left Upper Leg Front-Back", -1f); Muscle("Right Upper Leg Front-Back", -1f);
+            Muscle("Left Lower Leg Stretch", -0.55f); Muscle("Right Lower Leg Stretch", -0.55f);
+            Muscle("Left Upper Leg In-Out", 0.18f); Muscle("Right Upper Leg In-Out", 0.18f);
             Arm("Left", 0, -0.85f, 0.3f); Arm("Right", 0, -0.85f, 0.3f);
         }
 
@@ -279,40 +279,40 @@ namespace TelneMex
                 case SurvivorMotion.Rest: Seated(); break;
                 case SurvivorMotion.Gather: Crouch(.27f); Arm("Left", .25f, -.5f, .4f);
                     Arm("Right", .35f + .3f * sine, -.45f, .5f - .2f * strike);
-                    M("Spine Left-Right", .1f * sine); break;
-                case SurvivorMotion.Fish: Crouch(.25f); M("Spine Front-Back", .45f);
+                    Muscle("Spine Left-Right", .1f * sine); break;
+                case SurvivorMotion.Fish: Crouch(.25f); Muscle("Spine Front-Back", .45f);
                     Arm("Left", .7f, -.35f, .65f); Arm("Right", .6f + .2f * sine, -.35f, .5f + .3f * strike); break;
                 case SurvivorMotion.Build: Crouch(.22f); Arm("Left", .5f, -.4f, .35f);
                     Arm("Right", .4f + .15f * sine, -.25f, .4f + .2f * sine);
-                    M("Spine Front-Back", .35f); break;
+                    Muscle("Spine Front-Back", .35f); break;
                 case SurvivorMotion.Cook: Crouch(.22f); Arm("Left", .3f, -.5f, .3f);
                     Arm("Right", .55f + .08f * sine, -.35f + .07f * cosine, .45f + .1f * cosine);
-                    M("Right Hand In-Out", .3f * sine); break;
-                case SurvivorMotion.Pray: if (p.faith.practice.ToLowerInvariant().Contains("meditat")) { Seated(); M("Spine Front-Back", 0); } break;
+                    Muscle("Right Hand In-Out", .3f * sine); break;
+                case SurvivorMotion.Pray: if (p.faith.practice.ToLowerInvariant().Contains("meditat")) { Seated(); Muscle("Spine Front-Back", 0); } break;
                 case SurvivorMotion.Write: Arm("Left", .45f, -.5f, -.15f);
                     Arm("Right", .45f + .018f * sine, -.5f, -.1f + .035f * cosine);
-                    M("Head Nod Down-Up", -.28f); M("Right Hand In-Out", .18f * sine); break;
+                    Muscle("Head Nod Down-Up", -.28f); Muscle("Right Hand In-Out", .18f * sine); break;
                 case SurvivorMotion.Talk: Arm("Left", .15f, -.48f + .1f * sine, -.5f);
                     Arm("Right", .35f + .18f * sine, -.22f + .16f * cosine, -.45f + .15f * sine);
-                    M("Head Nod Down-Up", .05f * sine); M("Spine Twist Left-Right", .06f * cosine); break;
+                    Muscle("Head Nod Down-Up", .05f * sine); Muscle("Spine Twist Left-Right", .06f * cosine); break;
                 case SurvivorMotion.Chop: Arm("Left", .55f, -.1f + .65f * strike, -.4f);
                     Arm("Right", .65f, 0 + .65f * strike, -.45f);
-                    M("Spine Twist Left-Right", -.25f + .5f * strike); M("Spine Front-Back", .05f + .25f * (1f - strike)); break;
+                    Muscle("Spine Twist Left-Right", -.25f + .5f * strike); Muscle("Spine Front-Back", .05f + .25f * (1f - strike)); break;
                 case SurvivorMotion.Dig: Arm("Left", .55f, -.3f + .2f * sine, -.45f);
                     Arm("Right", .6f, -.25f + .2f * sine, -.4f);
-                    M("Spine Front-Back", .25f + .25f * strike); M("Spine Twist Left-Right", .2f * sine); M("Left Upper Leg Front-Back", .2f); break;
+                    Muscle("Spine Front-Back", .25f + .25f * strike); Muscle("Spine Twist Left-Right", .2f * sine); Muscle("Left Upper Leg Front-Back", .2f); break;
                 case SurvivorMotion.Mine: Arm("Left", .65f, .15f + .65f * strike, -.4f);
                     Arm("Right", .7f, .2f + .65f * strike, -.4f);
-                    M("Spine Front-Back", .05f + .35f * (1f - strike)); break;
-                case SurvivorMotion.Climb: lower = .12f; M("Spine Front-Back", .3f);
+                    Muscle("Spine Front-Back", .05f + .35f * (1f - strike)); break;
+                case SurvivorMotion.Climb: lower = .12f; Muscle("Spine Front-Back", .3f);
                     Arm("Left", .7f, .4f + .3f * sine, -.2f - .3f * sine);
                     Arm("Right", .7f, .4f - .3f * sine, -.2f + .3f * sine);
-                    M("Left Upper Leg Front-Back", .1f - .55f * sine); M("Right Upper Leg Front-Back", .1f + .55f * sine);
-                    M("Left Lower Leg Stretch", -.25f - .45f * sine); M("Right Lower Leg Stretch", -.25f + .45f * sine); break;
+                    Muscle("Left Upper Leg Front-Back", .1f - .55f * sine); Muscle("Right Upper Leg Front-Back", .1f + .55f * sine);
+                    Muscle("Left Lower Leg Stretch", -.25f - .45f * sine); Muscle("Right Lower Leg Stretch", -.25f + .45f * sine); break;
                 case SurvivorMotion.CollectWater: Crouch(.25f); Arm("Left", .55f, -.35f, -.4f);
                     Arm("Right", .65f + .12f * sine, -.4f, -.25f); break;
                 case SurvivorMotion.LightFire: Crouch(.25f); Arm("Left", .55f, -.35f, -.5f);
-                    Arm("Right", .6f, -.35f, -.4f + .12f * sine); M("Spine Front-Back", .35f); break;
+                    Arm("Right", .6f, -.35f, -.4f + .12f * sine); Muscle("Spine Front-Back", .35f); break;
             }
             // The lower value set by Crouch or Seated sinks the body root by that many units.
             pose.bodyPosition -= Vector3.up * lower;
