@@ -25,7 +25,7 @@ void LoadFeedback(){if(feedbackLoadedFolder==app.AnimationFeedbackFolder)return;
 /// is cleared; on any exception the draft is kept and the message is shown.
 /// </summary>
 public bool SubmitFeedback(string comment){LoadFeedback();if(feedbackLoadFailed)return false;if(string.IsNullOrWhiteSpace(comment)){feedbackStatus="Write a note before submitting.";return false;}
- try{IO.Directory.CreateDirectory(app.AnimationFeedbackFolder);var note=new AnimationFeedbackNote{id=Guid.NewGuid().ToString("N"),utc=DateTime.UtcNow.ToString("o"),gameVersion="0.10.3",motion=selectedMotion.ToString(),animation=SurvivorActionAnimator.Labels[(int)selectedMotion],model=modelKey,sex=actor.previewPerson.sex,comment=comment.Trim(),phase=actor.Phase,viewAngle=angle};
+ try{IO.Directory.CreateDirectory(app.AnimationFeedbackFolder);var note=new AnimationFeedbackNote{id=Guid.NewGuid().ToString("N"),utc=DateTime.UtcNow.ToString("o"),gameVersion=ExplorerApp.Version,motion=selectedMotion.ToString(),animation=SurvivorActionAnimator.Labels[(int)selectedMotion],model=modelKey,sex=actor.previewPerson.sex,comment=comment.Trim(),phase=actor.Phase,viewAngle=angle};
 // The snapshot is written before the notes file, so a saved note never names a missing image. The
 // new list is built apart from feedback, so a failed write leaves the loaded notes unchanged.
 note.snapshot=note.id+".png";Capture(IO.Path.Combine(app.AnimationFeedbackFolder,note.snapshot));var next=new AnimationFeedbackFile{schema=feedback.schema,notes=new List<AnimationFeedbackNote>(feedback.notes)};next.notes.Add(note);var temporary=FeedbackFile+".tmp";
