@@ -10,8 +10,6 @@ using UnityEngine;
 
 namespace TelneMex
 {
-    // ------------------------------------------------------------------ app
-
     public partial class ExplorerApp : MonoBehaviour
     {
         private sealed partial class SurvivorTestQueries
