@@ -55,7 +55,7 @@ namespace TelneMex
             RoutePopulation.Load();var plan=new StrandingPlan{scenario=0,min=4,max=4,capacity=20,aboard=10,crew=2,deaths=2,origin=RoutePopulation.locations.Find(l=>l.code=="LHR"),destination=RoutePopulation.locations.Find(l=>l.code=="JFK")};LandGroup(SurvivorGroups.Generate(plan,survivors.state,ecology.state.hour));ecologyRunning=false;peopleOpen=false;rosterPinned=false;var p=SelectedPerson;
             // Turning 90 degrees with zoom factor 1 should leave the yaw 90 degrees on and the
             // distance at 0.82 of its start; the check below relies on both.
-            var seconds=survivors.state.simulationSeconds;LockPersonCamera();var d=lockDistance;var startYaw=lockYaw;ChangeLockedView(90f,BaseSimulationSpeed,1f);
+            var seconds=survivors.state.simulationSeconds;LockPersonCamera();var d=lockDistance;var startYaw=lockYaw;ChangeLockedView(90f,10f,1f);
             if(!cameraLocked||Mathf.Abs(Mathf.DeltaAngle(startYaw,lockYaw)-90)>.01f||Mathf.Abs(lockDistance-d*.82f)>.01f)throw new Exception("Locked orbit or zoom released target");
             // Twelve frames let the moved survivor's visual position settle; the expected focus
             // sits above the body at 0.6 of its height, but never lower than 0.55.
