@@ -179,7 +179,7 @@ ScreenCapture.CaptureScreenshot(Path.Combine(folder,"searchable-island-log.png")
 for(int i=0;i<4;i++)yield return null;
 islandLogOpen=false;
 // At 1x, one real second advances 10 simulated seconds.
-SetTimeMultiplier(1f);RequireInteraction(Mathf.Abs(ecologicalHoursPerSecond*3600f-10f)<.001f,"new 1x baseline is not old 10x");
+SetTimeMultiplier(1f);RequireInteraction(Mathf.Abs(ecologicalHoursPerSecond*3600f-BaseSimulationSpeed)<.001f,"new 1x baseline is not old 10x");
 SetTimeMultiplier(3f);RequireInteraction(Mathf.Abs(ecologicalHoursPerSecond*3600f-30f)<.001f,"scaled speed incorrect");
 ecologyRunning=false;
 foreach(CharacterWindowState window in characterWindows){window.collapsed=true;window.rect.position=new Vector2(410+(window.id%3)*230,90);}
@@ -202,7 +202,7 @@ RequireInteraction(ecologyRunning&&Mathf.Abs(ecologicalHoursPerSecond*3600f-30f)
  Vector3.Distance(beforeNotice,world.cameraView.transform.position)<.01f,"declining event did not preserve camera and speed");
 survivors.QueueNotable(second,"notice-test-yes","Test event: a small fire was lit.",true);NotableUpdate();
 RespondToNotable(true);
-RequireInteraction(ecologyRunning&&Mathf.Abs(ecologicalHoursPerSecond*3600f-10f)<.001f&&
+RequireInteraction(ecologyRunning&&Mathf.Abs(ecologicalHoursPerSecond*3600f-BaseSimulationSpeed)<.001f&&
  SelectedPerson.id==second.id,"accepting event did not focus person and resume at 1x");
 allowTestNotices=false;ecologyRunning=false;
 SaveWorld();
