@@ -371,7 +371,7 @@ public void LandGroup(GeneratedGroup group)
                         // A mismatch means the preview was built from older state. The group is
                         // kept unlanded, and the user is asked to generate it again.
                         if(previewSeed!=survivors.state.nextIncident)arrivalError="Preview expired. Generate again.";
-                        else{var draftGroup=groupPreview;LandGroup(draftGroup);groupPreview=null;}
+                        else{LandGroup(groupPreview);groupPreview=null;}
                     }
                     catch(Exception e){arrivalError="Could not land group: "+e.Message;Debug.LogException(e);}
                 }

@@ -89,7 +89,7 @@ namespace TelneMex
         /// A role person of 0 means unassigned; a nonzero id that no longer resolves shows as
         /// unknown rather than failing.
         /// </summary>
-        string PactRoleHolder(PactRole role){if(role.person==0)return "Unassigned";var p=survivors.Find(role.person);return p?.name??"Unknown person";}
+        string PactRoleHolder(PactRole role){if(role.person==0)return "Unassigned";return survivors.Find(role.person)?.name??"Unknown person";}
         /// <summary>
         /// If the inspected pact has gone away, inspection is reset to 0 so the window closes.
         /// </summary>

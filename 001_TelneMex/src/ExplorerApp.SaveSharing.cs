@@ -208,8 +208,7 @@ namespace TelneMex
                 {
                     // Text before the first '[' is the grouping key, so actions differing only in
                     // bracketed details count as repeats.
-                    var line = e.text.Split('[')[0].Trim();
-                    return line;
+                    return e.text.Split('[')[0].Trim();
                 }).OrderByDescending(g => g.Count()).FirstOrDefault();
                 summary.observed.Add(new AnalysisPerson { id = p.id, age = p.age, name = p.name, dead = p.dead, health = p.health, hydration = p.hydration, nutrition = p.nutrition, energy = p.energy, action = p.activeActionKey, project = p.plan?.project ?? "", direction = p.plan?.direction ?? "", mostRepeatedAction = repeated?.Key ?? "", recentRepeats = repeated?.Count() ?? 0 });
             }
