@@ -28,8 +28,8 @@ for(int i=0;i<120;i++){AdvanceIslandTime(60f);if(i%3==0)yield return null;}
 foreach(Person p in tracked){
 // A tracked person counts as released if they moved more than 10 metres or stopped moving. This
 // fails only when someone is still walking near their old spot.
-bool returned=Vector3.Distance(oldPositions[p.id],p.position)>10f||!p.activeMovement;
-RequireInteraction(returned,"old arrival loop still holds "+p.name);}
+bool released=Vector3.Distance(oldPositions[p.id],p.position)>10f||!p.activeMovement;
+RequireInteraction(released,"old arrival loop still holds "+p.name);}
 Person child=survivors.state.people.Find(p=>p.name=="Daniel Smith");
 Person parent=survivors.state.people.Find(p=>p.name=="Luca Smith");
 // -1 marks that the child or the parent is missing from the loaded run.
