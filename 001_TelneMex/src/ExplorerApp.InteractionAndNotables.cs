@@ -245,7 +245,7 @@ if(Math.Abs(ecology.state.cells.Sum(c=>c.areaM2)-size*1000000)>size*1.0)throw ne
 SaveWorld();WorldSettings loaded=JsonUtility.FromJson<WorldSettings>(File.ReadAllText(savePath));
 // Reloading the saved settings checks that the size and resource baseline survive a continue.
 yield return GenerateWorld(loaded,true);
-if(world.generator.Size!=size||world.generator.settings.resourceBaseline!=50)throw new Exception("Size or capacity lost on continue");
+if(world.generator.Size!=size||world.generator.settings.resourceBaseline!=LivingWorld.ManagedTarget)throw new Exception("Size or capacity lost on continue");
 if(size==1){
 RoutePopulation.Load();StrandingPlan plan=new StrandingPlan{scenario=0,min=5,max=5,capacity=12,aboard=10,crew=2,deaths=2,
 origin=RoutePopulation.locations.Find(l=>l.code=="DEN"),destination=RoutePopulation.locations.Find(l=>l.code=="OPO")};
