@@ -39,7 +39,7 @@ namespace TelneMex
             // BaseSimulationSpeed, is within 0.01 of that multiple. For example, if
             // ecologicalHoursPerSecond*3600 equals 2*BaseSimulationSpeed, the "2×" button lights.
             // Three-digit multiples get a wider button so the label fits.
-            foreach(float speed in new[]{1,2,3,BaseSimulationSpeed,60,120,360}){bool active=ecologyRunning&&Mathf.Abs(ecologicalHoursPerSecond*3600f/BaseSimulationSpeed-speed)<0.01f; if(GUILayout.Button(new GUIContent(speed+"×",speed==1?"Base speed: ten simulated seconds per real second":"Time passes "+speed+" times the base speed ("+(speed*BaseSimulationSpeed)+" simulated seconds per real second)"),active?hudActive:hudButton,GUILayout.Width(speed>=100?54:44),GUILayout.Height(36)))SetTimeMultiplier(speed);}
+            foreach(float speed in new[]{1,2,3,10f,60,120,360}){bool active=ecologyRunning&&Mathf.Abs(ecologicalHoursPerSecond*3600f/BaseSimulationSpeed-speed)<0.01f; if(GUILayout.Button(new GUIContent(speed+"×",speed==1?"Base speed: ten simulated seconds per real second":"Time passes "+speed+" times the base speed ("+(speed*BaseSimulationSpeed)+" simulated seconds per real second)"),active?hudActive:hudButton,GUILayout.Width(speed>=100?54:44),GUILayout.Height(36)))SetTimeMultiplier(speed);}
             GUI.enabled=true;
             GUILayout.EndHorizontal(); GUILayout.EndArea();
         }
