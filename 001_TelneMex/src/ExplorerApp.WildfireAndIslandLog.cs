@@ -106,7 +106,7 @@ public partial class ExplorerApp : MonoBehaviour {
  readonly List<Vector2> sidebarRegion=new List<Vector2>();int regionCancelledFrame=-1;
  bool webIncludeDead=true;string webSearch="",webCacheKey="";readonly Dictionary<int,Vector2> webNodes=new Dictionary<int,Vector2>();List<Person> webPeople=new List<Person>();List<WebLink> webLinks=new List<WebLink>();
  readonly Color[] rosterAccents={new Color(.55f,.86f,.94f),new Color(.84f,.76f,.98f),new Color(.96f,.82f,.48f),new Color(.58f,.91f,.68f),new Color(.96f,.69f,.61f)};
- float lastAnalysisAttempt=-10000;string analysisStatus="No saves have been sent this session.",analysisNotes="",analysisClient="",analysisEndpoint="https://analysis.example/api/telnemex/saves";
+ float lastAnalysisAttempt=-10000;string analysisStatus="No saves have been sent this session.",analysisNotes="",analysisClient="",analysisEndpoint=AnalysisApi;
  int historyCacheCount=-1;string islandLogQuery="";float lockDistance=16;
  public static readonly string[] Modes={"Random","Tropical","Temperate","Cold","Ruined city"};
  static readonly string[] WebFilters={"All ties","Friendly","Tension","Cooperation","Family / care"};
