@@ -347,10 +347,10 @@ namespace TelneMex
                 if (Vector3.Distance(a.position, b.position) > 35f) continue;
                 // This is checked before BondWith, which can create the bond, so introductions
                 // happen only at the first meeting.
-                bool déjàRencontré = a.relationships.Any(q => q.other == b.id);
+                bool alreadyMet = a.relationships.Any(q => q.other == b.id);
                 var ab = a.BondWith(b); var ba = b.BondWith(a);
                 ab.lastSeenHour = ba.lastSeenHour = world.state.hour; ab.lastSeenSite = b.siteId; ba.lastSeenSite = a.siteId;
-                if (!déjàRencontré)
+                if (!alreadyMet)
                 { Dialogue(a, b, "Introductions", "I am " + a.name + ". Are you hurt?", b.C("Injury") > 30 ? "I am hurt and trying to work out what to do." : "I am trying to get my bearings."); Thought(a, "Met " + b.name + " nearby.", true, "people"); Thought(b, "Met " + a.name + " nearby.", true, "people"); }
                 ShareInformation(a, b); ShareInformation(b, a);
                 // Friction above 20 can lead to an argument. For example, Aggression 50 for both,
