@@ -213,11 +213,11 @@ namespace TelneMex
                 if(i.wreckageGenerated)continue;
                 if(i.wreckSite<0)
                 {
-                    var inland=world.state.cells.Where(c=>c.coastal&&c.slope<30&&edges[c.id].Count>0).ToArray();
-                    if(inland.Length==0)inland=world.state.cells.Where(c=>edges[c.id].Count>0).ToArray();
+                    var spots=world.state.cells.Where(c=>c.coastal&&c.slope<30&&edges[c.id].Count>0).ToArray();
+                    if(spots.Length==0)spots=world.state.cells.Where(c=>edges[c.id].Count>0).ToArray();
                     // The seed plus incident id gives a deterministic site pick; Math.Abs keeps
                     // the index non-negative if the sum is negative.
-                    if(inland.Length==0)continue;i.wreckSite=inland[Math.Abs((state.seed+i.id*97)%inland.Length)].id;
+                    if(spots.Length==0)continue;i.wreckSite=spots[Math.Abs((state.seed+i.id*97)%spots.Length)].id;
                 }
                 InitializeJourney(i);
                 CreateWreckage(i);
