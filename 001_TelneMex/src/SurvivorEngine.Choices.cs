@@ -133,7 +133,7 @@ public partial class SurvivorEngine {
  // confidence is 0.25 or less.
  bool knownWater=p.siteMemories.Any(m=>m.waterSeen&&((p.attemptMemory.Find(a=>a.key=="route-"+m.id)?.failures??0)<2||m.waterConfidence>.25f));
  if(p.hydration<65&&Water(p)<.5f&&!Fresh(c)&&!knownWater&&!adultDependentCannotGoAlone){int target=WaterSearchFrontier(p);if(target>=0)Add("search-water","Search unexplored ground for water","I do not know a source. I can investigate beyond ground I have seen, using terrain clues rather than knowing where water is.",()=>Go(p,world.state.cells[target],"I am searching unexplored ground for water."),true,B("Self-preservation",th*.95f,"Security",.2f,"Discovery",.15f),12);}
- if(p.hydration<35&&Water(p)<.5f)foreach(var other in state.people.Where(o=>o!=p&&!o.dead&&KindSite(o,p)))Add("ask-water-"+other.id,"Ask "+other.name+" about water","They may know a source; I cannot assume they will tell me.",()=>AskAboutWater(p,other),false,B("Self-preservation",th*.55f,"Community welfare",.1f,"Security",-.1f),5);
+ if(p.hydration<35&&Water(p)<.5f)foreach(var other in state.people.Where(o=>o!=p&&!o.dead&&CanAskAboutWater(o,p)))Add("ask-water-"+other.id,"Ask "+other.name+" about water","They may know a source; I cannot assume they will tell me.",()=>AskAboutWater(p,other),false,B("Self-preservation",th*.55f,"Community welfare",.1f,"Security",-.1f),5);
  int t=ExplorationFrontier(p);
  // The && binds tighter than ||. Exploring is allowed for anyone at dependence 40 or below, or for
  // a dependent who has no caregiver link at all.
@@ -158,5 +158,5 @@ public partial class SurvivorEngine {
  // Each material test uses 4 kg of carried wood and raises the raft level the escape goal reads.
  void BuildRaft(Person p){if(p.wood<4)return;p.wood-=4;world.state.ledger.personalWoodKg-=4;world.state.ledger.constructionWoodKg+=4;p.raft++;Record(p,"Action completed","Tested escape materials with 4 kg of wood: level "+p.raft+" / 3. This does not establish a safe passage.");SetAction(p,"Testing escape materials","I tried materials for leaving; I still have no verified safe offshore route.");}
  // Someone can be asked about water at the same site once the last request to them has cooled down.
- bool KindSite(Person other,Person p)=>other.siteId==p.siteId&&CanRetry(p,"ask-water-"+other.id);
+ bool CanAskAboutWater(Person other,Person p)=>other.siteId==p.siteId&&CanRetry(p,"ask-water-"+other.id);
 }}
