@@ -84,7 +84,7 @@ namespace TelneMex
 
         public void Add(GeneratedGroup group)
         {
-            if (state.people.Count + group.people.Count > 120) throw new Exception("Prototype population limit reached.");
+            if (state.people.Count + group.people.Count > SurvivorGroups.PopulationLimit) throw new Exception("Prototype population limit reached.");
             if (group.incident.id != state.nextIncident) throw new Exception("Preview is stale; generate it again.");
             var spots = world.state.cells.Where(c => c.coastal && c.slope < 30 && edges[c.id].Count > 0).ToArray();
             if (spots.Length == 0) spots = world.state.cells.Where(c => edges[c.id].Count > 0).ToArray();
