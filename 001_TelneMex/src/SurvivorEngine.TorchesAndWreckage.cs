@@ -144,7 +144,7 @@ namespace TelneMex
             if(fuel<=.02f || world.state.rainMmHour>2f) return false;
             // An existing fire or another lit standing torch within 3 m lights it for certain,
             // with no fuel spent; the target torch is excluded from this check.
-            bool fire=NearbyFire(p,3f)!=null || state.structures.Any(s=>s.kind=="Standing torch" && s.lit && (object)s!=(object)standing && Vector3.Distance(p.position,s.position)<3f);
+            bool fire=NearbyFire(p,3f)!=null || state.structures.Any(s=>s.kind=="Standing torch" && s.lit && s!=standing && Vector3.Distance(p.position,s.position)<3f);
             if(!fire)
             {
                 float use=Mathf.Min(.03f,fuel);
