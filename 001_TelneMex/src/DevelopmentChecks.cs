@@ -83,13 +83,13 @@ namespace TelneMex
             Check(child.relationships.Count(b => b.family == "Parent") == parentCount, "temporary care must not invent a parent");
             Check(child.development.planningHours < adult.development.planningHours, "child planning differs from adult planning");
             Check(AgeRules.MobilityBase(80) < AgeRules.MobilityBase(35) && AgeRules.InjuryFactor(80) > AgeRules.InjuryFactor(35), "age mobility and injury bands");
-            float intelligence = adult.V("Intelligence");
+            float intelligence = adult.Trait("Intelligence");
             adult.age = 80;
             adult.cognitiveHealth = new CognitiveHealth { condition = "Dementia, unspecified type (simulation)", stage = "Moderate", recall = 40f, orientation = 60f, executiveFunction = 50f, supportNeed = 70f };
             adult.development.initialized = false; engine.InitializeMind(adult);
             // Intelligence is read before the age and dementia change, and it must come back
             // unchanged while dependence rises to at least 70.
-            Check(adult.V("Intelligence") == intelligence && adult.development.adultDependence >= 70f,
+            Check(adult.Trait("Intelligence") == intelligence && adult.development.adultDependence >= 70f,
                 "cognitive condition changes functional support needs rather than replacing intelligence");
 
             Person electrical = null;
@@ -101,13 +101,13 @@ namespace TelneMex
                 p.education = "Bachelor's"; p.experienceYears = 20; OccupationalSpecialties.Generate(p, new System.Random(i));
                 if (p.careerSpecialty == "Electrical") electrical = p;
             }
-            Check(electrical != null && electrical.K("Construction") < 50f, "electrical specialization must not grant construction competence");
+            Check(electrical != null && electrical.Skill("Construction") < 50f, "electrical specialization must not grant construction competence");
             Check(OccupationalSpecialties.CanAttemptRepair(electrical, "Inspect electronics", new[] { "Electrical test kit" }, out _),
                 "relevant specialist plus relevant tools passes preliminary gate");
             Check(!OccupationalSpecialties.CanAttemptRepair(electrical, "Repair aircraft engine", new[] { "Mechanical tool kit" }, out _),
                 "electrical engineer does not qualify for aircraft engine repair");
             Check(!OccupationalSpecialties.CanAttemptRepair(electrical, "Inspect electronics", new string[0], out _), "skills do not conjure tools");
-            Check(electrical.K("Unrecorded skill") == 0f, "unrecorded skill defaults to zero");
+            Check(electrical.Skill("Unrecorded skill") == 0f, "unrecorded skill defaults to zero");
             Debug.Log("SURVIVOR_DEVELOPMENT_SPECIALTIES_TEST_OK");
         }
     }

@@ -307,7 +307,7 @@ namespace TelneMex
                 foreach(var group in ProfileCatalog.TraitGroups)
                 {
                     Head(group[0]);
-                    foreach(var k in group.Skip(1)) Tiny(k+": "+Mathf.RoundToInt(p.V(k)));
+                    foreach(var k in group.Skip(1)) Tiny(k+": "+Mathf.RoundToInt(p.Trait(k)));
                 }
                 Head("Skills");
                 foreach(var k in p.skills) Tiny(k.key+": "+Mathf.RoundToInt(k.value));
@@ -514,7 +514,7 @@ namespace TelneMex
                 {
                     GUILayout.BeginHorizontal();
                     GUILayout.Label(k,label,GUILayout.Width(230));
-                    float value=GUILayout.HorizontalSlider(p.V(k),0,100,GUILayout.Width(350));
+                    float value=GUILayout.HorizontalSlider(p.Trait(k),0,100,GUILayout.Width(350));
                     // Slider values are rounded to whole numbers before they are stored.
                     Person.Set(p.traits,k,Mathf.Round(value));Tiny(Mathf.RoundToInt(value).ToString());
                     GUILayout.EndHorizontal();
@@ -525,8 +525,8 @@ namespace TelneMex
             {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label(k,label,GUILayout.Width(230));
-                Person.Set(p.skills,k,Mathf.Round(GUILayout.HorizontalSlider(p.K(k),0,100,GUILayout.Width(350))));
-                Tiny(Mathf.RoundToInt(p.K(k)).ToString());
+                Person.Set(p.skills,k,Mathf.Round(GUILayout.HorizontalSlider(p.Skill(k),0,100,GUILayout.Width(350))));
+                Tiny(Mathf.RoundToInt(p.Skill(k)).ToString());
                 GUILayout.EndHorizontal();
             }
             Text(profileError);

@@ -124,11 +124,11 @@ public static class OccupationalSpecialties
             int years=random.Next(1,Math.Max(2,p.age-5));
             float value=Mathf.Min(p.age<18?p.age*1.5f:75f,12f+years*1.4f+random.Next(10));
             // Hobbies only raise a skill and never lower one set by the career.
-            Person.Set(p.skills,skill,Mathf.Max(p.K(skill),value));
+            Person.Set(p.skills,skill,Mathf.Max(p.Skill(skill),value));
             p.practicalExperience.Add(new PracticalExperience{skill=skill,years=years,context="Hobby: "+hobby});
         }
         // Years can be negative for parents under 18.
-        if(p.children>0){Person.Set(p.skills,"Childcare",Mathf.Max(p.K("Childcare"),20+random.Next(35)));p.practicalExperience.Add(new PracticalExperience{skill="Childcare",years=Math.Min(p.age-18,15),context="Family caregiving experience"});}
+        if(p.children>0){Person.Set(p.skills,"Childcare",Mathf.Max(p.Skill("Childcare"),20+random.Next(35)));p.practicalExperience.Add(new PracticalExperience{skill="Childcare",years=Math.Min(p.age-18,15),context="Family caregiving experience"});}
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ public static class OccupationalSpecialties
         // Any task containing "engine" needs the mechanical kit. The match is case-sensitive.
         string tool=task=="Inspect electronics"?"Electrical test kit":task.Contains("engine")?"Mechanical tool kit":"Carpentry tools";
         // Every needed skill must be at least 50; one weak skill fails the whole check.
-        if(needed.Any(s=>person.K(s)<50)){reason="Needs relevant practical skills: "+string.Join(", ",needed)+" (50+ each). Profession alone does not qualify.";return false;}
+        if(needed.Any(s=>person.Skill(s)<50)){reason="Needs relevant practical skills: "+string.Join(", ",needed)+" (50+ each). Profession alone does not qualify.";return false;}
         if(!availableTools.Contains(tool)){reason="Needs "+tool+". Usable parts and materials must also be checked by a future repair action.";return false;}
         reason="Meets the preliminary skill/tool gate; this does not guarantee a repair or supply missing parts.";return true;
     }

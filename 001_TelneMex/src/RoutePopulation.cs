@@ -337,9 +337,9 @@ namespace TelneMex
                 adult.household = "Single-parent family"; adult.familyStatus = "Single";
                 // A child's strength is 55% of the rolled value, held between 10 and 55. Every
                 // skill is capped at 25.
-                Person.Set(kid.traits, "Strength", Mathf.Clamp(kid.V("Strength") * .55f, 10, 55));
+                Person.Set(kid.traits, "Strength", Mathf.Clamp(kid.Trait("Strength") * .55f, 10, 55));
                 foreach (string name in ProfileCatalog.SkillNames)
-                    Person.Set(kid.skills, name, Math.Min(kid.K(name), 25));
+                    Person.Set(kid.skills, name, Math.Min(kid.Skill(name), 25));
                 // The bond is written in both directions so each side sees the relation.
                 adult.BondWith(kid).family = "Parent";
                 kid.BondWith(adult).family = "Child";
@@ -384,8 +384,8 @@ namespace TelneMex
                     // Grief is 18 for a death and 12 for a missing person, scaled by attachment.
                     // For example, attachment 50 gives 18 × 1.0 = 18 grief, +10.8 stress and −9
                     // morale.
-                    float load = (fate == "Confirmed dead" ? 18 : 12) * (0.6f + bereaved.V("Attachment") * .008f);
-                    Person.Set(bereaved.conditions, "Grief", bereaved.C("Grief") + load);
+                    float load = (fate == "Confirmed dead" ? 18 : 12) * (0.6f + bereaved.Trait("Attachment") * .008f);
+                    Person.Set(bereaved.conditions, "Grief", bereaved.Condition("Grief") + load);
                     bereaved.Change("Stress", load * .6f); bereaved.Change("Morale", -load * .5f);
                 }
                 incident.manifest.Add(new ManifestRecord { name = person, age = age, role = "Passenger", fate = fate });

@@ -37,7 +37,7 @@ namespace TelneMex
    float children= p.age<15 && p.relationships.Any(b=>b.family=="Parent")?.2f:0;
    // Clamping keeps every weight at least .08, so no one is certain to fail and division never
    // hits zero.
-   return Mathf.Clamp(1-severity*(mobility+cognitive)+children+(p.V("Fitness")-50)/300f,.08f,1.5f);
+   return Mathf.Clamp(1-severity*(mobility+cognitive)+children+(p.Trait("Fitness")-50)/300f,.08f,1.5f);
   }
   public static void AllocateOutcomes(GeneratedGroup group,System.Random random)
   {

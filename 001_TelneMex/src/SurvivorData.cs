@@ -130,9 +130,9 @@ namespace TelneMex
         /// <summary>
         /// Missing traits and conditions read as 50, but a missing skill reads as 0.
         /// </summary>
-        public float V(string k) { return Get(traits, k); }
-        public float K(string k) { return skills.Find(s => s.key == k)?.value ?? 0; }
-        public float C(string k) { return Get(conditions, k); }
+        public float Trait(string k) { return Get(traits, k); }
+        public float Skill(string k) { return skills.Find(s => s.key == k)?.value ?? 0; }
+        public float Condition(string k) { return Get(conditions, k); }
         /// <summary>
         /// Get and Set match keys exactly; a misspelled key reads the default and Set then adds a
         /// new entry.
@@ -146,13 +146,13 @@ namespace TelneMex
             if (b == null) { list.Add(new Score(key, Mathf.Clamp(value, 0, 100))); return; }
             b.value = Mathf.Clamp(value, 0, 100);
         }
-        public void Change(string key, float delta) { Set(conditions, key, C(key) + delta); }
+        public void Change(string key, float delta) { Set(conditions, key, Condition(key) + delta); }
         public Bond BondWith(Person other)
         {
             var b = relationships.Find(x => x.other == other.id);
             // A new bond copies this person's current Trust trait as starting trust; the other
             // person gets no matching entry, since bonds are one-sided.
-            if (b == null) { b = new Bond { other = other.id, trust = V("Trust") }; relationships.Add(b); }
+            if (b == null) { b = new Bond { other = other.id, trust = Trait("Trust") }; relationships.Add(b); }
             return b;
         }
     }
@@ -246,8 +246,8 @@ namespace TelneMex
             foreach (var group in TraitGroups) for (int index = 1; index < group.Length; index++) person.traits.Add(new Score(group[index], next(20, 80)));
             // Impulsiveness mirrors Caution with noise: Caution 70 gives 30 ± 12. Set clamps the
             // result to 0–100.
-            Person.Set(person.traits, "Impulsiveness", 100 - person.V("Caution") + next(-12, 12));
-            Person.Set(person.traits, "Emotional stability", person.V("Resilience") + next(-16, 16));
+            Person.Set(person.traits, "Impulsiveness", 100 - person.Trait("Caution") + next(-12, 12));
+            Person.Set(person.traits, "Emotional stability", person.Trait("Resilience") + next(-16, 16));
             if (original) { Person.Set(person.traits, "Intelligence", 50); Person.Set(person.traits, "Aggression", 35); Person.Set(person.traits, "Cooperation", 60); }
             foreach (var n in SkillNames) person.skills.Add(new Score(n, next(5, 30)));
             // Career skills override the 5–30 base; a Fisher with 10 years gets 40 + 20 ± 8,

@@ -174,13 +174,13 @@ namespace TelneMex
             // A journal entry needs at least 3 hours since the last one for important thoughts, or
             // 12 for others. It also passes a random check. At Attention 50, an ordinary thought
             // is written with chance 0.16 + 0.05 = 0.21, and an important one with 0.85.
-            if (world.state.hour - p.lastJournal < (important ? 3 : 12) || rng.NextDouble() > (important ? .8 : .16) + p.V("Attention") * .001) return;
+            if (world.state.hour - p.lastJournal < (important ? 3 : 12) || rng.NextDouble() > (important ? .8 : .16) + p.Trait("Attention") * .001) return;
             p.lastJournal = world.state.hour;
             var note = new Entry(world.state.hour, text) { seconds = state.simulationSeconds, format = p.journalVoice, sketch = sketch };
-            if (note.format == "notes") note.text = "• " + text + "\n" + (p.C("Stress") > 65 ? "Focus poor. Check this again." : "Keep track of where and when.");
-            if (note.format == "narrative") note.text = (p.V("Optimism") > 65 ? "I am trying to hold onto hope. " : p.C("Stress") > 65 ? "I can barely settle my thoughts. " : "Today I wanted to remember this. ") + text + (p.C("Grief") > 30 ? " My thoughts keep returning to the people who are missing from my life." : " I have to get through the next part of the day.");
+            if (note.format == "notes") note.text = "• " + text + "\n" + (p.Condition("Stress") > 65 ? "Focus poor. Check this again." : "Keep track of where and when.");
+            if (note.format == "narrative") note.text = (p.Trait("Optimism") > 65 ? "I am trying to hold onto hope. " : p.Condition("Stress") > 65 ? "I can barely settle my thoughts. " : "Today I wanted to remember this. ") + text + (p.Condition("Grief") > 30 ? " My thoughts keep returning to the people who are missing from my life." : " I have to get through the next part of the day.");
             // With Attention of 60 or less, a sketch entry carries no text.
-            if (note.format == "sketch") note.text = p.V("Attention") > 60 ? text : "";
+            if (note.format == "sketch") note.text = p.Trait("Attention") > 60 ? text : "";
             // Under 12, the adult wording is replaced by simpler text. Sketches keep whatever the
             // line above produced.
             if (p.age < 12 && StyleForChild(note.format)) note.text = note.format == "notes" ? "• " + text : note.format == "sketch" ? note.text : "I wanted to write this down. " + text;
@@ -257,7 +257,7 @@ namespace TelneMex
                 // units of the shelter; fire and rain then scale it. For example, 4 °C with no
                 // shelter or fire in rain gives 10 × 0.5 × 1 × 1.5 = 7.5, which adds 0.34 damage.
                 float cold = Mathf.Max(0, 14 - world.state.temperatureC) * (p.shelter && Vector3.Distance(p.position, p.shelterPosition) < 8 ? Mathf.Lerp(.5f, .1f, p.shelterQuality) : .5f) * Mathf.Lerp(1f, .3f, FireWarmth(p)) * (world.state.rainMmHour > 0 ? 1.5f : 1);
-                float damage = (p.hydration < 10 ? 1.8f : 0) + (p.nutrition < 6 ? .45f : 0) + cold * .045f + p.C("Illness") * .003f;
+                float damage = (p.hydration < 10 ? 1.8f : 0) + (p.nutrition < 6 ? .45f : 0) + cold * .045f + p.Condition("Illness") * .003f;
                 // Health recovers 0.12 per hour only when no damage was taken and energy is above
                 // 45.
                 p.health = Mathf.Clamp(p.health - damage + (damage == 0 && p.energy > 45 ? .12f : 0), 0, 100);
@@ -266,7 +266,7 @@ namespace TelneMex
                 // Grief fades and losses come to mind once per simulated day.
                 if (world.state.hour % 24 == 0)
                 {
-                    p.Change("Grief", -.2f * (.5f + p.V("Resilience") / 100));
+                    p.Change("Grief", -.2f * (.5f + p.Trait("Resilience") / 100));
                     if (p.losses.Count > 0) Thought(p, p.losses[0].fate == "Confirmed dead" ? "I keep thinking about " + p.losses[0].name + ". Surviving does not make the loss go away." : "I still do not know what happened to " + p.losses[0].name + ".", true, "people");
                 }
                 // Death is checked after this hour's damage. The body is created before the route
@@ -351,16 +351,16 @@ namespace TelneMex
                 var ab = a.BondWith(b); var ba = b.BondWith(a);
                 ab.lastSeenHour = ba.lastSeenHour = world.state.hour; ab.lastSeenSite = b.siteId; ba.lastSeenSite = a.siteId;
                 if (!alreadyMet)
-                { Dialogue(a, b, "Introductions", "I am " + a.name + ". Are you hurt?", b.C("Injury") > 30 ? "I am hurt and trying to work out what to do." : "I am trying to get my bearings."); Thought(a, "Met " + b.name + " nearby.", true, "people"); Thought(b, "Met " + a.name + " nearby.", true, "people"); }
+                { Dialogue(a, b, "Introductions", "I am " + a.name + ". Are you hurt?", b.Condition("Injury") > 30 ? "I am hurt and trying to work out what to do." : "I am trying to get my bearings."); Thought(a, "Met " + b.name + " nearby.", true, "people"); Thought(b, "Met " + a.name + " nearby.", true, "people"); }
                 ShareInformation(a, b); ShareInformation(b, a);
                 // Friction above 20 can lead to an argument. For example, Aggression 50 for both,
                 // trust 50 and Stress 50 for both give 50 + 15 + 20 − 80 = 5, which does not
                 // qualify.
-                float friction = (a.V("Aggression") + b.V("Aggression")) / 2f + (100 - ab.trust) * .3f + (a.C("Stress") + b.C("Stress")) * .2f - 80;
+                float friction = (a.Trait("Aggression") + b.Trait("Aggression")) / 2f + (100 - ab.trust) * .3f + (a.Condition("Stress") + b.Condition("Stress")) * .2f - 80;
                 // An argument changes only a's resentment and b's trust. Otherwise only a gains
                 // friendship and comfort from the meeting.
                 if (friction > 20 && rng.NextDouble() < .2) { ab.resentment = Mathf.Min(100, ab.resentment + 3); ba.trust = Mathf.Max(0, ba.trust - 2); Thought(a, "An argument with " + b.name + " about what we each need.", true, "people"); }
-                else { ab.friendship = Mathf.Min(100, ab.friendship + .3f); a.Change("Loneliness", -.8f); a.Change("Stress", -b.V("Empathy") * .008f); }
+                else { ab.friendship = Mathf.Min(100, ab.friendship + .3f); a.Change("Loneliness", -.8f); a.Change("Stress", -b.Trait("Empathy") * .008f); }
             }
         }
         void ShareSupplies(Person from, Person to, Bond bond)

@@ -81,19 +81,19 @@ public partial class SurvivorEngine
   // since the last session.
   if(work!=null&&p.age>=15&&p.energy>40&&state.simulationSeconds-p.routine.lastWork>3600*4&&p.hydration>45&&p.nutrition>45)
    uniform("home-work","Work on a practical project","I can use the workshop to practice a skill I already have, with suitable tools.",work.position+new Vector3((p.id%4-1.5f)*2f,0,-4),()=>{
-    string tool=p.K("Construction")>=40?"Carpentry hand tools":(p.careerSpecialty.ToLower().Contains("electric")?"Electrical test tools":"General hand tools");
+    string tool=p.Skill("Construction")>=40?"Carpentry hand tools":(p.careerSpecialty.ToLower().Contains("electric")?"Electrical test tools":"General hand tools");
     // Issues a tool only once per person. Practice without a new tool still counts as a session.
     if(!p.gear.Any(g=>g.name==tool)){p.gear.Add(new SupplyItem{name=tool,kg=1,count=1});work.toolsIssued++;}
     p.routine.lastWork=state.simulationSeconds;p.routine.workSessions++;p.energy=Mathf.Max(0,p.energy-3);
     SetAction(p,"Workshop practice","I practiced an existing practical skill using "+tool+". Equipment did not grant a new qualification.");
    },B("Independence",.25f,"Discovery",.45f,"Comfort",.08f),8);
-  if(work!=null&&(p.C("Illness")>8||p.C("Injury")>8)&&state.simulationSeconds-p.routine.lastMedical>6*3600d)
+  if(work!=null&&(p.Condition("Illness")>8||p.Condition("Injury")>8)&&state.simulationSeconds-p.routine.lastMedical>6*3600d)
    uniform("home-firstaid","Use first-aid supplies","There are basic supplies for cleaning and dressing minor injuries.",work.position+Vector3.right*4,()=>{p.routine.lastMedical=state.simulationSeconds;p.Change("Injury",-3);p.Change("Illness",-1);SetAction(p,"First aid","I cleaned and dressed minor injuries; this does not cure serious disease.");},B("Self-preservation",.6f,"Security",.4f),5);
   var commons=state.structures.FirstOrDefault(s=>s.kind=="Commons");
   // Offered only when the person is more than 10 m from the commons, so people already there are
   // not sent again.
   if(commons!=null&&p.energy>45&&p.hydration>55&&p.nutrition>55&&state.simulationSeconds-p.routine.lastWork>3600&&Vector3.Distance(p.position,commons.position)>10)
-   add("home-social","Visit the common garden","A shared place offers company and a change of scene.",()=>GoToPosition(p,commons.position+new Vector3((p.id%6-2.5f)*2f,0,0),"I want to spend time in the shared garden."),true,B("Comfort",.12f+p.C("Loneliness")/100*.5f,"Community welfare",.1f),8);
+   add("home-social","Visit the common garden","A shared place offers company and a change of scene.",()=>GoToPosition(p,commons.position+new Vector3((p.id%6-2.5f)*2f,0,0),"I want to spend time in the shared garden."),true,B("Comfort",.12f+p.Condition("Loneliness")/100*.5f,"Community welfare",.1f),8);
  }
  public string RoutineSummary(Person p)
  {
@@ -196,7 +196,7 @@ public partial class SurvivorEngine
    if(p.age<7){key="family";assumption="I depend on a familiar adult for safety.";conf=80;}
    else if(p.motivations.Any(m=>m.key.StartsWith("home-")&&m.intensity>75)&&Belief(p,"rescue")>45){key="reunite";assumption="I miss my family at home and still expect help.";conf=Belief(p,"rescue");}
    else if(Belief(p,"rescue")>=60){key="rescue";assumption="I expect help, although I have not verified that rescuers are coming.";conf=Belief(p,"rescue");}
-   else if(Weight(p,"Rescue and home")+p.V("Willingness to leave")/100>1.1f){key="escape";assumption="Rescue seems uncertain. I want to investigate a safe route home, not simply launch blindly.";conf=100-Belief(p,"rescue");}
+   else if(Weight(p,"Rescue and home")+p.Trait("Willingness to leave")/100>1.1f){key="escape";assumption="Rescue seems uncertain. I want to investigate a safe route home, not simply launch blindly.";conf=100-Belief(p,"rescue");}
    else {key="home";assumption="I need dependable daily life here for now. This does not commit me to staying forever.";conf=55;}
    string title=key=="family"?"Remain safe with a trusted adult":key=="reunite"?"Survive and reunite with family at home":key=="rescue"?"Stay alive until rescue":key=="escape"?"Find a safe way off the island":"Establish a secure life on the island for now";
    // Logs and voices the direction only when it changes. Routine reviews only refresh the fields.
@@ -235,7 +235,7 @@ public partial class SurvivorEngine
   // Only actions that feed the active project get a bonus. It grows from 1 to 8 with planning
   // hours, reaching 8 at 24 hours, and shrinks as stress rises. For example, 12 planning hours and
   // stress 40 gives 4.5 × 0.8 = 3.6.
-  return ProjectFor(key)==p.plan.projectKey?Mathf.Lerp(1,8,Mathf.Clamp01(p.development.planningHours/24))*(1-p.C("Stress")*.005f):0;
+  return ProjectFor(key)==p.plan.projectKey?Mathf.Lerp(1,8,Mathf.Clamp01(p.development.planningHours/24))*(1-p.Condition("Stress")*.005f):0;
  }
  void SelectHorizonAction(Person p,string key,string title)
  {

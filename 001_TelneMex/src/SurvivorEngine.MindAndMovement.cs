@@ -26,22 +26,22 @@ namespace TelneMex
             if(!string.IsNullOrEmpty(p.offIslandStatus))return;
             // Voluntary settlers start almost sure no rescue is coming; everyone else starts
             // between 15 and 95 depending on temperament.
-            float rescue=p.scenario=="Voluntary settlers"?5:Mathf.Clamp(30+p.V("Optimism")*.35f+p.V("Desire for rescue")*.3f,15,95);
+            float rescue=p.scenario=="Voluntary settlers"?5:Mathf.Clamp(30+p.Trait("Optimism")*.35f+p.Trait("Desire for rescue")*.3f,15,95);
             p.expectedRescueHours=p.scenario=="Lost divers"?24:(p.scenario=="Plane crash"?72:120);
             p.beliefs.Add(new PersonalBelief{key="rescue",text="Help will probably reach me soon",confidence=rescue,evidence=p.scenario=="Voluntary settlers"?"I came to live here; rescue was not part of the plan.":"My expectation about the trip; I have seen no rescuers.",updatedHour=world.state.hour});
             if(p.faith.Religious)p.motivations.Add(new PersonalMotivation{key="faith",text="Live in keeping with my beliefs",source=p.faith.tradition+" · "+p.faith.meaning,intensity=p.faith.importance});
-            p.beliefs.Add(new PersonalBelief{key="sharing",text="Other people will share when I need help",confidence=p.V("Trust"),evidence="My prior experience of people; not yet tested here.",updatedHour=world.state.hour});
+            p.beliefs.Add(new PersonalBelief{key="sharing",text="Other people will share when I need help",confidence=p.Trait("Trust"),evidence="My prior experience of people; not yet tested here.",updatedHour=world.state.hour});
             p.motivations.Add(new PersonalMotivation{key="survive",text="Stay alive",source="Self-preservation",intensity=95});
-            p.motivations.Add(new PersonalMotivation{key="autonomy",text="Keep control over my own choices",source="Independence",intensity=p.V("Independence")});
-            p.motivations.Add(new PersonalMotivation{key="connection",text="Have people I can rely on",source="Sociability and attachment",intensity=(p.V("Sociability")+p.V("Attachment"))/2});
+            p.motivations.Add(new PersonalMotivation{key="autonomy",text="Keep control over my own choices",source="Independence",intensity=p.Trait("Independence")});
+            p.motivations.Add(new PersonalMotivation{key="connection",text="Have people I can rely on",source="Sociability and attachment",intensity=(p.Trait("Sociability")+p.Trait("Attachment"))/2});
             foreach(var b in p.relationships.Where(b=>!string.IsNullOrEmpty(b.family)))
             {var o=Find(b.other);if(o!=null&&!string.IsNullOrEmpty(o.offIslandStatus))
-                {p.motivations.Add(new PersonalMotivation{key="home-"+o.id,text="Be reunited with "+o.name,targetPerson=o.id,source="Family member last known at mainland home",intensity=p.V("Attachment")});
+                {p.motivations.Add(new PersonalMotivation{key="home-"+o.id,text="Be reunited with "+o.name,targetPerson=o.id,source="Family member last known at mainland home",intensity=p.Trait("Attachment")});
                  Thought(p,"I keep thinking about "+o.name+" at home. I wonder whether they know what happened.",true,"people");}}
-            p.motivations.Add(new PersonalMotivation{key="rescue",text="Get home safely",source="Desire for rescue",intensity=p.V("Desire for rescue")});
+            p.motivations.Add(new PersonalMotivation{key="rescue",text="Get home safely",source="Desire for rescue",intensity=p.Trait("Desire for rescue")});
             // A parent-and-child relationship creates a caring duty, not an experiment.
             foreach(var b in p.relationships.Where(b=>b.family=="Child"))
-                p.motivations.Add(new PersonalMotivation{key="care-"+b.other,text="Protect "+(Find(b.other)?.name??"my child"),targetPerson=b.other,source="Family attachment",intensity=60+p.V("Attachment")*.4f});
+                p.motivations.Add(new PersonalMotivation{key="care-"+b.other,text="Protect "+(Find(b.other)?.name??"my child"),targetPerson=b.other,source="Family attachment",intensity=60+p.Trait("Attachment")*.4f});
         }
         /// <summary>
         /// An unknown belief, or a person without a belief list, counts as an even 50.
@@ -74,7 +74,7 @@ namespace TelneMex
                 float overdue=Mathf.Clamp(days/(p.expectedRescueHours/24f),.2f,2f);
                 // With Stubbornness 50 and Adaptability 40 this gives .5+.5+.2 = 1.2, so on day 3
                 // of a plane crash rescue confidence drops by 1*1.2*2.4 = 2.88.
-                float susceptibility=.5f+(100-p.V("Stubbornness"))*.01f+p.V("Adaptability")*.005f;
+                float susceptibility=.5f+(100-p.Trait("Stubbornness"))*.01f+p.Trait("Adaptability")*.005f;
                 Evidence(p,"rescue",-overdue*susceptibility*2.4f,"No rescue observed during "+days.ToString("0")+" days on the island. Absence is not proof that nobody is searching.");
             }
             // Avoidance motives are rebuilt from scratch each time, so one drops away once the
@@ -98,10 +98,10 @@ namespace TelneMex
             p.goals.Add(new PersonalGoal{key="water",text="Secure drinking water",priority=100-p.hydration,status=p.hydration>80?"Satisfied for now":"Active",reason="Hydration and my own stored water",progress=p.hydration/100});
             p.goals.Add(new PersonalGoal{key="food",text="Find enough usable food",priority=95-p.nutrition,status=p.nutrition>85?"Satisfied for now":"Active",reason="Hunger and my own supplies",progress=p.nutrition/100});
             p.goals.Add(new PersonalGoal{key="rest",text="Recover energy",priority=95-p.energy,reason="Fatigue",progress=p.energy/100});
-            float r=Belief(p,"rescue");p.goals.Add(new PersonalGoal{key="rescue",text="Be visible to rescuers",priority=r*.7f+p.V("Desire for rescue")*.25f,status=p.signal?"Signal placed; uncertain outcome":"Active",reason="I put the chance of help arriving soon at "+r.ToString("0")+" / 100",progress=p.signal?1:0});
+            float r=Belief(p,"rescue");p.goals.Add(new PersonalGoal{key="rescue",text="Be visible to rescuers",priority=r*.7f+p.Trait("Desire for rescue")*.25f,status=p.signal?"Signal placed; uncertain outcome":"Active",reason="I put the chance of help arriving soon at "+r.ToString("0")+" / 100",progress=p.signal?1:0});
             // At raft level 3 or above the raft is treated as built, yet the escape stays blocked
             // without a known safe route.
-            p.goals.Add(new PersonalGoal{key="escape",text="Investigate a safe way off the island",priority=(100-r)*.55f+p.V("Willingness to leave")*.25f,status=r>=65?"Deferred":p.raft>=3?"Blocked: no verified safe route":"Considering",reason=r>=65?"I expect rescue; I do not want to spend resources on a raft yet.":"I cannot count on rescue, but an unsafe crossing could kill me.",progress=p.raft/3f});
+            p.goals.Add(new PersonalGoal{key="escape",text="Investigate a safe way off the island",priority=(100-r)*.55f+p.Trait("Willingness to leave")*.25f,status=r>=65?"Deferred":p.raft>=3?"Blocked: no verified safe route":"Considering",reason=r>=65?"I expect rescue; I do not want to spend resources on a raft yet.":"I cannot count on rescue, but an unsafe crossing could kill me.",progress=p.raft/3f});
             foreach(var m in p.motivations.Where(m=>m.targetPerson>0))p.goals.Add(new PersonalGoal{key=m.key,text=m.text,targetPerson=m.targetPerson,priority=m.intensity*.75f,reason=m.source,status=Fate(m.targetPerson)=="On island"?"Active":"No known island location"});
             if(p.locationTheory.initialized)p.goals.Add(new PersonalGoal{key="location",text="Work out where we are and whether other land might be reachable",priority=Weight(p,"Rescue and home")*35+Weight(p,"Discovery")*20,status=p.locationTheory.analyzed?"Unverified theory":"Considering",reason=p.locationTheory.summary});
             // The list stays sorted with the highest priority first.
@@ -389,9 +389,9 @@ namespace TelneMex
             var rng=new System.Random(state.seed^(p.id*374761393));
             float[] idealized={55,45,0,0,0,0,0,0,0,50,0};
             idealized[2]=p.faith.Religious?p.faith.importance*(.5f+p.faith.observance*.005f):0;
-            idealized[3]=p.V("Attachment");idealized[4]=.5f*p.V("Generosity")+.5f*p.V("Cooperation");
-            idealized[5]=p.V("Independence");idealized[6]=p.V("Caution");idealized[7]=p.V("Desire for rescue");
-            idealized[8]=p.V("Curiosity");idealized[10]=100-p.V("Trust");
+            idealized[3]=p.Trait("Attachment");idealized[4]=.5f*p.Trait("Generosity")+.5f*p.Trait("Cooperation");
+            idealized[5]=p.Trait("Independence");idealized[6]=p.Trait("Caution");idealized[7]=p.Trait("Desire for rescue");
+            idealized[8]=p.Trait("Curiosity");idealized[10]=100-p.Trait("Trust");
             // Children under 15 get raised care, caution and rescue weights and a lowered
             // independence weight.
             if(p.age<15){idealized[0]=Mathf.Max(60,idealized[0]);idealized[3]=Mathf.Max(75,idealized[3]);idealized[5]*=.35f;idealized[6]=Mathf.Max(75,idealized[6]);idealized[7]=Mathf.Max(65,idealized[7]);}

@@ -111,7 +111,7 @@ namespace TelneMex
             expect(SocialStanding(p,away)=="Enemy"&&SocialStanding(away,p)=="Friend","relationship standings must be directional");
             Debug.Log("PLANNING_SHELTER_ALLIANCE_TEST_OK");
         }
-        public static bool ShouldRun(Person p){return p.age>=15&&p.age<65&&p.energy>35&&p.health>45&&p.C("Injury")<20&&(p.C("Fear")>70||(p.routePurpose=="seek-water"&&p.hydration<22));}
+        public static bool ShouldRun(Person p){return p.age>=15&&p.age<65&&p.energy>35&&p.health>45&&p.Condition("Injury")<20&&(p.Condition("Fear")>70||(p.routePurpose=="seek-water"&&p.hydration<22));}
         public static float ActionSeconds(string key){
             // Prefix checks run before the general substring checks, so for example a home-cook
             // key takes 600 seconds before the shared cook rule is reached. Unknown keys default
@@ -145,7 +145,7 @@ namespace TelneMex
                 {
                     // These values are captured before the update so the notices below fire only
                     // on the tick that crosses a threshold, not on every tick below it.
-                    float oldHealth=p.health,oldInjury=p.C("Injury"),oldIllness=p.C("Illness");
+                    float oldHealth=p.health,oldInjury=p.Condition("Injury"),oldIllness=p.Condition("Illness");
                     p.previousPosition=p.position;AdvanceLivingRoutine(p,hours);
                     // Thirst drains 3.3 points per hour, or 4.5 above 28 °C, so a 10-second tick
                     // removes about 0.009 and the value is floored at zero.
@@ -170,7 +170,7 @@ namespace TelneMex
                     // multiplies it by 1.5. At 4 °C with no shelter, fire or rain this gives 10 ×
                     // 0.5 = 5.
                     float cold=Mathf.Max(0,14-world.state.temperatureC)*(p.shelter&&Vector3.Distance(p.position,p.shelterPosition)<8?Mathf.Lerp(.5f,.1f,p.shelterQuality):.5f)*Mathf.Lerp(1f,.3f,FireWarmth(p))*(world.state.rainMmHour>0?1.5f:1);
-                    float deprivation=(p.hydration<10?1.8f:0)+(p.nutrition<6?.45f:0)+cold*.045f+p.C("Illness")*.003f;
+                    float deprivation=(p.hydration<10?1.8f:0)+(p.nutrition<6?.45f:0)+cold*.045f+p.Condition("Illness")*.003f;
                     // Health recovers 0.12 per hour only when there is no deprivation at all and
                     // energy is above 45; otherwise it falls by the deprivation rate, clamped to
                     // 0–100.
@@ -182,8 +182,8 @@ namespace TelneMex
                     if(p.health<=0){p.dead=true;CreateBody(p,p.position);p.activeActionKey="";p.activeMovement=false;p.route.Clear();SetAction(p,"Deceased","This person did not survive.");Event(p.name+" died on the island.");}
                     // The critical notice is skipped for someone who died on the same tick.
                     if(oldHealth>=35&&p.health<35&&!p.dead)QueueNotable(p,"critical-health",p.name+" is in critical condition (health below 35).",false);
-                    if(oldInjury<40&&p.C("Injury")>=40)QueueNotable(p,"serious-injury",p.name+" has a serious injury.",false);
-                    if(oldIllness<40&&p.C("Illness")>=40)QueueNotable(p,"serious-illness",p.name+" is seriously ill.",false);
+                    if(oldInjury<40&&p.Condition("Injury")>=40)QueueNotable(p,"serious-injury",p.name+" has a serious injury.",false);
+                    if(oldIllness<40&&p.Condition("Illness")>=40)QueueNotable(p,"serious-illness",p.name+" is seriously ill.",false);
                     p.food=Food(p);
                     p.water=Water(p);
                 }
@@ -200,7 +200,7 @@ namespace TelneMex
         {
             // Speed scales with age mobility and fitness, where fitness 100 gives 0.6 + 0.4 = 1.0,
             // and it falls to zero as injury approaches 150.
-            var speedFactor=AgeRules.MobilityBase(p.age)*(.6f+p.V("Fitness")*.004f)*Mathf.Clamp01(1-p.C("Injury")/150);
+            var speedFactor=AgeRules.MobilityBase(p.age)*(.6f+p.Trait("Fitness")*.004f)*Mathf.Clamp01(1-p.Condition("Injury")/150);
             // Slope is measured against the map.
             float steepness=0;
             if(p.route.Count>0)
@@ -259,7 +259,7 @@ namespace TelneMex
                 // Injury heals slowly only while health is above 65.
                 p.Change("Injury",p.health>65?-.03f:0);
                 // Grief eases once per day at midnight; resilience 100 gives 0.3 instead of 0.1.
-                if(world.state.hour%24==0)p.Change("Grief",-.2f*(.5f+p.V("Resilience")/100));
+                if(world.state.hour%24==0)p.Change("Grief",-.2f*(.5f+p.Trait("Resilience")/100));
                 // Carried supplies belong to their owner. They remain located with them unless
                 // deposited in storage.
                 foreach(var f in world.state.food.Where(f=>f.ownerId==p.id&&f.structureId==0))f.cellId=p.siteId;

@@ -179,7 +179,7 @@ namespace TelneMex
         /// <summary>
         /// Aversion is never below 60 and rises with empathy and faith up to a cap of 100.
         /// </summary>
-        float RemainsAversion(Person p) => Mathf.Clamp(60 + p.V("Empathy") * .25f + p.faith.importance * .15f, 60, 100);
+        float RemainsAversion(Person p) => Mathf.Clamp(60 + p.Trait("Empathy") * .25f + p.faith.importance * .15f, 60, 100);
 
         public bool RecoverRemainsFood(Person p, StructureRecord body)
         {

@@ -151,7 +151,7 @@ namespace TelneMex
                 fuel-=use; world.state.ledger.personalWoodKg-=use; world.state.ledger.burnedKg+=use;
                 // Without an open flame, each attempt burns up to 0.03 kg and succeeds with 10%
                 // chance plus 0.6% per Firecraft point.
-                fire=rng.NextDouble()<.1f+p.K("Firecraft")*.006f;
+                fire=rng.NextDouble()<.1f+p.Skill("Firecraft")*.006f;
             }
             if(standing==null){p.torchFuelKg=fuel;p.torchLit=fire;}
             else{standing.woodKg=fuel;standing.lit=fire;standing.fireReason=fire?"Burning":"No ignition";}

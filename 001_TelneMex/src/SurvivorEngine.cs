@@ -5,7 +5,7 @@ public readonly SurvivorState state;public readonly LivingWorld world;System.Ran
 void AdvanceMovement(Person p){
 // Mobility falls as injury grows and reaches zero at 150 Injury. Fitness raises it from a base
 // factor of 0.6.
-float b=AgeRules.MobilityBase(p.age)*(0.6f+p.V("Fitness")*0.004f)*Mathf.Clamp01(1-p.C("Injury")/150);
+float b=AgeRules.MobilityBase(p.age)*(0.6f+p.Trait("Fitness")*0.004f)*Mathf.Clamp01(1-p.Condition("Injury")/150);
 float budget=0.35f*500f*b;
 int tests=0;
 // The limit of 600 iterations stops the loop from spinning forever when waypoints keep being
@@ -152,7 +152,7 @@ public List<CampGroup> Camps(){
    // The success chance grows with Firecraft skill and with repeated tries. The try bonus is
    // capped at 0.35, so 14 or more tries add the full bonus. Rain of 2 mm/h or more always
    // prevents ignition.
-   bool success=(p.wood>.05f||p.charcoalKg>.05f||(pit!=null&&FireFuel(pit)>.05f))&&world.state.rainMmHour<2&&rng.NextDouble()<.15+p.K("Firecraft")*.006+System.Math.Min(.35,p.fireTries*.025);
+   bool success=(p.wood>.05f||p.charcoalKg>.05f||(pit!=null&&FireFuel(pit)>.05f))&&world.state.rainMmHour<2&&rng.NextDouble()<.15+p.Skill("Firecraft")*.006+System.Math.Min(.35,p.fireTries*.025);
    if(success) {
      // CreateCampfire is the only fire authority; leaving duplicate state
      // assignments here could make a site disagree with its actual record.

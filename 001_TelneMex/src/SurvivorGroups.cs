@@ -48,7 +48,7 @@ public static class SurvivorGroups {
  static void Coherent(Person p,System.Random r){
   // Minors' skills are capped at 1.5 times their age and strength at 3 times their age; a
   // 10-year-old tops out at 15 and 30.
-  if(p.age<18){p.career="Student";p.education=p.age<16?"Primary":"Secondary";p.dependents=p.children=p.experienceYears=0;p.familyStatus="Single";p.household="Extended family";p.orientation="Unspecified";foreach(var k in ProfileCatalog.SkillNames)Person.Set(p.skills,k,Math.Min(p.K(k),p.age*1.5f));Person.Set(p.traits,"Strength",Math.Min(p.V("Strength"),p.age*3));}
+  if(p.age<18){p.career="Student";p.education=p.age<16?"Primary":"Secondary";p.dependents=p.children=p.experienceYears=0;p.familyStatus="Single";p.household="Extended family";p.orientation="Unspecified";foreach(var k in ProfileCatalog.SkillNames)Person.Set(p.skills,k,Math.Min(p.Skill(k),p.age*1.5f));Person.Set(p.traits,"Strength",Math.Min(p.Trait("Strength"),p.age*3));}
   else{
    if(p.age>=67){p.previousCareer=p.career;p.career="Retired";}
    if(p.age<ProfileCatalog.CareerMinimum(p.career))p.career="Student";
@@ -71,7 +71,7 @@ public static class SurvivorGroups {
   // 1.44 m.
   p.bodyHeight=p.age<18?Mathf.Lerp(1.15f,1.72f,(p.age-6)/12f):((female?1.63f:1.76f)+(float)(r.NextDouble()-.5)*.22f);
   p.bodyWidth=.88f+(float)r.NextDouble()*.26f;
-  p.journalVoice=p.V("Creativity")>Mathf.Max(p.V("Attention"),p.V("Empathy"))+4?"sketch":p.V("Attention")>p.V("Empathy")+4?"notes":p.V("Creativity")>65?"mixed":"narrative";
+  p.journalVoice=p.Trait("Creativity")>Mathf.Max(p.Trait("Attention"),p.Trait("Empathy"))+4?"sketch":p.Trait("Attention")>p.Trait("Empathy")+4?"notes":p.Trait("Creativity")>65?"mixed":"narrative";
  }
  public static GeneratedGroup Generate(StrandingPlan plan,SurvivorState state,int hour){
   // Throws on an invalid plan, so callers should call Validate first when they need to show the
@@ -103,7 +103,7 @@ public static class SurvivorGroups {
    p.sex=r.NextDouble()<.5?"Male":"Female";p.gender=p.sex=="Male"?"Man":"Woman";if(r.NextDouble()<.025)p.gender="Nonbinary";
    double o=r.NextDouble();p.orientation=o<.84?"Heterosexual":o<.89?"Gay / lesbian":o<.96?"Bisexual":o<.975?"Asexual":o<.985?"Pansexual":o<.995?"Questioning":"Unspecified";
    foreach(var family in ProfileCatalog.TraitGroups)foreach(var trait in family.Skip(1))Person.Set(p.traits,trait,Normal(r,50,32));
-   Person.Set(p.traits,"Impulsiveness",100-p.V("Caution")+r.Next(-12,13));Person.Set(p.traits,"Emotional stability",p.V("Resilience")+r.Next(-15,16));
+   Person.Set(p.traits,"Impulsiveness",100-p.Trait("Caution")+r.Next(-12,13));Person.Set(p.traits,"Emotional stability",p.Trait("Resilience")+r.Next(-15,16));
    // Crew are at least 23, so the upper experience bound is at least 2 and r.Next always receives
    // a valid range.
    if(p.travelRole=="Crew"){p.career=plan.scenario==0?(n==0?"Pilot":"Cabin crew"):plan.scenario==4?"Fisher":"Sailor";p.age=Math.Max(23,p.age);p.education="Vocational";p.experienceYears=r.Next(1,Math.Max(2,p.age-21));Person.Set(p.skills,"Navigation",55+r.Next(30));}

@@ -39,7 +39,7 @@ public class IslandAppTests : IDisposable
             "click Edit original survivor", "type Zed", "click Cancel");
         Assert.Contains("\tEnter a name.", File.ReadAllText(Path.Combine(home, "refused.txt")));
         var survivor = Load(SavePath).people[0];
-        Assert.Equal(("Ada", "Female", 80f, 70f), (survivor.name, survivor.sex, survivor.V("Curiosity"), survivor.K("Navigation")));
+        Assert.Equal(("Ada", "Female", 80f, 70f), (survivor.name, survivor.sex, survivor.Trait("Curiosity"), survivor.Skill("Navigation")));
     }
 
     [Fact]
