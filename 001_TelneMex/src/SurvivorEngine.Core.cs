@@ -39,7 +39,7 @@ namespace TelneMex
                 var near = new List<int>();
                 foreach (var o in w.state.cells)
                 {
-                    float d = Vector2.Distance(X(c), X(o));
+                    float d = Vector2.Distance(CellPoint(c), CellPoint(o));
                     // Cells under 1 unit apart are skipped, so a cell never lists itself. Cells
                     // farther than 250 times LinearScale are too far to link directly.
                     if (d < 1 || d > 250f * w.map.LinearScale) continue;
@@ -47,7 +47,7 @@ namespace TelneMex
                     // Samples the seven interior points at eighths of the segment. A pair is
                     // linked only if every sample is land, so a route never crosses water between
                     // those points. The endpoints themselves are not tested.
-                    for (int i = 1; i < 8; i++) { var p = Vector2.Lerp(X(c), X(o), i / 8f); if (!w.map.Land(p.x, p.y)) { land = false; break; } }
+                    for (int i = 1; i < 8; i++) { var p = Vector2.Lerp(CellPoint(c), CellPoint(o), i / 8f); if (!w.map.Land(p.x, p.y)) { land = false; break; } }
                     if (land) near.Add(o.id);
                 }
                 edges[c.id] = near;
@@ -65,7 +65,7 @@ namespace TelneMex
                 InitializeMind(p); Observe(p);
             }
         }
-        static Vector2 X(EcologyCell c) => new Vector2(c.x, c.z);
+        static Vector2 CellPoint(EcologyCell c) => new Vector2(c.x, c.z);
         Vector3 At(EcologyCell c) => new Vector3(c.x, world.map.Height(c.x, c.z), c.z);
         EcologyCell Cell(Person p) => world.state.cells[p.siteId];
         public Person Find(int id) => state.people.Find(p => p.id == id) ??
@@ -114,7 +114,7 @@ namespace TelneMex
             float[] food = { 0, .25f, .6f, .8f, .3f, .15f, 0, 0, .1f, 2 };
             // Paradise mode ignores the site chosen above and uses the cell closest to the world
             // origin.
-            if (world.map.settings.paradise) spot = world.state.cells.OrderBy(c => X(c).sqrMagnitude).First();
+            if (world.map.settings.paradise) spot = world.state.cells.OrderBy(c => CellPoint(c).sqrMagnitude).First();
             group.incident.wreckSite = spot.id;
             InitializeJourney(group.incident);
             state.offIslandPeople.AddRange(group.offIslandPeople);

@@ -203,16 +203,16 @@ namespace TelneMex
                 StructureRecord body = Structure(bodyId); if (body == null || body.buried) continue; bool near = Vector3.Distance(p.position, body.position) <= 5;
                 if (near && (body.items.Count > 0 || body.woodKg > 0 || world.state.food.Any(f => f.structureId == body.id && f.kg > 0) || world.state.water.Any(w => w.structureId == body.id && w.litres > 0)))
                     add("recover-belongings-" + bodyId, "Recover belongings from the deceased", "The body may still have finite carried supplies. This is separate from using human remains as food.", () => SalvageCache(p, body), false,
-                        B("Self-preservation", Mathf.Max(1 - p.hydration / 100, 1 - p.nutrition / 100) * .5f, "Security", .15f, "Community welfare", -.1f), 8);
+                        ValueWeights("Self-preservation", Mathf.Max(1 - p.hydration / 100, 1 - p.nutrition / 100) * .5f, "Security", .15f, "Community welfare", -.1f), 8);
                 bool family = p.relationships.Any(b => b.other == body.remainsPerson && !string.IsNullOrEmpty(b.family));
                 if (near && Cell(p).soilDepthCm >= 15) add("bury-" + bodyId, "Bury " + (Find(body.remainsPerson)?.name ?? "the dead"), "Burial costs time that could be spent surviving; my values and relationship affect that choice.", () => BuryBody(p, body), false,
-                    B("Family duty", family ? .7f : 0, "Community welfare", .25f, "Religious conviction", p.faith.importance / 150, "Self-preservation", -.15f), 12);
+                    ValueWeights("Family duty", family ? .7f : 0, "Community welfare", .25f, "Religious conviction", p.faith.importance / 150, "Self-preservation", -.15f), 12);
                 // Offered only to people aged 15 or more who are near starvation (nutrition below
                 // 3), have health below 40, and have no other potential food; the heavy negative
                 // weights still let them refuse.
                 if (near && p.age >= 15 && p.nutrition < 3 && p.health < 40 && PotentialFood(p) < .05f && body.edibleRemainsKg > .05f && body.remainsQuality > .2f)
                     add("desperate-remains-" + bodyId, "Consider human remains as food", "Extreme starvation does not remove health risks, grief or personal prohibitions. I may refuse this option.", () => RecoverRemainsFood(p, body), false,
-                        B("Self-preservation", 2.5f, "Community welfare", -RemainsAversion(p) / 65, "Religious conviction", -1.5f, "Comfort", -1), 20);
+                        ValueWeights("Self-preservation", 2.5f, "Community welfare", -RemainsAversion(p) / 65, "Religious conviction", -1.5f, "Comfort", -1), 20);
             }
         }
         #endregion

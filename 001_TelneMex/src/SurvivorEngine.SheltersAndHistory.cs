@@ -66,7 +66,7 @@ namespace TelneMex{public partial class SurvivorEngine{
   // Each living, unsheltered family member within 60 units adds 0.25 weight toward improving the
   // shelter.
   float family=p.relationships.Where(b=>!string.IsNullOrEmpty(b.family)).Select(b=>state.people.Find(q=>q.id==b.other&&!q.dead&&!q.shelter&&Vector3.Distance(q.position,p.position)<60f)).Count(q=>q!=null)*.25f;
-  float benefit=cold*.7f+(1-shelter.quality)*.2f;var w=B("Self-preservation",cold*.35f,"Comfort",benefit,"Family duty",family,"Security",.15f,"Independence",-.1f);
+  float benefit=cold*.7f+(1-shelter.quality)*.2f;var w=ValueWeights("Self-preservation",cold*.35f,"Comfort",benefit,"Family duty",family,"Security",.15f,"Independence",-.1f);
   // The upgrade choice is offered only if UpgradeShelter's material checks would pass. Otherwise,
   // gathering wood is suggested when cold or family needs make it worthwhile.
   if(p.wood>=wood&&Cell(p).litterKg>=target*1.5f)add("upgrade-shelter-"+shelter.id,"Improve to "+ShelterTiers[target],"More protection or space might be worth the material and work; I need not improve this shelter.",()=>UpgradeShelter(p,shelter),false,w,15);else if(Cell(p).fallenWoodKg>.2f&&(cold>.2f||family>.1f))add("upgrade-wood","Gather wood for a shelter improvement","I could prepare more cover or room, rather than spend that work elsewhere.",()=>Gather(p),false,w,12);}
@@ -126,7 +126,7 @@ namespace TelneMex{public partial class SurvivorEngine{
   // The escape goes to the nearest adjacent cell that is not burning and whose route can be
   // retried. If none qualifies, no choice is added.
   var target=edges[p.siteId].Select(id=>world.state.cells[id]).Where(c=>c.burningKg<=0&&CanRetry(p,"route-"+c.id)).OrderBy(c=>(At(c)-p.position).sqrMagnitude).FirstOrDefault();
-  if(target!=null)add("avoid-fire","Move away from fire","Flames are an immediate physical threat. I can compare leaving with my other priorities.",()=>Go(p,target,"I am getting clear of fire."),true,B("Self-preservation",3,"Security",2.5f,"Family duty",-.1f),3);}
+  if(target!=null)add("avoid-fire","Move away from fire","Flames are an immediate physical threat. I can compare leaving with my other priorities.",()=>Go(p,target,"I am getting clear of fire."),true,ValueWeights("Self-preservation",3,"Security",2.5f,"Family duty",-.1f),3);}
  public float Harvestable(EcologyCell c){return Mathf.Max(0,c.ripeKg-c.plantCapacityKg*.02f)+c.fallenFruitKg;}
  float MealCalories(Person p,string species){return world.state.food.Where(f=>f.ownerId==p.id&&f.structureId==0&&f.species==species&&LivingWorld.IsEdible(f)&&!f.spoiled).Sum(f=>f.kg*LivingWorld.Species[f.species].kcal*f.nutritionScale);}void ForageWithFeedback(Person p){var c=Cell(p);float available=Harvestable(c);var lot=world.Harvest(c.id,.5f,false,false,p.id);Remember(p,c);if(lot==null||lot.kg<.005f){RememberFailedAttempt(p,"forage-"+c.id,1800,"Gathering here produced no useful amount. I need another source or time for regrowth.");SetAction(p,"Gathering food","There was not enough accessible food to justify another immediate attempt.");return;}Record(p,"Action completed","Gathered "+lot.kg.ToString("0.000")+" kg of "+lot.species+" from "+available.ToString("0.000")+" kg accessible.");SetAction(p,"Gathering food","I gathered "+lot.kg.ToString("0.000")+" kg here.");}
  /// <summary>

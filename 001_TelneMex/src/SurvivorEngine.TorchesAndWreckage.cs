@@ -7,7 +7,7 @@ namespace TelneMex
 {
     public partial class SurvivorEngine
     {
-        static Dictionary<string,float> B(params object[] pairs)
+        static Dictionary<string,float> ValueWeights(params object[] pairs)
         {
             var d = new Dictionary<string,float>();
             // Arguments alternate key then value; an odd count would throw when reading
@@ -180,13 +180,13 @@ namespace TelneMex
             // Night runs from 19:00 up to 06:00.
             bool night=world.state.hour%24<6||world.state.hour%24>=19;
             if(p.age<15) return;
-            if(night&&!p.hasTorch&&p.wood>=.8f&&Cell(p).litterKg>=.1f) add("craft-torch","Make a carried torch","A light could help me travel or attract attention at night, but uses wood and fibre.",()=>CraftTorch(p,false),false,B("Security",.45f,"Comfort",.15f,"Rescue and home",.15f),9);
-            if(p.hasTorch&&!p.torchLit&&p.torchFuelKg>.03f&&night&&CanRetry(p,"light-torch")) add("light-torch","Light my torch","My torch needs a flame or a successful ignition attempt.",()=>{if(!LightTorch(p))RememberFailedAttempt(p,"light-torch",900,"My torch did not light.");},false,B("Security",.4f,"Comfort",.12f),5);
+            if(night&&!p.hasTorch&&p.wood>=.8f&&Cell(p).litterKg>=.1f) add("craft-torch","Make a carried torch","A light could help me travel or attract attention at night, but uses wood and fibre.",()=>CraftTorch(p,false),false,ValueWeights("Security",.45f,"Comfort",.15f,"Rescue and home",.15f),9);
+            if(p.hasTorch&&!p.torchLit&&p.torchFuelKg>.03f&&night&&CanRetry(p,"light-torch")) add("light-torch","Light my torch","My torch needs a flame or a successful ignition attempt.",()=>{if(!LightTorch(p))RememberFailedAttempt(p,"light-torch",900,"My torch did not light.");},false,ValueWeights("Security",.4f,"Comfort",.12f),5);
             // A standing torch is only offered within 12 m of one's shelter when no other standing
             // torch is within 12 m, so a shelter gets at most one.
-            if(p.shelter&&Vector3.Distance(p.position,p.shelterPosition)<12&&night&&!state.structures.Any(s=>s.kind=="Standing torch"&&Vector3.Distance(s.position,p.position)<12)&&p.wood>=.8f&&Cell(p).litterKg>=.1f) add("craft-standing-torch","Make a standing torch","A fixed light could mark this shelter at night.",()=>CraftTorch(p,true),false,B("Security",.3f,"Comfort",.25f),10);
+            if(p.shelter&&Vector3.Distance(p.position,p.shelterPosition)<12&&night&&!state.structures.Any(s=>s.kind=="Standing torch"&&Vector3.Distance(s.position,p.position)<12)&&p.wood>=.8f&&Cell(p).litterKg>=.1f) add("craft-standing-torch","Make a standing torch","A fixed light could mark this shelter at night.",()=>CraftTorch(p,true),false,ValueWeights("Security",.3f,"Comfort",.25f),10);
             foreach(var s in state.structures.Where(s=>s.kind=="Standing torch"&&!s.lit&&s.woodKg>.03f&&Vector3.Distance(s.position,p.position)<3f&&night&&CanRetry(p,"light-standing-"+s.id)))
-            {var target=s;add("light-standing-"+s.id,"Light a standing torch","This fixed light has fuel remaining.",()=>{if(!LightTorch(p,target))RememberFailedAttempt(p,"light-standing-"+target.id,900,"The standing torch did not light.");},false,B("Security",.35f,"Comfort",.2f),5);}
+            {var target=s;add("light-standing-"+s.id,"Light a standing torch","This fixed light has fuel remaining.",()=>{if(!LightTorch(p,target))RememberFailedAttempt(p,"light-standing-"+target.id,900,"The standing torch did not light.");},false,ValueWeights("Security",.35f,"Comfort",.2f),5);}
         }
         void WildlifeEncounter(Person p)
         {
@@ -331,7 +331,7 @@ namespace TelneMex
                 {
                     // Urgency is the larger shortfall of hydration or nutrition, from 0 to 1.
                     bool near=Vector3.Distance(p.position,s.position)<=5;var target=s;float urgency=Mathf.Max(1-p.hydration/100,1-p.nutrition/100);
-                    add("salvage-cache-"+id,near?"Inspect and salvage "+s.name:"Return to known wreckage or baggage","A remembered container may still hold supplies; I cannot assume it is full.",()=>{if(near)SalvageCache(p,target);else GoToPosition(p,target.position,"I want to inspect known wreckage or baggage.");},!near,B("Self-preservation",urgency*.6f,"Security",.25f,"Independence",.1f),near?8:14);
+                    add("salvage-cache-"+id,near?"Inspect and salvage "+s.name:"Return to known wreckage or baggage","A remembered container may still hold supplies; I cannot assume it is full.",()=>{if(near)SalvageCache(p,target);else GoToPosition(p,target.position,"I want to inspect known wreckage or baggage.");},!near,ValueWeights("Self-preservation",urgency*.6f,"Security",.25f,"Independence",.1f),near?8:14);
                 }
             }
         }
