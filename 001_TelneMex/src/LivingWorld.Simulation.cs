@@ -23,14 +23,14 @@ public partial class LivingWorld {
   else sitesInitialized=state.cells.Count;}
  /// <summary>
  /// Linear congruential step in wrapping int arithmetic; the +.5 offset keeps the result strictly
- /// between 0 and 1, which the Log of W() relies on.
+ /// between 0 and 1, which the Log of WeatherRandom() relies on.
  /// </summary>
  static float Next(ref int seed){seed=seed*1664525+1013904223;return((uint)seed+.5f)/4294967296f;}
  /// <summary>
  /// Ecology and weather draw from separate seeds, so extra ecology draws do not shift the weather
  /// sequence.
  /// </summary>
- float R()=>Next(ref state.ecologySeed);float W()=>Next(ref state.weatherSeed);
+ float EcologyRandom()=>Next(ref state.ecologySeed);float WeatherRandom()=>Next(ref state.weatherSeed);
  /// <summary>
  /// Day wraps at 365 and is offset by the configured start day; Year counts 8760-hour years from 1.
  /// </summary>
@@ -41,12 +41,12 @@ public partial class LivingWorld {
   for(int y=0;y<25;y++)for(int x=0;x<25;x++){float px=(-2100+x*4200f/24)*map.LinearScale,pz=(-2100+y*4200f/24)*map.LinearScale;if(!map.Land(px,pz))continue;int b=map.Biome(px,pz);float h=map.Height(px,pz),slope=Mathf.Atan(Mathf.Sqrt(Mathf.Pow(map.Height(px+15*map.LinearScale,pz)-map.Height(px-15*map.LinearScale,pz),2)+Mathf.Pow(map.Height(px,pz+15*map.LinearScale)-map.Height(px,pz-15*map.LinearScale),2))/(30*map.LinearScale))*Mathf.Rad2Deg;
    // Slope comes from central differences 15 units either side, giving degrees; exposure rises
    // with height and slope and is clamped to 0..1.
-   var c=new EcologyCell{id=state.cells.Count,x=px,z=pz,biome=b,height=h,slope=slope,exposure=Mathf.Clamp01(.25f+h/250f+slope/70f),fertility=.35f+R()*.6f,initialFertility=.7f,coastal=map.Fraction(px,pz)>.78f};c.initialFertility=c.fertility;c.soilL=70;c.snowL=0;
+   var c=new EcologyCell{id=state.cells.Count,x=px,z=pz,biome=b,height=h,slope=slope,exposure=Mathf.Clamp01(.25f+h/250f+slope/70f),fertility=.35f+EcologyRandom()*.6f,initialFertility=.7f,coastal=map.Fraction(px,pz)>.78f};c.initialFertility=c.fertility;c.soilL=70;c.snowL=0;
    // Toxic berries may replace the default species on any biome except 1, 2, 5, 6 and 7.
-   c.species=b==4?(map.Climate=="Tropical"?"Coastal nuts":map.Climate=="Cold"?"Hazel-type nuts":c.id%2==0?"Hazel-type nuts":"Oak-type nuts"):(map.Climate=="Tropical"?"Banana fruit":map.Climate=="Cold"?"Crowberry-type fruit":"Bramble berries");if(R()<.08f && b!=1&&b!=2&&b!=5&&b!=6&&b!=7)c.species="Unknown toxic berries";
-   c.soilDepthCm=15+R()*35;c.pollinators=.5f+R()*.5f;c.liveWoodKg=b==4?8000+R()*8000:b==3?500+R()*1000:0;c.fallenWoodKg=c.liveWoodKg*.025f;c.litterKg=100;c.wildlifeKg=b==4?15:4;
+   c.species=b==4?(map.Climate=="Tropical"?"Coastal nuts":map.Climate=="Cold"?"Hazel-type nuts":c.id%2==0?"Hazel-type nuts":"Oak-type nuts"):(map.Climate=="Tropical"?"Banana fruit":map.Climate=="Cold"?"Crowberry-type fruit":"Bramble berries");if(EcologyRandom()<.08f && b!=1&&b!=2&&b!=5&&b!=6&&b!=7)c.species="Unknown toxic berries";
+   c.soilDepthCm=15+EcologyRandom()*35;c.pollinators=.5f+EcologyRandom()*.5f;c.liveWoodKg=b==4?8000+EcologyRandom()*8000:b==3?500+EcologyRandom()*1000:0;c.fallenWoodKg=c.liveWoodKg*.025f;c.litterKg=100;c.wildlifeKg=b==4?15:4;
    // Salvage and structural integrity only exist on biome 7 and shrink with ruin age.
-   if(b==7){c.salvageKg=(400+R()*1000)*Mathf.Exp(-options.ruinAge/150f);c.contamination=.1f+R()*.5f;c.structuralIntegrity=Mathf.Clamp01(1-options.ruinAge/180f-R()*.2f);}
+   if(b==7){c.salvageKg=(400+EcologyRandom()*1000)*Mathf.Exp(-options.ruinAge/150f);c.contamination=.1f+EcologyRandom()*.5f;c.structuralIntegrity=Mathf.Clamp01(1-options.ruinAge/180f-EcologyRandom()*.2f);}
    state.cells.Add(c);}
   // Per-cell quantities set above as absolutes are rescaled here once the cell count is known, so
   // every cell gets an equal share of the map area.
@@ -70,10 +70,10 @@ public partial class LivingWorld {
    c.annualProduceKg=c.species=="Unknown toxic berries"?2*map.AreaFraction:(float)(requiredKcal*split[cat]*w/Math.Max(.1,total)/sp.kcal);if(c.biome==1||c.biome==2||c.biome==5||c.biome==6||c.biome==7)c.annualProduceKg=0;
    // Standing capacity is 70% of annual yield on arable land and 20% elsewhere, never below the
    // area fraction.
-   c.plantCapacityKg=Mathf.Max(map.AreaFraction,c.annualProduceKg*(c.arableHa>0?.7f:.2f));c.plantKg=c.plantCapacityKg*(.55f+R()*.4f);c.ripeKg=c.plantKg*.12f;c.fallenFruitKg=c.ripeKg*.05f;c.seedBankKg=c.plantCapacityKg*.015f;
+   c.plantCapacityKg=Mathf.Max(map.AreaFraction,c.annualProduceKg*(c.arableHa>0?.7f:.2f));c.plantKg=c.plantCapacityKg*(.55f+EcologyRandom()*.4f);c.ripeKg=c.plantKg*.12f;c.fallenFruitKg=c.ripeKg*.05f;c.seedBankKg=c.plantCapacityKg*.015f;
    // Fish capacity is annual yield over 2.28125; with annual 228.125 kg that gives 100 kg, stocked
    // at 60 to 80 kg.
-   if(c.coastal){int n=state.cells.Count(q=>q.coastal);c.marineSpecies=c.id%3==0?"Intertidal shellfish":map.Climate!="Tropical"&&c.id%2==0?"Oily coastal fish":"Coastal fish";c.annualMarineKg=(float)(requiredKcal*.22/Math.Max(1,n)/Species[c.marineSpecies].kcal);c.fishCapacityKg=c.annualMarineKg/2.28125f;c.fishKg=c.fishCapacityKg*(.6f+R()*.2f);c.juvenileFishKg=c.fishCapacityKg*.05f;c.fishFeedKg=c.fishCapacityKg*.2f;}
+   if(c.coastal){int n=state.cells.Count(q=>q.coastal);c.marineSpecies=c.id%3==0?"Intertidal shellfish":map.Climate!="Tropical"&&c.id%2==0?"Oily coastal fish":"Coastal fish";c.annualMarineKg=(float)(requiredKcal*.22/Math.Max(1,n)/Species[c.marineSpecies].kcal);c.fishCapacityKg=c.annualMarineKg/2.28125f;c.fishKg=c.fishCapacityKg*(.6f+EcologyRandom()*.2f);c.juvenileFishKg=c.fishCapacityKg*.05f;c.fishFeedKg=c.fishCapacityKg*.2f;}
   }
   sitesInitialized=state.cells.Count;}
  /// <summary>
@@ -87,15 +87,15 @@ public partial class LivingWorld {
  float ResourceWeight(EcologyCell c){if(c.biome==1||c.biome==2||c.biome==5||c.biome==6||c.biome==7)return 0;float clusters=Mathf.PerlinNoise(c.x/map.LinearScale*.001f+map.offset,c.z/map.LinearScale*.001f+map.offset);
   if(c.arableHa>0)return c.arableHa;return Mathf.Lerp(1,.2f+clusters*2,options.resourceClustering)*(c.biome==4?1.2f:1)*c.initialFertility;}
  void DailyWeather(){
-  float prob=map.Climate=="Tropical"?.46f:map.Climate=="Cold"?.34f:.36f;bool wet=W()<prob;float annual=map.Climate=="Tropical"?1800:map.Climate=="Cold"?700:950;
+  float prob=map.Climate=="Tropical"?.46f:map.Climate=="Cold"?.34f:.36f;bool wet=WeatherRandom()<prob;float annual=map.Climate=="Tropical"?1800:map.Climate=="Cold"?700:950;
   // Wet-day rain is exponentially distributed with mean annual/365/probability, capped at 140 mm;
   // rain falls in one contiguous 2 to 12 hour block within the day.
-  state.dailyRainMm=wet?Mathf.Min(140,-Mathf.Log(Mathf.Max(.001f,W()))*annual/365/prob*options.rainfall):0;state.rainDuration=2+W()*10;state.rainStart=W()*(24-state.rainDuration);
-  state.dailyAnomaly=(W()-.5f)*6*options.weatherVariability;state.dailyWind=1.5f+W()*6+Mathf.Max(0,state.dailyRainMm-12)*.15f*options.weatherVariability;state.dailyCloud=wet?.65f+W()*.3f:W()*.35f;state.windDirection=W()*360;
+  state.dailyRainMm=wet?Mathf.Min(140,-Mathf.Log(Mathf.Max(.001f,WeatherRandom()))*annual/365/prob*options.rainfall):0;state.rainDuration=2+WeatherRandom()*10;state.rainStart=WeatherRandom()*(24-state.rainDuration);
+  state.dailyAnomaly=(WeatherRandom()-.5f)*6*options.weatherVariability;state.dailyWind=1.5f+WeatherRandom()*6+Mathf.Max(0,state.dailyRainMm-12)*.15f*options.weatherVariability;state.dailyCloud=wet?.65f+WeatherRandom()*.3f:WeatherRandom()*.35f;state.windDirection=WeatherRandom()*360;
   // Lightning is only tried on heavy-rain days, and only dry woodland with enough fallen wood can
   // ignite.
-  if(Rules.weather&&Rules.fireSpread&&state.dailyRainMm>20&&W()<.01f*options.weatherVariability){
-  var dry=state.cells.Where(c=>c.biome==4&&c.soilL/c.areaM2<25&&c.fallenWoodKg>20).ToArray();if(dry.Length>0){var ign=dry[Mathf.Min(dry.Length-1,(int)(R()*dry.Length))];ign.burningKg=15;ign.wildfire=true;Log("Lightning ignited dry fuel; approaching rain may extinguish it.");}}}
+  if(Rules.weather&&Rules.fireSpread&&state.dailyRainMm>20&&WeatherRandom()<.01f*options.weatherVariability){
+  var dry=state.cells.Where(c=>c.biome==4&&c.soilL/c.areaM2<25&&c.fallenWoodKg>20).ToArray();if(dry.Length>0){var ign=dry[Mathf.Min(dry.Length-1,(int)(EcologyRandom()*dry.Length))];ign.burningKg=15;ign.wildfire=true;Log("Lightning ignited dry fuel; approaching rain may extinguish it.");}}}
  void Weather(){
   if(!Rules.weather){state.temperatureC=23;state.rainMmHour=0;state.windMS=2;state.cloud=.15f;state.humidity=.55f;state.daylightHours=12;state.weather="Mild test weather";state.tideM=0;return;}
   float seasonalSine=Mathf.Sin(2*Mathf.PI*(Day-81)/365f),seasonalSign=(options.southernHemisphere?-1:1);float seasonalMean=map.Climate=="Tropical"?26:map.Climate=="Cold"?3:12,amplitude=map.Climate=="Tropical"?2:map.Climate=="Cold"?14:11;
@@ -170,7 +170,7 @@ public partial class LivingWorld {
     float used=Mathf.Min(c.fallenWoodKg,Mathf.Min(c.burningKg,.8f*(1+state.windMS*.03f)));c.fallenWoodKg-=used;c.burningKg=Mathf.Max(0,c.burningKg-used-state.rainMmHour*.4f);state.ledger.burnedKg+=used;c.litterKg+=used*.025f;
     // Spread needs strong wind and dry soil, and reaches only the first qualifying cell within 200
     // units.
-    if(state.windMS>10&&condition<.25f&&R()<.03f){var near=state.cells.FirstOrDefault(q=>q.id!=c.id&&Vector2.Distance(new Vector2(q.x,q.z),new Vector2(c.x,c.z))<200&&q.fallenWoodKg>2);if(near!=null){near.burningKg=Mathf.Min(5,near.fallenWoodKg);near.wildfire=true;}}}
+    if(state.windMS>10&&condition<.25f&&EcologyRandom()<.03f){var near=state.cells.FirstOrDefault(q=>q.id!=c.id&&Vector2.Distance(new Vector2(q.x,q.z),new Vector2(c.x,c.z))<200&&q.fallenWoodKg>2);if(near!=null){near.burningKg=Mathf.Min(5,near.fallenWoodKg);near.wildfire=true;}}}
    if(c.biome==7){c.structuralIntegrity=Mathf.Max(0,c.structuralIntegrity-1E-07f*(1+Mathf.Max(0,state.windMS-10)));c.salvageKg=Mathf.Max(0,c.salvageKg-c.salvageKg*3E-08f);}}
   float spring=Mathf.Min(state.aquiferL,state.aquiferL*1.2E-05f);state.aquiferL-=spring;state.springL+=spring;
   // Spring storage is capped per area fraction; the excess goes to the ocean ledger.
