@@ -219,11 +219,11 @@ namespace TelneMex
             float steepFactor=steepness>28?.4f:(running?2.3f:1);
             var startPosition=p.position;
             float baseMetresPerSecond=1.15f*speedFactor*steepFactor;
-            // Despite its name, this value holds metres to cover in this tick, and it is consumed
+            // This value holds metres to cover in this tick, and it is consumed
             // in steps of at most 0.35 m.
-            float remainingWalkSeconds=baseMetresPerSecond*dt;
+            float remainingWalkMetres=baseMetresPerSecond*dt;
             const float microStep=.35f;
-            while(p.route.Count>0&&remainingWalkSeconds>0)
+            while(p.route.Count>0&&remainingWalkMetres>0)
             {
                 // A destination may be satisfied before its exact point.
                 if(FollowDestinationReached(p)){p.route.Clear();break;}
@@ -235,11 +235,11 @@ namespace TelneMex
                     // another survivor occupies the space nearby.
                     p.route.RemoveAt(0);continue;
                 }
-                float step=Math.Min(microStep,Math.Min(remainingWalkSeconds,distance));
+                float step=Math.Min(microStep,Math.Min(remainingWalkMetres,distance));
                 // A blocked spaced step ends this tick's walking and leaves the route in place for
                 // the stall check below.
                 if(!TrySpacedStep(p,target,step))break;
-                remainingWalkSeconds-=step;
+                remainingWalkMetres-=step;
                 if(Vector2.Distance(new Vector2(p.position.x,p.position.z),new Vector2(target.x,target.z))<.01f)p.route.RemoveAt(0);
             }
             CheckTravelProgress(p,startPosition,dt);
