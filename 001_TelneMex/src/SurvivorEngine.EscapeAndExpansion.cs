@@ -87,7 +87,7 @@ namespace TelneMex
             ExpansionAssert(shelter.tier == 4 && shelter.occupantCapacity == 6 && shelter.materialKg == 60, "shelter tiers must change real size/capacity/material");
             q.position = p.position + Vector3.right * 2; p.BondWith(q).family = ""; p.BondWith(q).trust = 10; Person.Set(p.values.weights, "Community welfare", 0); Person.Set(p.values.weights, "Privacy", 100); ExpansionAssert(!ShelterAdmission(q, shelter), "larger capacity must not grant automatic sharing");
             // Cave randomness.
-            var sizes = new HashSet<int>(); for (int age = 1; age <= 30 && sizes.Count < 3; age++) { state.structures.RemoveAll(s => s.kind == "Cave"); state.cavesGenerated = false; int alt = state.seed; state.seed = age; GenerateCaves(); state.seed = alt; foreach (var c in state.structures.Where(s => s.kind == "Cave")) sizes.Add(c.occupantCapacity); }
+            var sizes = new HashSet<int>(); for (int seed = 1; seed <= 30 && sizes.Count < 3; seed++) { state.structures.RemoveAll(s => s.kind == "Cave"); state.cavesGenerated = false; int savedSeed = state.seed; state.seed = seed; GenerateCaves(); state.seed = savedSeed; foreach (var c in state.structures.Where(s => s.kind == "Cave")) sizes.Add(c.occupantCapacity); }
             ExpansionAssert(sizes.Count >= 2 && sizes.All(size => size >= 1 && size <= 8), "chance-based caves must have varied habitable capacities");
             // People-based camp data.
             RefreshCamps(); var camp = Camps().First(g => g.structures.Contains(shelter.id)); ExpansionAssert(CampResidents(camp).Any(a => a.id == p.id), "camp overview must include actual shelter residents");
