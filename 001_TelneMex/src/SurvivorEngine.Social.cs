@@ -66,7 +66,7 @@ public bool ProposeAlliance(Person from,Person to){
  // against whichever of the two proposers is new to the pact, while the newcomer is judged against
  // the proposer. The pact only forms if every invitee has trust of at least 25 toward that inviter
  // and a consent score of at least 35.
- bool accepted=true;foreach(Person add in participants.Where(p=>p.id!=from.id)){Person inviter=existing!=null&&existing.members.Contains(add.id)?(existing.members.Contains(from.id)?to:from):from;bool ok=add.BondWith(inviter).trust>=25f&&AllianceConsent(add,inviter)>=35f;Say(exchange,add,ok?"I agree to work together. That does not mean I promise everything I have.":add.Trait("Independence")>65?"I need to make my own plans. I am not agreeing to a pact.":"I do not feel able to agree to that yet.");accepted&=ok;}
+ bool accepted=true;foreach(Person invitee in participants.Where(p=>p.id!=from.id)){Person inviter=existing!=null&&existing.members.Contains(invitee.id)?(existing.members.Contains(from.id)?to:from):from;bool ok=invitee.BondWith(inviter).trust>=25f&&AllianceConsent(invitee,inviter)>=35f;Say(exchange,invitee,ok?"I agree to work together. That does not mean I promise everything I have.":invitee.Trait("Independence")>65?"I need to make my own plans. I am not agreeing to a pact.":"I do not feel able to agree to that yet.");accepted&=ok;}
  if(!accepted){RememberFailedAttempt(from,"alliance-"+to.id,21600,"The proposal to team up with "+to.name+" was not accepted by everyone.");SetAction(from,"Discussing cooperation","The proposal did not become an alliance.");return false;}
  if(state.alliances==null)state.alliances=new List<AllianceRecord>();
  // The next id is pushed past the largest id already in use, so ids never collide even if
