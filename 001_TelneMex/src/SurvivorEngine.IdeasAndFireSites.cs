@@ -13,13 +13,13 @@ if(Paradise&&p.routine.workSessions>0)add("rain-roof","I want a reserve water su
 // ideas are held; lastOpenIdea is only advanced when a proposal is actually added.
 if(p.age>=12&&p.ideas.Count<20&&state.simulationSeconds-p.lastOpenIdea>=43200){
 var materials=new List<System.Tuple<string,string>>();
-bool brittleMetal=p.gear.Any(g=>g.name.ToLower().Contains("metal"));
+bool scrapMetal=p.gear.Any(g=>g.name.ToLower().Contains("metal"));
 if(p.wood>.1f||p.siteMemories.Any(m=>m.woodSeen>1))materials.Add(System.Tuple.Create("branches","rigidity, buoyancy and combustibility"));
 if(Cell(p).litterKg>.1f)materials.Add(System.Tuple.Create("plant fibre","flexibility and binding"));
 if(p.gear.Any(g=>g.name.ToLower().Contains("cloth")))materials.Add(System.Tuple.Create("cloth","flexibility, porosity and water absorption"));
 if(p.charcoalKg>.02f)materials.Add(System.Tuple.Create("charcoal","porosity and adsorption"));
 if(p.ashKg>.02f)materials.Add(System.Tuple.Create("wood ash","fine particles and alkalinity"));
-if(brittleMetal)materials.Add(System.Tuple.Create("scrap metal","rigidity and heat conduction"));
+if(scrapMetal)materials.Add(System.Tuple.Create("scrap metal","rigidity and heat conduction"));
 if(Water(p)>.1f)materials.Add(System.Tuple.Create("a water container","holding and transporting liquid"));
 // Open ideas need at least two materials, because the pair selection divides by n-1.
 if(materials.Count>=2){var need=p.hydration<60?"water supply":!p.shelter?"protection from weather":p.nutrition<60?"food collection":"improving daily living";
@@ -72,7 +72,7 @@ if(world.state.rainMmHour>=8){s.burning=false;Record(Find(s.owner),"Fire","Rain 
 float timber=Mathf.Min(s.materialKg,(1+world.state.windMS*.05f)*hours);s.materialKg-=timber;world.state.ledger.constructionWoodKg-=timber;world.state.ledger.burnedKg+=timber;s.ashKg+=timber*.02f;s.charcoalKg+=timber*.08f;s.integrity=Mathf.Clamp01(s.materialKg/Mathf.Max(.1f,s.originalMaterialKg));
 float woodshare=Mathf.Min(s.woodKg,.5f*hours);s.woodKg-=woodshare;world.state.ledger.personalWoodKg-=woodshare;world.state.ledger.burnedKg+=woodshare;s.ashKg+=woodshare*.02f;
 // Nothing quietly disappears: contents are consumed as the steadily-advancing ruin burns and any uncontrolled loss is a named decay/waste ledger item.
-foreach(var f in world.state.food.Where(f=>f.structureId==s.id&&f.kg>0)){float req=Mathf.Min(f.kg,.5f*hours);f.kg-=req;world.state.ledger.foodDecayKg+=req;}
+foreach(var f in world.state.food.Where(f=>f.structureId==s.id&&f.kg>0)){float burned=Mathf.Min(f.kg,.5f*hours);f.kg-=burned;world.state.ledger.foodDecayKg+=burned;}
 // Destruction clears shelter for everyone assigned to it so no one keeps sheltering in a ruin.
 if(s.materialKg<=.001f){s.destroyed=true;s.burning=false;foreach(var p in state.people.Where(p=>p.shelterStructureId==s.id)){p.shelter=false;p.shelterStructureId=0;}Record(Find(s.owner),"Fire",s.name+" was destroyed by fire; the ruined site and unconsumed contents remain.");QueueNotable(Find(s.owner),"structure-destroyed-"+s.id,s.name+" was destroyed by fire.",true);}}
 // Anyone within 2 of a burning structure is hurt once per burning structure, so several fires
