@@ -5,8 +5,8 @@ public readonly SurvivorState state;public readonly LivingWorld world;System.Ran
 void AdvanceMovement(Person p){
 // Mobility falls as injury grows and reaches zero at 150 Injury. Fitness raises it from a base
 // factor of 0.6.
-float b=AgeRules.MobilityBase(p.age)*(0.6f+p.Trait("Fitness")*0.004f)*Mathf.Clamp01(1-p.Condition("Injury")/150);
-float budget=0.35f*500f*b;
+float mobility=AgeRules.MobilityBase(p.age)*(0.6f+p.Trait("Fitness")*0.004f)*Mathf.Clamp01(1-p.Condition("Injury")/150);
+float budget=0.35f*500f*mobility;
 int tests=0;
 // The limit of 600 iterations stops the loop from spinning forever when waypoints keep being
 // removed without the budget being spent.
@@ -22,7 +22,7 @@ while(p.route.Count>0&&budget>0&&tests++<600){
 p.siteId=world.state.cells.OrderBy(q=>(At(q)-p.position).sqrMagnitude).First().id;
 p.fire=NearbyFire(p,6)!=null;
 // The 0.3 floor limits the energy cost when mobility is very low, at most 5 per call.
-p.energy=Mathf.Max(0,p.energy-1.5f/Mathf.Max(.3f,b));Observe(p);
+p.energy=Mathf.Max(0,p.energy-1.5f/Mathf.Max(.3f,mobility));Observe(p);
 }
 void UpdateAgeAndCognition(Person p){EcologyCell e=Cell(p);
 if(Vector3.Distance(p.position,p.previousPosition)>2){float inj=.001f*AgeRules.InjuryFactor(p.age)*(1+e.slope/15)*(world.state.rainMmHour>0?1.5f:1);if(rng.NextDouble()<inj){p.Change("Injury",4);p.health=Mathf.Max(0,p.health-2);Thought(p,"I stumbled and hurt myself while moving over this ground.",true,"horizon");}}
