@@ -92,7 +92,7 @@ namespace TelneMex
             // People-based camp data.
             RefreshCamps(); var camp = Camps().First(g => g.structures.Contains(shelter.id)); ExpansionAssert(CampResidents(camp).Any(a => a.id == p.id), "camp overview must include actual shelter residents");
             // Social alliance persistence.
-            var alliance = AllianceOf(p.id); ExpansionAssert(alliance == null, "physical grouping must not create an alliance");
+            ExpansionAssert(AllianceOf(p.id) == null, "physical grouping must not create an alliance");
             // Torches: craftable carried light and standing light with finite fuel.
             p.position = shelter.position; p.siteId = shelter.cellId; p.wood = 20; unknown.litterKg = 20; world.state.rainMmHour = 0; world.state.windMS = 1;
             var camp_fire = CreateCampfire(p); camp_fire.position = p.position + Vector3.right * 2;

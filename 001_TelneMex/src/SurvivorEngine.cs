@@ -96,7 +96,7 @@ public List<CampGroup> Camps(){
    // After this test the cell is left at moisture 0.25, not at its earlier value.
    var dryCell=Cell(a);dryCell.fuelMoisture=.1f;dryCell.fallenWoodKg=10;dryCell.burningKg=0;world.state.rainMmHour=0;CreateCampfire(a);require(EscapeCampfire(f)&&dryCell.wildfire&&dryCell.burningKg>0,"dry ground can ignite from campfire embers");dryCell.burningKg=0;dryCell.wildfire=false;f.escaped=false;dryCell.fuelMoisture=.9f;require(!EscapeCampfire(f),"wet ground must reject ember ignition");dryCell.fuelMoisture=.25f;
    var clone=JsonUtility.FromJson<SurvivorState>(JsonUtility.ToJson(state));require(clone.structures.Any(s=>s.id==f.id&&s.lit&&s.woodKg==f.woodKg),"campfire state must survive saving");
-   float signal=SmokeSignal(f);require(signal>0,"lit fire must produce a smoke signal");ExtinguishCampfire(f,"test extinction");require(SmokeSignal(f)==0,"extinguished fire must not signal");
+   require(SmokeSignal(f)>0,"lit fire must produce a smoke signal");ExtinguishCampfire(f,"test extinction");require(SmokeSignal(f)==0,"extinguished fire must not signal");
    CreateCampfire(a);a.chosenActionKey="seek-food";var target=world.state.cells.First(c=>c.id!=a.siteId);Go(a,target,"test resource approach");require(a.resourceArrival&&Vector2.Distance(new Vector2(a.route.Last().x,a.route.Last().z),new Vector2(target.x,target.z))<=3,"resource approach must stay within three metres");
    a.route=new List<Vector3>{At(target)};a.resourceDestination=At(target);a.position=At(target)+Vector3.right*2.9f;require(ResourceDestinationReached(a),"nearby resource arrival");a.position=At(target)+Vector3.right*3.1f;require(!ResourceDestinationReached(a),"outside resource arrival radius");a.route.Clear();a.resourceArrival=false;
    a.position=f.position-Vector3.forward*2;a.siteId=f.cellId;var cell=Cell(a);cell.species="Banana fruit";cell.plantCapacityKg=30;cell.ripeKg=.6f;cell.fallenFruitKg=0;
@@ -214,7 +214,7 @@ public List<CampGroup> Camps(){
      if(!f.escaped&&rng.NextDouble()<1-Math.Exp(-chance))EscapeCampfire(f);
    }
    // Standing closer than 0.65 m to a fire causes burns that build up with the step length.
-   foreach(var p in state.people){p.fire=!p.dead&&NearbyFire(p,6)!=null;if(p.fire){var nearFire=NearbyFire(p,6);if(Vector3.Distance(p.position,nearFire.position)<.65f){p.Change("Injury",seconds*.02f);p.health=Mathf.Max(0,p.health-seconds*.01f);}}}
+   foreach(var p in state.people){p.fire=!p.dead&&NearbyFire(p,6)!=null;if(p.fire){if(Vector3.Distance(p.position,NearbyFire(p,6).position)<.65f){p.Change("Injury",seconds*.02f);p.health=Mathf.Max(0,p.health-seconds*.01f);}}}
  }
  #endregion
  #region Escape craft
