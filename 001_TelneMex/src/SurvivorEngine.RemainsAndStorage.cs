@@ -291,7 +291,6 @@ namespace TelneMex
         }
         #endregion
 
-        #region Targeted session audit additions
         // Public-storage retrieval is intentionally strict: a survivor may take only what is useful now
         // and may deposit only finite valuable stock that can be provided for again after routine use.
         bool StorageKind(StructureRecord s) => s.kind == "Storage" || ProvidesCover(s);
@@ -339,6 +338,5 @@ namespace TelneMex
             // kg, weighted at half the stronger of hunger or thirst.
             return Mathf.Max(s.woodKg > .1f && p.wood < 1 ? Mathf.Max(thirst, hunger) * .5f : 0, Mathf.Max(edible, thirst * Mathf.Clamp01(clean)));
         }
-        #endregion
     }
 }
