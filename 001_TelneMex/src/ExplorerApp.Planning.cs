@@ -173,7 +173,7 @@ namespace TelneMex
             RequireInteraction(ApplyRegionRectangle(new Vector2(550,260),new Vector2(850,560)),"screen rectangle projection");
             var sampled=sidebarRegion.ToArray(); ResetSidebarRegion();
             RequireInteraction(ApplyRegionRectangle(new Vector2(850,560),new Vector2(550,260)) && sampled.SequenceEqual(sidebarRegion),"reverse drag projection");
-            survivors.Check099Loops(); RealtimeChecks.Run();
+            survivors.CheckLoopRegressions(); RealtimeChecks.Run();
             HudChecks.Roster(); rosterMode=8; rosterSearch=""; peopleOpen=true;
             Screen.SetResolution(2560,1440,false); for(int i=0;i<15;i++)yield return null;
             Screen.SetResolution(1600,900,false); for(int i=0;i<15;i++)yield return null;

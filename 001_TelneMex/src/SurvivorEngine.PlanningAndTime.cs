@@ -267,7 +267,7 @@ namespace TelneMex
             }
             Social(false);
         }
-        public void Check099Loops()
+        public void CheckLoopRegressions()
         {
             var p=state.people.First();p.dead=false;p.nutrition=20;p.hydration=20;p.wood=0;
             var fire=new StructureRecord{id=state.nextStructure++,owner=p.id,kind="Campfire",position=p.position,ashKg=1,charcoalKg=1};state.structures.Add(fire);
