@@ -65,7 +65,7 @@ public static class SurvivorGroups {
   string[] profileModels=p.age>=67?new[]{female?"Grandma":"Grandpa"}:p.age<18?new[]{female?"GamerGirl":"Jock"}:(female?new[]{"HipsterGirl","SummerGirl","GamerGirl"}:new[]{"HipsterGuy","Tourist","ShopKeeper","Jock"});
   p.modelKey="Synty/Characters/SK_Character_"+profileModels[r.Next(profileModels.Length)];
   if(p.age>=18&&p.age<67&&r.NextDouble()<.35)p.modelKey="SurvivorModels/ModernCivilian_"+(female?(new[]{1,2,3,5})[r.Next(4)]:(new[]{4,6})[r.Next(2)]).ToString("00");
-  if(p.age>=18&&p.age<65&&r.NextDouble()<.2&&p.sex=="Male"&&p.sex=="Male"&&p.career=="Nurse")p.modelKey="Synty/Characters/SK_Character_Paramedic";
+  if(p.age>=18&&p.age<65&&r.NextDouble()<.2&&p.sex=="Male"&&p.career=="Nurse")p.modelKey="Synty/Characters/SK_Character_Paramedic";
   p.palette=r.Next(3);
   // Height for minors is interpolated between ages 6 and 18. Age 12 gives 1.15 + 0.5 × 0.57, about
   // 1.44 m.
