@@ -21,13 +21,13 @@ namespace TelneMex
             // Opening the menu pauses and saves in the same click; closing it does not save.
             if(HButton("Menu",64)){paused=!paused;if(paused)SaveWorld(); }
             GUILayout.FlexibleSpace();
-            var world=ecology.state;
+            var state=ecology.state;
             // ecoFraction is clamped to 0..1 and spread over one simulated hour, so 0.5 shows as
-            // minute 30, second 00; the hour itself comes from world.hour.
+            // minute 30, second 00; the hour itself comes from state.hour.
             var seconds=Mathf.FloorToInt(Mathf.Clamp01(ecoFraction)*3600f);
             int minutes=seconds/60;
-            // Day is 1-based: world.hour 0..23 is Day 1, and hour 50 shows as Day 3 at 02:mm:ss.
-            GUILayout.Label($"Day {world.hour/24+1} · {world.hour%24:00}:{minutes:00}:{seconds%60:00}",hudSmall,GUILayout.Width(150),GUILayout.Height(36));
+            // Day is 1-based: state.hour 0..23 is Day 1, and hour 50 shows as Day 3 at 02:mm:ss.
+            GUILayout.Label($"Day {state.hour/24+1} · {state.hour%24:00}:{minutes:00}:{seconds%60:00}",hudSmall,GUILayout.Width(150),GUILayout.Height(36));
             // Time controls stay disabled where the caller disabled the bar, and are disabled while
             // paused, during an audit, or while a notable popup is open, so speed cannot change
             // underneath those states; GUI.enabled is restored right after the buttons.
