@@ -78,8 +78,8 @@ namespace TelneMex
             ecology.state.water.Add(new WaterLot{id=ecology.state.nextLot++,ownerId=shelter.owner,structureId=shelter.id,cellId=shelter.cellId,source="Stored rainwater",litres=1.25f});
             // Expected total mass is 0.75 of food plus 1.25 of water plus 0.5 of wood, giving 2.5.
             shelter.woodKg=.5f; RequireInteraction(Mathf.Abs(survivors.StoredMass(shelter)-2.5f)<0.001f,"individual stored item quantities");
-            var restoredWorld=JsonUtility.FromJson<SurvivorState>(JsonUtility.ToJson(survivors.state));
-            RequireInteraction(restoredWorld.structures.Find(s=>s.id==shelter.id).occupantCapacity==1,"shelter capacity persistence");
+            var restoredSurvivors=JsonUtility.FromJson<SurvivorState>(JsonUtility.ToJson(survivors.state));
+            RequireInteraction(restoredSurvivors.structures.Find(s=>s.id==shelter.id).occupantCapacity==1,"shelter capacity persistence");
             SelectStructure(shelter.id);
             for(int i=0;i<8;i++)yield return null;
             ScreenCapture.CaptureScreenshot(Path.Combine(folder,"shelter-details.png"));
