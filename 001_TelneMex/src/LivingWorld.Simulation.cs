@@ -166,7 +166,7 @@ public partial class LivingWorld {
     float matured=c.juvenileFishKg*.0007f;c.juvenileFishKg-=matured;c.fishKg+=matured;state.ledger.marineFoodKg+=feeding;}
    if(c.burningKg>0&&!Rules.fireSpread){c.burningKg=0;c.wildfire=false;}
    if(c.burningKg>0){
-    if(c.wildfire){float canopyHeat=Mathf.Min(c.liveWoodKg,1+state.windMS*.15f);c.liveWoodKg-=canopyHeat;c.fallenWoodKg+=canopyHeat;c.burningKg+=canopyHeat;c.pollinators=Mathf.Max(0,c.pollinators-.005f);float vegetationBurn=Mathf.Min(c.plantKg,.005f*c.burningKg);c.plantKg-=vegetationBurn;c.ripeKg=Mathf.Min(c.ripeKg,c.plantKg);c.litterKg+=vegetationBurn;state.ledger.foodDecayKg+=vegetationBurn;}
+    if(c.wildfire){float canopyBurn=Mathf.Min(c.liveWoodKg,1+state.windMS*.15f);c.liveWoodKg-=canopyBurn;c.fallenWoodKg+=canopyBurn;c.burningKg+=canopyBurn;c.pollinators=Mathf.Max(0,c.pollinators-.005f);float vegetationBurn=Mathf.Min(c.plantKg,.005f*c.burningKg);c.plantKg-=vegetationBurn;c.ripeKg=Mathf.Min(c.ripeKg,c.plantKg);c.litterKg+=vegetationBurn;state.ledger.foodDecayKg+=vegetationBurn;}
     float used=Mathf.Min(c.fallenWoodKg,Mathf.Min(c.burningKg,.8f*(1+state.windMS*.03f)));c.fallenWoodKg-=used;c.burningKg=Mathf.Max(0,c.burningKg-used-state.rainMmHour*.4f);state.ledger.burnedKg+=used;c.litterKg+=used*.025f;
     // Spread needs strong wind and dry soil, and reaches only the first qualifying cell within 200
     // units.
