@@ -246,37 +246,37 @@ namespace TelneMex
                     engine.ExpansionAssert(sections.Length == 0, "voluntary arrivals leave supplies, not a crashed transport");
                 engine.ExpansionAssert(!group.incident.manifest.Where(m => m.fate.StartsWith("Missing")).Any(m => engine.state.structures.Any(s => s.remainsPerson == m.survivorId)), "missing people cannot automatically become bodies");
             }
-            var world1 = new LivingWorld(new WorldGenerator(new WorldSettings { seed = "Remains-check", mode = "Tropical", islandSize = 2 }), null);
-            var engine1 = new SurvivorEngine(world1, null);
+            var remainsWorld = new LivingWorld(new WorldGenerator(new WorldSettings { seed = "Remains-check", mode = "Tropical", islandSize = 2 }), null);
+            var remainsEngine = new SurvivorEngine(remainsWorld, null);
             var plan = new StrandingPlan { scenario = 0, min = 3, max = 3, capacity = 8, aboard = 6, crew = 1, deaths = 2, origin = RoutePopulation.locations[0], destination = RoutePopulation.locations[1] };
-            var incident = SurvivorGroups.Generate(plan, engine1.state, world1.state.hour);
+            var incident = SurvivorGroups.Generate(plan, remainsEngine.state, remainsWorld.state.hour);
             // The crash is forced inland and the placement flag reset, so IncidentBodies must put
             // both confirmed deaths at the site.
-            engine1.Add(incident); incident.incident.impactType = "Inland crash"; incident.incident.bodiesPlaced = false;
-            engine1.IncidentBodies(incident.incident);
-            engine1.ExpansionAssert(engine1.state.structures.Count(s => s.kind == "Human remains") == 2, "inland confirmed fatalities must remain at the site");
+            remainsEngine.Add(incident); incident.incident.impactType = "Inland crash"; incident.incident.bodiesPlaced = false;
+            remainsEngine.IncidentBodies(incident.incident);
+            remainsEngine.ExpansionAssert(remainsEngine.state.structures.Count(s => s.kind == "Human remains") == 2, "inland confirmed fatalities must remain at the site");
             var survivor = incident.people[0];
-            var cover = engine1.state.structures.First(s => s.kind == "Aircraft wreckage" && s.name.Contains("fuselage"));
+            var cover = remainsEngine.state.structures.First(s => s.kind == "Aircraft wreckage" && s.name.Contains("fuselage"));
             cover.usableCover = true; cover.coverHazard = false; cover.burning = false; cover.integrity = 1; cover.occupantCapacity = 4;
             survivor.position = cover.position; survivor.siteId = cover.cellId;
-            engine1.ExpansionAssert(engine1.UseExistingShelter(survivor, cover) && survivor.shelterStructureId == cover.id, "safe fuselage can serve as shelter");
-            cover.burning = true; engine1.ExpansionAssert(!engine1.ShelterAvailable(incident.people[1], cover), "burning fuselage cannot be occupied");
+            remainsEngine.ExpansionAssert(remainsEngine.UseExistingShelter(survivor, cover) && survivor.shelterStructureId == cover.id, "safe fuselage can serve as shelter");
+            cover.burning = true; remainsEngine.ExpansionAssert(!remainsEngine.ShelterAvailable(incident.people[1], cover), "burning fuselage cannot be occupied");
             cover.burning = false;
-            var body = engine1.state.structures.First(s => s.kind == "Human remains");
+            var body = remainsEngine.state.structures.First(s => s.kind == "Human remains");
             // Well fed and healthy, the survivor must not be offered the remains option even with
             // the body known and in reach.
             survivor.position = body.position; survivor.siteId = body.cellId; survivor.health = 100; survivor.nutrition = 50; survivor.knownBodies.Add(body.id);
-            engine1.ExpansionAssert(!engine1.EvaluateChoices(survivor).Any(c => c.key.StartsWith("desperate-remains")), "human remains must not be ordinary forage");
+            remainsEngine.ExpansionAssert(!remainsEngine.EvaluateChoices(survivor).Any(c => c.key.StartsWith("desperate-remains")), "human remains must not be ordinary forage");
             float before = body.bodyMassKg;
-            engine1.ExpansionAssert(engine1.RecoverRemainsFood(survivor, body) && body.bodyMassKg < before, "remains as a finite biological stock");
-            FoodLot food = world1.state.food.Last(f => f.species == "Human remains");
-            engine1.ExpansionAssert(!LivingWorld.IsEdible(food), "raw remains are not ordinary edible food");
-            survivor.wood = 5; world1.state.rainMmHour = 0; engine1.CreateCampfire(survivor);
-            engine1.ExpansionAssert(engine1.Fuel(survivor, () => world1.Prepare(food, "Cook")) && food.biologicalRisk > 0, "cooking does not erase all biological risk");
-            world1.state.cells[survivor.siteId].soilDepthCm = 40; engine1.ExpansionAssert(engine1.BuryBody(survivor, body) && body.buried, "burial persists");
-            before = body.bodyMassKg; engine1.AdvanceRemains(3600); engine1.ExpansionAssert(body.bodyMassKg < before && engine1.state.structures.Contains(body), "buried remains continue decomposing without disappearing immediately");
-            var restored = JsonUtility.FromJson<SurvivorState>(JsonUtility.ToJson(engine1.state));
-            engine1.ExpansionAssert(restored.structures.Any(s => s.id == body.id && s.buried && s.remainsPerson == body.remainsPerson), "body identity and burial serialization");
+            remainsEngine.ExpansionAssert(remainsEngine.RecoverRemainsFood(survivor, body) && body.bodyMassKg < before, "remains as a finite biological stock");
+            FoodLot food = remainsWorld.state.food.Last(f => f.species == "Human remains");
+            remainsEngine.ExpansionAssert(!LivingWorld.IsEdible(food), "raw remains are not ordinary edible food");
+            survivor.wood = 5; remainsWorld.state.rainMmHour = 0; remainsEngine.CreateCampfire(survivor);
+            remainsEngine.ExpansionAssert(remainsEngine.Fuel(survivor, () => remainsWorld.Prepare(food, "Cook")) && food.biologicalRisk > 0, "cooking does not erase all biological risk");
+            remainsWorld.state.cells[survivor.siteId].soilDepthCm = 40; remainsEngine.ExpansionAssert(remainsEngine.BuryBody(survivor, body) && body.buried, "burial persists");
+            before = body.bodyMassKg; remainsEngine.AdvanceRemains(3600); remainsEngine.ExpansionAssert(body.bodyMassKg < before && remainsEngine.state.structures.Contains(body), "buried remains continue decomposing without disappearing immediately");
+            var restored = JsonUtility.FromJson<SurvivorState>(JsonUtility.ToJson(remainsEngine.state));
+            remainsEngine.ExpansionAssert(restored.structures.Any(s => s.id == body.id && s.buried && s.remainsPerson == body.remainsPerson), "body identity and burial serialization");
             bool inland = false, nearShore = false;
             // Up to 16 seeds are tried, stopping once both an inland crash and a near-shore
             // ditching have been seen.
@@ -286,7 +286,7 @@ namespace TelneMex
                 test.Add(SurvivorGroups.Generate(plan, test.state, test.world.state.hour));
                 inland |= test.state.incidents[0].impactType == "Inland crash"; nearShore |= test.state.incidents[0].impactType == "Near-shore ditching";
             }
-            engine1.ExpansionAssert(inland && nearShore, "plane crashes must support inland and near-shore outcomes");
+            remainsEngine.ExpansionAssert(inland && nearShore, "plane crashes must support inland and near-shore outcomes");
             Debug.Log("INCIDENT_REMAINS_TEST_OK");
         }
         #endregion
