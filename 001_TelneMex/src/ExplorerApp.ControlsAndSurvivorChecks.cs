@@ -12,39 +12,24 @@ namespace TelneMex
 {
     public partial class ExplorerApp : MonoBehaviour
     {
-        private sealed partial class SurvivorTestQueries
+        private sealed class SurvivorTestQueries
         {
             internal bool IsEscapeGoal(PersonalGoal g)
             {
                 return g.key == "escape";
             }
 
-            internal int CurrentValueCount(Person p)
+            internal int ValueCount(Person p)
             {
                 return p.values.weights.Count;
             }
 
-            internal int SavedValueCount(Person p)
-            {
-                return p.values.weights.Count;
-            }
-
-            internal int CurrentDisclosureCount(Person p)
+            internal int DisclosureCount(Person p)
             {
                 return p.disclosures.Count;
             }
 
-            internal int SavedDisclosureCount(Person p)
-            {
-                return p.disclosures.Count;
-            }
-
-            internal int CurrentNoteCount(Person p)
-            {
-                return p.notes.Count;
-            }
-
-            internal int SavedNoteCount(Person p)
+            internal int NoteCount(Person p)
             {
                 return p.notes.Count;
             }
@@ -243,11 +228,11 @@ namespace TelneMex
             {
                 WorldSettings legacy = JsonUtility.FromJson<WorldSettings>(File.ReadAllText(legacyPath));
                 int legacyPeople = legacy.survivors.people.Count;
-                int legacyTotal = legacy.survivors.people.Sum(SurvivorTestQueries.Instance.SavedValueCount);
+                int legacyTotal = legacy.survivors.people.Sum(SurvivorTestQueries.Instance.ValueCount);
                 int legacyHour = legacy.ecology.hour;
                 yield return GenerateWorld(legacy, true);
                 if (survivors.state.people.Count != legacyPeople || ecology.state.hour != legacyHour ||
-                    survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentValueCount) != legacyTotal ||
+                    survivors.state.people.Sum(SurvivorTestQueries.Instance.ValueCount) != legacyTotal ||
                     survivors.state.people.Any(SurvivorTestQueries.Instance.ValuesUninitialized))
                     throw new Exception("Old save values migration failed");
                 SaveWorld();
@@ -481,10 +466,10 @@ namespace TelneMex
                 yield return null;
             if (survivors.state.people.Count != people || ecology.state.hour != hour)
                 throw new Exception("Continue mismatch");
-            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentValueCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedValueCount) ||
-                survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentDisclosureCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedDisclosureCount))
+            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.ValueCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.ValueCount) ||
+                survivors.state.people.Sum(SurvivorTestQueries.Instance.DisclosureCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.DisclosureCount))
                 throw new Exception("Values or information history lost");
-            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.CurrentNoteCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.SavedNoteCount))
+            if (survivors.state.people.Sum(SurvivorTestQueries.Instance.NoteCount) != saved.survivors.people.Sum(SurvivorTestQueries.Instance.NoteCount))
                 throw new Exception("Journal lost");
 
             SelectPerson(survivors.state.people.First(SurvivorTestQueries.Instance.IsAlive).id);
