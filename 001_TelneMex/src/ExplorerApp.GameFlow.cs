@@ -25,7 +25,7 @@ namespace TelneMex
                 rules = JsonUtility.FromJson<WorldRules>(JsonUtility.ToJson(rulesDraft)),
                 seed = string.IsNullOrWhiteSpace(seedText) ? "First shore" : seedText,
                 mode = mode, excludeRuins = excludeRuins,
-                timeOfDay = timeOfDay, islandSize = islandSize, resourceBaseline = 50,
+                timeOfDay = timeOfDay, islandSize = islandSize, resourceBaseline = LivingWorld.ManagedTarget,
                 environment = JsonUtility.FromJson<EnvironmentOptions>(JsonUtility.ToJson(environmentOptions))
             };
             previewGenerator = new WorldGenerator(draft);
